@@ -1,0 +1,9 @@
+using DORRAVEL.InfoPredict.Platform;
+
+namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
+{
+	public interface IIssViewModel
+	{
+		IssPresets Selected { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+using DORRAVEL.InfoPredict.Platform;
+
+namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
+{
+	public interface IWnrViewModel
+	{
+		WnrPresets Selected { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace DORRAVEL.IHearYou.Core.ViewModel
+{
+    public enum BackupRestoreScreenAnalyticActions
+    {
+        LocalBackupCreated,
+        BackupRestored,
+        BackupSelected
+    }
+}

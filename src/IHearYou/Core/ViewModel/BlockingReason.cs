@@ -1,0 +1,13 @@
+namespace DORRAVEL.IHearYou.Core.ViewModel
+{
+    /// <summary>
+    /// Reasons input is blocked; Notblocking is 0 and the default.
+    /// </summary>
+    public enum BlockingReason
+    {
+        Notblocking,
+        WritingFirmware,
+        VerifyingFirmware,
+        IncusRebooting
+    }
+}

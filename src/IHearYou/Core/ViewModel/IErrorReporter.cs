@@ -1,0 +1,7 @@
+namespace DORRAVEL.IHearYou.Core.ViewModel
+{
+    public interface IErrorReporter
+    {
+        void ReportError(string error);
+    }
+}

@@ -1,0 +1,9 @@
+namespace DORRAVEL.IHearYou.Core.ViewModel
+{
+    public enum IncusDisplayGrouping
+    {
+        Other,
+        IsRecentlyUsed,
+        IsVisible
+    }
+}

@@ -1,0 +1,7 @@
+namespace DORRAVEL.IHearYou.Helpers
+{
+    public interface IAudiogramProvider
+    {
+        string GetFilePathForAudiogram(AudiogramSource source);
+    }
+}

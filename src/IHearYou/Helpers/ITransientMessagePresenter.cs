@@ -1,0 +1,7 @@
+namespace DORRAVEL.IHearYou.Helpers
+{
+    public interface ITransientMessagePresenter
+    {
+        void ShowDialog(string msg);
+    }
+}

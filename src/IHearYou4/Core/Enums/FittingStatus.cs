@@ -1,0 +1,9 @@
+namespace DORRAVEL.IHearYou4.Core.Enums
+{
+    public enum FittingStatus
+    {
+        NoFitting,
+        FittingChimesPlayed,
+        FittingChimesDone
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using DORRAVEL.IHearYou.Core.Helpers;
+using DORRAVEL.IHearYou4.Core.Analytics;
+
+namespace DORRAVEL.IHearYou4.Core.ViewModels
+{
+    public class ConnectionHelpRibbonVideoViewModel : SequentialConnectionHelpViewModel
+    {
+        public override AnalyticScreenNames ScreenName =>
+            AnalyticScreenNames.ConnectionTutorialRibbonCableVideoScreen;
+
+        /// <summary>
+        /// 70, matching the cable-check screens that follow.
+        /// </summary>
+        public ConnectionHelpRibbonVideoViewModel(IStringResources stringResources) : base(stringResources, 70)
+        {
+
+        }
+
+        protected override Type ViewModelForBackButton => typeof(ConnectionHelpSelectCableTypeViewModel);
+
+        /// <summary>
+        /// Goes on to the light check for the ribbon cable.
+        /// </summary>
+        protected override Type NextViewModelInSequence => typeof(ConnectionHelpRibbonIncusLightOnViewModel);
+    }
+}
