@@ -17,7 +17,7 @@ using DORRAVEL.InfoPredict;
 using DORRAVEL.InfoPredict.Adjustment;
 using DORRAVEL.InfoPredict.Creation;
 using DORRAVEL.InfoPredict.Defaults;
-using DORRAVEL.InfoPredict.Fitting;
+using DORRAVEL.Models.Device;
 using DORRAVEL.InfoPredict.Platform;
 using TorreVik.Eulear.Utilities;
 using System.Collections;

@@ -132,7 +132,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             {
                 // Facett is checked before the receiver test, so it keeps its own image even when
                 // receivers are offered; Virto is checked after it.
-                if (this._hearingAidSet.SelectedHearingAid?.PlatformModel.MarketingModel == HearingAidMarketingModel.ElrotoFacett)
+                if (this._hearingAidSet.SelectedHearingAid?.PlatformModel.MarketingModel == DORRAVEL.Models.Device.MarketingModel.ElrotoFacett)
                 {
                     return this.Ear == audEar.Left ? TubeImage.FacettLeft : TubeImage.FacettRight;
                 }
@@ -142,7 +142,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     return this.Ear == audEar.Left ? TubeImage.ReceiverLeft : TubeImage.ReceiverRight;
                 }
 
-                if (this._hearingAidSet.SelectedHearingAid?.PlatformModel.MarketingModel == HearingAidMarketingModel.ElrotoVirto)
+                if (this._hearingAidSet.SelectedHearingAid?.PlatformModel.MarketingModel == DORRAVEL.Models.Device.MarketingModel.ElrotoVirto)
                 {
                     return this.Ear == audEar.Left ? TubeImage.MaestroLeft : TubeImage.MaestroRight;
                 }

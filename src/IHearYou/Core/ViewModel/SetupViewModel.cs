@@ -176,7 +176,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     return false;
                 }
 
-                return _hearingAidSet.ConnectedHearingAids.All(ha => ha.PlatformModel.MarketingModel == PlatformInfo.Model.MarketingModel.EC.Sky);
+                return _hearingAidSet.ConnectedHearingAids.All(ha => ha.PlatformModel.MarketingModel == DORRAVEL.Models.Device.MarketingModel.Harmony);
             }
         }
 
@@ -670,8 +670,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             {
                 // Only the first file per ear is used; any further files for the same ear are
                 // ignored. Scope must have a value or this throws.
-                this.InitLeft.TuneUpFile = value.FirstOrDefault(arg => arg.Scope.Value == Ear.Left);
-                this.InitRight.TuneUpFile = value.FirstOrDefault(arg => arg.Scope.Value == Ear.Right);
+                this.InitLeft.TuneUpFile = value.FirstOrDefault(arg => arg.Scope.Value == audEar.Left);
+                this.InitRight.TuneUpFile = value.FirstOrDefault(arg => arg.Scope.Value == audEar.Right);
                 if (value.Any())
                 {
                     AnalyticTracker.SendEvent(AnalyticEventCategory.UserInterface, SetupAnalyticActions.PastSettingsAdded.ToString());

@@ -8,7 +8,7 @@ using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.Models.Fitting;
 using MvvmCross.Platform;
 using Newtonsoft.Json;
-using HearingAid = DORRAVEL.Models.Fitting.HearingAid;
+using HearingAid = DORRAVEL.Models.Fitting.Server.HearingAid;
 
 namespace DORRAVEL.IHearYou4.Core.Helpers
 {

@@ -346,7 +346,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
             /// <summary>
             /// This marketing model has a floor of 2 on the startup delay; all others allow 0.
             /// </summary>
-            public int MinimumStartupDelay => Aid.PlatformModel.MarketingModel == MarketingModelId.IHearYouApp ? 2 : 0;
+            public int MinimumStartupDelay => Aid.PlatformModel.MarketingModel == DORRAVEL.Models.Device.MarketingModel.IHearYouApp ? 2 : 0;
 
             public decimal StartupDelay
             {

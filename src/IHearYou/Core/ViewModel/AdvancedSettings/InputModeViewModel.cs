@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DORRAVEL.InfoPredict.Platform;
+using DORRAVEL.Models.Fitting;
 using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings.PropertyResolvers;
 using TorreVik.Eulear.EulearApi.PropertyItems;
