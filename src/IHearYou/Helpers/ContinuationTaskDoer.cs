@@ -115,7 +115,8 @@ namespace DORRAVEL.IHearYou.Helpers
         private async Task ContinueWithAsync(Func<Exception, bool> exceptionHandler, IEnumerable<Func<Task>> tasksToBeExecuted)
         {
             // ConfigureAwait(false) keeps later tasks off the caller's synchronisation context.
-            await continuationTarget.ConfigureAwait(false);
+            // A faulted earlier batch is not this batch's failure, so its exception is not rethrown here.
+            try { await continuationTarget.ConfigureAwait(false); } catch { }
             foreach (var task in tasksToBeExecuted)
             {
                 try
@@ -139,8 +140,8 @@ namespace DORRAVEL.IHearYou.Helpers
                     if (!isHandled)
                     {
                         // If the default handler throws, the rest of the batch is skipped and the
-                        // returned task faults; later batches still run because they only await,
-                        // and a faulted await rethrows into their own chain.
+                        // returned task faults; later batches still run because they ignore the
+                        // fault of the batch they wait for.
                         DefaultUnhandledExceptionHandler(ex);
                     }
                 }

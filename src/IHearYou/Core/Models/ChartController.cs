@@ -643,7 +643,7 @@ namespace DORRAVEL.IHearYou.Core.Models
             this.Model.Series.Add(new LineSeries
             {
                 Color = colour,
-                Smooth = true,
+                InterpolationAlgorithm = InterpolationAlgorithms.CanonicalSpline,
                 StrokeThickness = 2,
                 ItemsSource = new DataPoint[] {
                     new DataPoint(points.First().X - 0.5, yaxis.Maximum - 0.1),

@@ -3,6 +3,7 @@ using System.Windows.Input;
 using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.IHearYou.Core.Enums;
 using DORRAVEL.IHearYou.Core.Helpers;
+using DORRAVEL.IHearYou.Helpers;
 using DORRAVEL.IHearYou.Core.ViewModel;
 using DORRAVEL.IHearYou4.Core.Analytics;
 using DORRAVEL.IHearYou4.Core.Models;

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using DORRAVEL.IHearYou.Core.Enums;
 using DORRAVEL.IHearYou.Core.Helpers;
+using DORRAVEL.IHearYou.Helpers;
 using DORRAVEL.IHearYou4.Core.Analytics;
 using DORRAVEL.IHearYou4.Core.Models;
 using MvvmCross.Core.ViewModels;
