@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.Utilities;
+using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 
 namespace DORRAVEL.IHearYou.Core.DataModel
 {

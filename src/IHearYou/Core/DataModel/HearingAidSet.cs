@@ -12,9 +12,11 @@ using DORRAVEL.IHearYou.Core.Helpers;
 using DORRAVEL.Models.Fitting;
 using TorreVik.Eulear.EulearApi;
 using TorreVik.Eulear.EulearApi.PropertyItems;
+using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 
 namespace DORRAVEL.IHearYou.Core.DataModel
 {
+    using Eulear = TorreVik.Eulear.Utilities.Eulear;
     public class HearingAidSet : IChainPropertyChanged, INotifyPropertyChanged
     {
         private readonly Dictionary<audEar, HearingAid> _hearingAids = new Dictionary<audEar, HearingAid>();
@@ -75,7 +77,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                     // and the indexer then returns the shared disconnected aid for them.
                     var unfinishedReadResult = HearingAid.PerformInitialConnection(this, device2, platformAndProtocol.Item1);
                     var hearingAid = HearingAid.CompleteInitialRead(unfinishedReadResult);
-                    _hearingAids[earPlatform.Item1] = hearingAid;
+                    _hearingAids[(audEar)earPlatform.Item1] = hearingAid;
                 }
             }
             // Only aids that reached Connected or beyond are subscribed to, so a failed side never

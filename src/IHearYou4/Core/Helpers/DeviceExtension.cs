@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorreVik.Eulear.Utilities;
+using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 
 namespace DORRAVEL.IHearYou4.Core.Helpers
 {

@@ -63,7 +63,7 @@ namespace DORRAVEL.IHearYou4.Core.Models {
                         var detection = await Task.Run(() => HearingAidDetector.Detect(detector));
 
                         if (detection != DetectedHearingAid.None)
-                            result.Add(cable);
+                            result.Add((audEar)cable);
                     }
                 }
             }

@@ -193,7 +193,7 @@ namespace TorreVik.Eulear.EulearApi
         /// <param name="valuesWithoutTarget">Any unutilised values that do not map directly onto a target property</param>
         /// <param name="targetsWithoutValue">Any target properties that are not able to be initialised by the provided values</param>
         public static void ApplyAllValuesIntoGroup(
-            IEnumerable<KeyValuePair<string, string>> values, PropertyGroup target,
+            this IEnumerable<KeyValuePair<string, string>> values, PropertyGroup target,
             out ISet<string> valuesWithoutTarget, out ISet<String> targetsWithoutValue)
         {
             // flatten the target into key-value pairs and use the keys to collect a set of properties 

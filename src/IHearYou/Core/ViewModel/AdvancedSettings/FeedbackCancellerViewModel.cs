@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TorreVik.Eulear.EulearApi.PropertyItems;
+using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 using DORRAVEL.InfoPredict.Platform;
 using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.IHearYou4.Core.Analytics;

@@ -19,6 +19,7 @@ using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
 using DORRAVEL.IHearYou.Helpers;
 using DORRAVEL.IHearYou.Core.DataModel.VoicePrompt;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.VoicePrompts;
+using PropertyItemIds = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 using DORRAVEL.InfoPredict.Defaults;
 using System.Threading.Tasks;
 

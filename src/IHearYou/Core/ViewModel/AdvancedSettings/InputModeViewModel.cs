@@ -5,7 +5,7 @@ using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings.PropertyResolvers;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using DORRAVEL.IHearYou4.Core.Analytics;
-using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
+using MixedMode = TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.MixedMode;
 using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemExtensions;
 
 namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings

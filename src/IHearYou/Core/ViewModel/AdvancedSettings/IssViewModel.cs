@@ -7,7 +7,6 @@ using DORRAVEL.IHearYou.Core.DataModel;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings.PropertyResolvers;
 using DORRAVEL.IHearYou4.Core.Analytics;
-using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds;
 using static TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.InputSoundSource;
 
 namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
