@@ -311,12 +311,12 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
         public ICommand IncreaseVertical => _increaseVertical ?? (_increaseVertical = new AnalyticMvxCommand(
             () => AdjustSelectedParameters(StepUp),
-            () => Ear.HasValue && (ComfortSwitch || SpeechSwitch) && !CompareSwitch && !Busy.Any(kv => kv.Value >= BusyState.DISPATCHING),
+            () => Ear.HasValue && (ComfortSwitch || SpeechSwitch) && !CompareSwitch && !Busy.Any(kv => kv.Value >= BusyState.BusyRAM),
             () => FineTuningAnalyticActions.GraphUpdated.ToString(), 
             () => Ear));
         public ICommand DecreaseVertical => _decreaseVertical ?? (_decreaseVertical = new AnalyticMvxCommand(
             () => AdjustSelectedParameters(StepDown),
-            () => Ear.HasValue && (ComfortSwitch || SpeechSwitch) && !CompareSwitch && !Busy.Any(kv => kv.Value >= BusyState.DISPATCHING),
+            () => Ear.HasValue && (ComfortSwitch || SpeechSwitch) && !CompareSwitch && !Busy.Any(kv => kv.Value >= BusyState.BusyRAM),
             () => FineTuningAnalyticActions.GraphUpdated.ToString(), 
             () => Ear));
 
@@ -361,13 +361,13 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 chart.DrawThresholds(aid.HtlDictionary);
                 foreach (var annotation in chart.SetAnnotations(
                     fitting: VisibleFitting,
-                    speechVisible: SpeechSwitch,
-                    comfortVisible: ComfortSwitch,
-                    numbersVisible: NumberSwitch,
-                    isCompare: CompareSwitch,
-                    isSmallScreen: isPhone,
-                    x: XPosition,
-                    d: (int)Xtolerance))
+                    highlightSpeech: SpeechSwitch,
+                    highlightComfort: ComfortSwitch,
+                    displayNumbers: NumberSwitch,
+                    displayComparison: CompareSwitch,
+                    isAspectPortrait: isPhone,
+                    highlightCentre: XPosition,
+                    highlightHalfWidth: (int)Xtolerance))
                     Model.Annotations.Add(annotation);
 
                 // The selection band sits at the top of the first axis and marks the points within
@@ -415,7 +415,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 {
                     // Adjustment is blocked while any side is dispatching or beyond, when no curve
                     // is selected, during compare, or with no aid connected.
-                    if (Busy.Any(kv => kv.Value >= BusyState.DISPATCHING)) return false;
+                    if (Busy.Any(kv => kv.Value >= BusyState.BusyRAM)) return false;
                     if (!(SpeechSwitch || ComfortSwitch) || CompareSwitch) return false;
                     if (!_hearingAidSet.ConnectedHearingAids.Any()) return false;
                     return true;

@@ -147,7 +147,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         /// <summary>
         /// Busy if any side is in a state above Not.
         /// </summary>
-        public bool IsBusy => _hearingAidSet.Busy.Values.Any(s => s > BusyState.Not);
+        public bool IsBusy => _hearingAidSet.Busy.Values.Any(s => s > BusyState.NotBusy);
 
         public override HAStatus? PreferredStatus => HAStatus.Active;
 
@@ -232,7 +232,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             {
                 // Sides below Connecting get an empty action list, so the lookup of actionsToWrite
                 // in the write loop always finds an entry for every ear.
-                if (_hearingAidSet[side].ConnectionStatus < HAConnection.Connecting)
+                if (_hearingAidSet[side].ConnectionStatus < HAConnection.Connected)
                 {
                     actionsToWrite[side] = Enumerable.Empty<SerialisedAction>();
                 }

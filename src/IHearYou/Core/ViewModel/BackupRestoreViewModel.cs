@@ -62,7 +62,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             }, () => _hearingAidSet.ConnectedHearingAids.Any() && !IsBusy, BackupRestoreScreenAnalyticActions.LocalBackupCreated.ToString());
         }
 
-        private bool IsBusy => _hearingAidSet.Busy.Values.Any(s => s != BusyState.Idle);
+        private bool IsBusy => _hearingAidSet.Busy.Values.Any(s => s != BusyState.NotBusy);
 
         /// <summary>
         /// Turned off on this screen, which already creates local backups on request and restores
@@ -189,7 +189,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     HearingAid hearingAid = HearingAidSet[VMSide];
                     // A device below AwaitingRole counts as not connected, and every connection
                     // check on this side goes through here.
-                    return hearingAid.ConnectionStatus < HearingAidConnectionStatus.AwaitingRole
+                    return hearingAid.ConnectionStatus < HAConnection.Connected
                         ? null
                         : hearingAid;
                 }
@@ -233,7 +233,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 }
             }
 
-            private bool IsBusy => HearingAidSet.Busy.Values.Any(s => s != BusyState.Idle);
+            private bool IsBusy => HearingAidSet.Busy.Values.Any(s => s != BusyState.NotBusy);
             public bool ShowNoBackupAvailable => IsConnected && !AvailableBackups.Any();
             public bool IsConnected => HearingAid != null;
             public bool CanSelectBackup => IsConnected && AvailableBackups.Any() && SelectedBackup == null;

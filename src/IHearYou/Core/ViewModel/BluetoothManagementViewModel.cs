@@ -60,7 +60,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
 
             Scan = new AnalyticMvxCommand(
-                vm: async () =>
+                execute: async () =>
                 {
                     // Clears the selection so that Connect is disabled until the user picks a
                     // device from the new list.
@@ -92,11 +92,11 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     RaisePropertyChanged(nameof(AvailableDevices));
                 },
                 canExecute: () => DoesAdapterSupportDiscovery && !IsScanning,
-                analyticEvent:BluetoothAnalyticEvents.ScanClicked.ToString());
+                analyticAction:BluetoothAnalyticEvents.ScanClicked.ToString());
 
 
             Connect = new AnalyticMvxCommand(
-                vm: async () =>
+                execute: async () =>
                 {
                     // Reset the failed state since we could have succeeded this time
                     RecentFailedConnection = null;
@@ -127,12 +127,12 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     Connect.RaiseCanExecuteChanged();
                 },
                 canExecute: () => !IsConnecting && SelectedBluetoothDevice != null,
-                analyticEvent: BluetoothAnalyticEvents.ConnectClicked.ToString());
+                analyticAction: BluetoothAnalyticEvents.ConnectClicked.ToString());
 
 
             Cancel = new AnalyticMvxCommand(
-                vm:ResolveDialog,
-                analyticEvent: BluetoothAnalyticEvents.CancelClicked.ToString());
+                execute:ResolveDialog,
+                analyticAction: BluetoothAnalyticEvents.CancelClicked.ToString());
 
 
             // So that we don't allow connecting to something which we hadn't selected <.<

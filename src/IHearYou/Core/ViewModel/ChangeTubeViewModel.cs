@@ -222,7 +222,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         {
             // Returns nothing for a missing aid or for a connection below write level, which also
             // makes CanChangeTube false.
-            if ((aid == null) || (aid.ConnectionStatus < ConnectionStatus.Write))
+            if ((aid == null) || (aid.ConnectionStatus < HAConnection.Connected))
             {
                 return Enumerable.Empty<Tube>();
             }

@@ -142,7 +142,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         {
             // Activation happens only when the item's own Activate command allows it, so a step
             // may do nothing.
-            if (vm.Activate.CanExecute())
+            if (vm.Activate.CanExecute(null))
             {
                 vm.ActivateProgram();
             }

@@ -620,7 +620,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     (int) selectedHA.Ear);
 
                 AnalyticTracker.SendEvent(AnalyticEventCategory.Connection, 
-                    HomeScreenAnalyticActions.NumberOfPrograms.ToString(), selectedHA.NumPrograms.ToString());
+                    HomeScreenAnalyticActions.NumberOfPrograms.ToString(), label: selectedHA.NumPrograms.ToString());
             }
         }
 

@@ -97,7 +97,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
             // Shows the enhancement already previewed on the first selected ear, or Regular when
             // there is none.
-            SelectedEnhancement = AppliedEnhancementMethod ?? ProgramEnhancementMethod.Regular;
+            SelectedEnhancement = AppliedEnhancementMethod ?? ProgramEnhancementMethod.Undefined;
         }
 
         protected override void BindEvents()

@@ -1,7 +1,7 @@
 using DORRAVEL.Comms.Managed;
 using DORRAVEL.IHearYou.Core.Analytics;
 using DORRAVEL.IHearYou.Core.DataModel;
-using DORRAVEL.IHearYou.Core.DataModel.CalibrationValidation;
+using static DORRAVEL.IHearYou.Core.DataModel.CalibrationValidation;
 using DORRAVEL.IHearYou.Core.Enums;
 using DORRAVEL.IHearYou.Core.Helpers;
 using DORRAVEL.IHearYou.Core.Helpers.Extensions;
@@ -500,7 +500,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                             {
                                 if (t.Result)
                                 {
-                                    AnalyticTracker.SendEvent(AnalyticEventCategory.Connection, HomeScreenAnalyticActions.HAwrongConnected.ToString(), HomeScreenAnalyticActions.DisconnectClickedForWrongHAConnected.ToString());
+                                    AnalyticTracker.SendEvent(AnalyticEventCategory.Connection, HomeScreenAnalyticActions.HAwrongConnected.ToString(), label: HomeScreenAnalyticActions.DisconnectClickedForWrongHAConnected.ToString());
                                     connectTimer.EndTrack();
                                     Disconnect();
                                     return;
@@ -512,7 +512,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                                     // log a continue-anyway event.
                                     if (mismatchedConnections.Any())
                                     {
-                                        AnalyticTracker.SendEvent(AnalyticEventCategory.Connection, HomeScreenAnalyticActions.HAwrongConnected.ToString(), HomeScreenAnalyticActions.ContinueClickedForWrongHAConnected.ToString());
+                                        AnalyticTracker.SendEvent(AnalyticEventCategory.Connection, HomeScreenAnalyticActions.HAwrongConnected.ToString(), label: HomeScreenAnalyticActions.ContinueClickedForWrongHAConnected.ToString());
                                     }
                                 }
 
@@ -660,19 +660,19 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         public IEnumerable<audEar> ConnectedEars => _hearingAidSet.ConnectedEars;
 
         public EarStateViewModel LeftViewModel { get; }
-        [ChainProperty(nameof(HearingAids))]
+        [ChainProperty("HearingAids")]
         public bool LeftEarReady => LeftViewModel.IsSideConnected;
-        [ChainProperty(nameof(HearingAids))]
+        [ChainProperty("HearingAids")]
         public int LeftEarState => LeftViewModel.StateNumber;
-        [ChainProperty(nameof(HearingAids))]
+        [ChainProperty("HearingAids")]
         public audEar LeftSideEar => LeftViewModel.Ear;
 
         public EarStateViewModel RightViewModel { get; }
-        [ChainProperty(nameof(HearingAids))]
+        [ChainProperty("HearingAids")]
         public bool RightEarReady => RightViewModel.IsSideConnected;
-        [ChainProperty(nameof(HearingAids))]
+        [ChainProperty("HearingAids")]
         public int RightEarState => RightViewModel.StateNumber;
-        [ChainProperty(nameof(HearingAids))]
+        [ChainProperty("HearingAids")]
         public audEar RightSideEar => RightViewModel.Ear;
 
         public class EarStateViewModel : INotifyPropertyChanged
@@ -731,7 +731,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             /// An aid counts for this side once it is at least Connecting. This relies on the
             /// HAConnection values being ordered.
             /// </summary>
-            public HearingAid HearingAid => parent._hearingAidSet[Side] is var ha && (ha.ConnectionStatus >= HAConnection.Connecting) ? ha : null;
+            public HearingAid HearingAid => parent._hearingAidSet[Side] is var ha && (ha.ConnectionStatus >= HAConnection.Connected) ? ha : null;
 
             public bool IsSideConnected => HearingAid != null;
 
@@ -758,7 +758,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
         #endregion EarState
 
-        [ChainProperty(nameof(HearingAids))]
+        [ChainProperty("HearingAids")]
         public string BluetoothLabel
         {
             get { return (LeftEarReady || RightEarReady) ? StringResources.ButtonLabelDisconnect : StringResources.ButtonLabelConnect; }
@@ -794,6 +794,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 RaiseEarReadyPropertyChanged();
             }
         }
+
+        public bool IsAvailable => BluetoothAdapter.IsAvailable;
 
         private BlockingReason blockingBusyReason = BlockingReason.Notblocking;
 

@@ -169,7 +169,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         /// </summary>
         public ICommand ClearSPT =>
             _clearSPT ?? (_clearSPT = new AnalyticMvxCommand(() => SPT = null,
-                                                             (InitialiserEar == audEar.audLeft) ? SetupAnalyticActions.LeftSPTCleared.ToString() : SetupAnalyticActions.RightSPTCleared.ToString()
+                                                             (InitialiserEar == audEar.Left) ? SetupAnalyticActions.LeftSPTCleared.ToString() : SetupAnalyticActions.RightSPTCleared.ToString()
                                                             )
                           );
 

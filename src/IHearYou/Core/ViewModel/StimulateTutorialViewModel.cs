@@ -32,7 +32,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 AnalyticTracker.SendEvent(
                          AnalyticEventCategory.UserInterface,
                          StimulateTutorialModelActions.TutorialStateUpdated.ToString(),
-                         CurrentTutorialState.ToString());
+                         label: CurrentTutorialState.ToString());
                 // IsTutorialRunning is computed from the state, so the view has to be told it
                 // changed together with CurrentTutorialState.
                 RaisePropertyChanged(() => IsTutorialRunning);

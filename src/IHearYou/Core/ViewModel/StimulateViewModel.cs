@@ -1,4 +1,5 @@
 using DORRAVEL.IHearYou.Core.DataModel;
+using DORRAVEL.IHearYou.Core.Helpers;
 using DORRAVEL.IHearYou.Helpers;
 using DORRAVEL.IHearYou4.Core.AdditionalPlatformsInterfaces;
 using DORRAVEL.IHearYou4.Core.Analytics;

@@ -9,7 +9,7 @@ using DORRAVEL.IHearYou4.Core.Enums;
 using DORRAVEL.IHearYou4.Core.Models;
 using DORRAVEL.InfoPredict.Core;
 using MvvmCross.Core.ViewModels;
-using audEar = DORRAVEL.IHearYou.Core.DataModel.audEar;
+using audEar = DORRAVEL.audEar;
 using DORRAVEL.IHearYou.Helpers;
 using DORRAVEL.IHearYou4.Core.Helpers;
 
@@ -38,7 +38,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         /// <summary>
         /// Returns true if any of this.HearingAidSet.Busy is Busy
         /// </summary>
-        private bool IsBusy => _hearingAidSet.Busy.Values.Any(s => s != BusyState.Idle);
+        private bool IsBusy => _hearingAidSet.Busy.Values.Any(s => s != BusyState.NotBusy);
 
         /// <summary>
         /// Busy state is shared by both ears, so when either aid changes state the commands of both
@@ -194,7 +194,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             /// This relies on the enum order: every status at or above Connected counts as
             /// connected.
             /// </summary>
-            private bool IsConnected => HearingAid.ConnectionStatus >= eConnectionStatus.Connected;
+            private bool IsConnected => HearingAid.ConnectionStatus >= HAConnection.Connected;
 
             private void IncreaseVolume()
             {

@@ -1,7 +1,7 @@
 using DORRAVEL.IHearYou.Helpers;
 using DORRAVEL.IHearYou4.Core.Analytics;
 using DORRAVEL.IHearYou4.Core.Models;
-using audEar = DORRAVEL.IHearYou.Core.DataModel.audEar;
+using audEar = DORRAVEL.audEar;
 
 namespace DORRAVEL.IHearYou4.Core.ViewModels
 {

@@ -8,7 +8,7 @@ using TorreVik.Eulear.EulearApi;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.ENR;
 using DORRAVEL.IHearYou4.Core.Analytics;
-using audEar = DORRAVEL.IHearYou.Core.DataModel.audEar;
+using audEar = DORRAVEL.audEar;
 
 namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
 {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using DORRAVEL.Eulear.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems;
-using audEar = DORRAVEL.IHearYou.Core.DataModel.audEar;
+using audEar = DORRAVEL.audEar;
 
 namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
 {

@@ -17,10 +17,11 @@ using DORRAVEL.Eulear.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
 using DORRAVEL.IHearYou.Helpers;
-using DORRAVEL.IHearYou.Core.DataModel.VoicePrompt;
+using static DORRAVEL.IHearYou.Core.DataModel.VoicePrompt;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.VoicePrompts;
 using DORRAVEL.InfoPredict.Defaults;
 using System.Threading.Tasks;
+using static DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings.SettingsViewModel;
 
 namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
 {

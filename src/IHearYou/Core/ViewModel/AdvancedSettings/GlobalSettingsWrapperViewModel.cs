@@ -2,7 +2,7 @@ using DORRAVEL.Eulear.PropertyItems;
 using DORRAVEL.IHearYou.Controls.Controls;
 using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.IHearYou.Core.DataModel.Extensions;
-using DORRAVEL.IHearYou.Core.DataModel.VoicePrompt;
+using static DORRAVEL.IHearYou.Core.DataModel.VoicePrompt;
 using DORRAVEL.IHearYou.Core.Helpers;
 using DORRAVEL.IHearYou4.Core.Analytics;
 using DORRAVEL.IHearYou4.Core.Enums;
@@ -116,7 +116,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
             {
                 // Sides below approved status get an empty action list, so the write loop below
                 // finds a key for every side and writes nothing to them.
-                if (_hearingAidSet[side].ConnectionStatus < ConnectionStatus.DORRAVELApproved)
+                if (_hearingAidSet[side].ConnectionStatus < HAConnection.Connected)
                     eulearActions[side] = Enumerable.Empty<SerialisedAction>();
                 else
                 {
@@ -126,7 +126,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
                     var writeActions = UndoStacks[side].Select(p => SerialisedAction.GetWriteActionForIdentifier(p.QualifiedIdentifier)).Distinct().Where(a => a != null).ToList();
                     // Some writes must be followed by further actions for the device to apply
                     // them; those are added after the direct writes.
-                    var requiredActions = writeActions.GetRequiredSubsequentActions();
+                    var requiredActions = SerialisedAction.GetRequiredSubsequentActions(writeActions);
                     var allActions = writeActions.Concat(requiredActions);
                     // The live program number is passed so the write order can be arranged around
                     // the program currently active on the device.

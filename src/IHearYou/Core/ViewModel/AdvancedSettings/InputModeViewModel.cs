@@ -15,6 +15,12 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
 	/// </summary>
 	public class InputModeViewModel : SettingsViewModel<InputModeViewModel.SideViewModel>, IInputView
 	{
+		public InputModeViewModel(HearingAidSet data, string propertyRootIdentifier, SettingsViewModel.UndoStacks undoStacks) : base(data, propertyRootIdentifier, undoStacks, Create)
+		{
+			DirectionalityChoices = new[] { PolarPattern.Cardioid, PolarPattern.SuperCardioid, PolarPattern.HyperCardioid, PolarPattern.Bidirectional };
+			AvailableOmniThresholdChoices = new[] { OmniThreshold.SpeechInQuiet, OmniThreshold.AllRounder, OmniThreshold.SpeechInNoise };
+		}
+
 		public UIChoice? SelectedInputMode
 		{
 			get { return this.ArbitrateGet(s => s.SelectedInputMode); }

@@ -104,6 +104,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        protected void RaisePropertyChanged<TProp>(System.Linq.Expressions.Expression<Func<TProp>> property) => RaisePropertyChanged((property.Body as System.Linq.Expressions.MemberExpression)?.Member.Name);
+
         public void RaiseAllPropertiesChanged()
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
