@@ -187,7 +187,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 get
                 {
                     HearingAid hearingAid = HearingAidSet[VMSide];
-                    // A device below AwaitingRole counts as not connected, and every connection
+                    // A device below Connected counts as not connected, and every connection
                     // check on this side goes through here.
                     return hearingAid.ConnectionStatus < HAConnection.Connected
                         ? null

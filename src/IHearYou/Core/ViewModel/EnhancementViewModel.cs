@@ -95,7 +95,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 }
             }
 
-            // Shows the enhancement already previewed on the first selected ear, or Regular when
+            // Shows the enhancement already previewed on the first selected ear, or Undefined (none) when
             // there is none.
             SelectedEnhancement = AppliedEnhancementMethod ?? ProgramEnhancementMethod.Undefined;
         }

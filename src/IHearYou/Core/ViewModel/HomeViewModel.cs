@@ -728,7 +728,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             public bool IsParentBusy => IsBluetoothBusy || parent.Busy.Any((b) => b.Value != BusyState.NotBusy);
 
             /// <summary>
-            /// An aid counts for this side once it is at least Connecting. This relies on the
+            /// An aid counts for this side once it is at least Connected. This relies on the
             /// HAConnection values being ordered.
             /// </summary>
             public HearingAid HearingAid => parent._hearingAidSet[Side] is var ha && (ha.ConnectionStatus >= HAConnection.Connected) ? ha : null;
