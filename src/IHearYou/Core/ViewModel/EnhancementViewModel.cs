@@ -95,9 +95,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 }
             }
 
-            // Shows the enhancement already previewed on the first selected ear, or Regular when
+            // Shows the enhancement already previewed on the first selected ear, or Undefined (none) when
             // there is none.
-            SelectedEnhancement = AppliedEnhancementMethod ?? ProgramEnhancementMethod.Regular;
+            SelectedEnhancement = AppliedEnhancementMethod ?? ProgramEnhancementMethod.Undefined;
         }
 
         protected override void BindEvents()
