@@ -21,6 +21,7 @@ using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.MDA;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.MFI;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.TuneAlerts;
 using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.WNR;
+using TorreVik.Eulear.Simulation;
 
 namespace DORRAVEL.InfoPredict.Defaults
 {
@@ -43,15 +44,15 @@ namespace DORRAVEL.InfoPredict.Defaults
         internal const string TelecoilAgcModule = "TelecoilAgcModule";
 
         /// <summary>
-        /// Choice id of <c>InputModule</c> for the omni modes (the directional modes use the DDM
-        /// and MCADM module ids).
+        /// The value of <see cref="OmniThreshold"/> for a microphone that never falls back to omni.
         /// </summary>
-        internal const string OmniInput = "OmniModule";
+        internal const int NoOmniThreshold = -1;
 
         /// <summary>
-        /// Choice id of <c>InputModule</c> for the telecoil modes.
+        /// Choice id of <c>InputModule</c> for the omni and telecoil modes (the directional modes
+        /// use the DDM and MCADM module ids).
         /// </summary>
-        internal const string TelecoilInput = "TelecoilModule";
+        internal const string OmniInput = "OmniModule";
     }
 
     /// <summary>
@@ -62,10 +63,11 @@ namespace DORRAVEL.InfoPredict.Defaults
         /// <summary>
         /// Tune level a new aid gets (dB).
         /// </summary>
-        internal const int DefaultTuneLevel = -10;
+        internal const int DefaultTuneLevel = 3;
 
         /// <summary>
-        /// Tune custom ids are (event number + 1) * <see cref="TuneIdStride"/> + level + <see cref="TuneLevelBias"/>.
+        /// A tune custom id is event index * <see cref="TuneIdStride"/> + level, for levels from
+        /// -<see cref="TuneLevelBias"/> to <see cref="TuneIdStride"/> - <see cref="TuneLevelBias"/> - 1.
         /// </summary>
         internal const int TuneIdStride = 1000;
 
@@ -223,7 +225,7 @@ namespace DORRAVEL.InfoPredict.Defaults
 
             return tuneEvents.Select((e, i) => new KeyValuePair<string, string>(
                 $"{StandardPropertyItemIds.GlobalModules}.{TuneAlertsPropertyItemIds.TuneAlertsModule}.{e}.{TuneAlertsPropertyItemIds.CustomId}",
-                ((i + 1) * TuneIdStride + level + TuneLevelBias).ToString(CultureInfo.CurrentCulture))).ToList();
+                (i * TuneIdStride + level).ToString(CultureInfo.CurrentCulture))).ToList();
         }
 
         /// <summary>
@@ -231,7 +233,8 @@ namespace DORRAVEL.InfoPredict.Defaults
         /// </summary>
         public static int GetTuneLevelFromCustomId(decimal customId)
         {
-            return (int)decimal.Truncate(customId) % TuneIdStride - TuneLevelBias;
+            var id = (int)decimal.Truncate(customId) + TuneLevelBias;
+            return ((id % TuneIdStride) + TuneIdStride) % TuneIdStride - TuneLevelBias;
         }
 
         private static KeyValuePair<string, string> Setting(string id, decimal value)
@@ -324,10 +327,6 @@ namespace DORRAVEL.InfoPredict.Defaults
                 case InputModePresets.DirectionalEffect:
                     inputModule = DdmPropertyItemIds.DdmModule;
                     break;
-                case InputModePresets.TeleAgcOff:
-                case InputModePresets.MixedMode:
-                    inputModule = PresetIds.TelecoilInput;
-                    break;
                 default:
                     inputModule = PresetIds.OmniInput;
                     break;
@@ -340,7 +339,7 @@ namespace DORRAVEL.InfoPredict.Defaults
                 Setting(prefix + PresetIds.Adaptive, preset.IsAdaptive),
                 Setting(prefix + PresetIds.InputMode, (int)preset.InputMode),
                 Setting(prefix + PresetIds.PolarPattern, (int)preset.PolarPattern),
-                Setting(prefix + PresetIds.OmniThreshold, preset.OmniThreshold.HasValue ? (int)preset.OmniThreshold.Value : -1)
+                Setting(prefix + PresetIds.OmniThreshold, preset.OmniThreshold.HasValue ? (int)preset.OmniThreshold.Value : PresetIds.NoOmniThreshold)
             };
         }
 
@@ -444,11 +443,14 @@ namespace DORRAVEL.InfoPredict.Defaults
         }
 
         /// <summary>
-        /// The default memory tree of an aid of this model, as the simulated aid is built.
+        /// The default memory tree of an aid of this model with every optional module (so every
+        /// device-wide setting an aid of the model may have gets a default).
         /// </summary>
         private static PropertyGroup DeviceLayoutFor(Model model)
         {
-            throw new NotImplementedException();
+            var features = DeviceFeatures.All;
+            features.ProgramSlots = model.ProgramSlotCount;
+            return DeviceLayout.Build(model.DspPlatform, model.FftBinCount, features);
         }
     }
 }
