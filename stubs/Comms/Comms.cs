@@ -24,7 +24,6 @@ namespace DORRAVEL.Comms
     public enum CommsDeviceMode
     {
         NotInitialized,
-        Normal,
         Safe
     }
 
@@ -50,7 +49,7 @@ namespace DORRAVEL.Comms
             if (detection == DetectedHearingAid.None)
                 throw new ArgumentException("No hearing aid was detected on this cable", nameof(detection));
             cable.CheckAidReachable();
-            return new HearingAidTransport(cable, detection, requiresSda);
+            return new HearingAidTransport(cable);
         }
 
         /// <summary>
@@ -68,22 +67,16 @@ namespace DORRAVEL.Comms
 namespace DORRAVEL.Comms.Base
 {
     /// <summary>
-    /// The link over one cable to the aid on it, in the protocol the detection chose.
+    /// The link over one cable to the aid on it.
     /// </summary>
     public class HearingAidTransport
     {
-        internal HearingAidTransport(SimulatedCable cable, DetectedHearingAid detection, bool usesSda)
+        internal HearingAidTransport(SimulatedCable cable)
         {
             Cable = cable;
-            Detection = detection;
-            UsesSda = usesSda;
         }
 
         internal SimulatedCable Cable { get; }
-
-        public DetectedHearingAid Detection { get; }
-
-        public bool UsesSda { get; }
     }
 }
 

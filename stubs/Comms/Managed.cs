@@ -74,8 +74,7 @@ namespace DORRAVEL.Comms.Managed
         UnknownError,
         ModuleRejectedModuleDevice,
         DeviceBusy,
-        IsBufferOverflow,
-        Timeout
+        IsBufferOverflow
     }
 
     /// <summary>
