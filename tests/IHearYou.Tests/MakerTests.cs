@@ -1,0 +1,194 @@
+using System.Collections.Generic;
+using System.Linq;
+using DORRAVEL.Eulear.PropertyItems;
+using DORRAVEL.IHearYou.Core.DataModel;
+using DORRAVEL.Comms.Simulation;
+using DORRAVEL.IHearYou.Helpers;
+using DORRAVEL.IHearYou4.Core.Models;
+using DORRAVEL.IHearYou4.Core.Helpers;
+using DORRAVEL.IHearYou4.Core.Helpers.Extensions;
+using DORRAVEL.InfoPredict;
+using DORRAVEL.InfoPredict.Defaults;
+using DORRAVEL.InfoPredict.Platform;
+using DORRAVEL.Models.Device;
+using DORRAVEL.Models.Fitting;
+using TorreVik.Eulear.EulearApi;
+using TorreVik.Eulear.EulearApi.PropertyItems;
+using TorreVik.Eulear.EulearApi.PropertyItems.PropertyItemIds.Framework;
+using TorreVik.Eulear.Simulation;
+using Xunit;
+
+namespace DORRAVEL.IHearYou.Tests
+{
+    /// <summary>
+    /// Rules of the app's own code that work on the maker's types (fittings, programs, models,
+    /// audiograms, tune levels); one test per rule.
+    /// </summary>
+    public class MakerTests
+    {
+        private const int Bins = 64;
+
+        /// <summary>At 64 bins each channel is 125 Hz wide: 5 dB below the 250 Hz reference width.</summary>
+        private const int BinWidthFactor = -5;
+
+        private static PropertyGroup NewMemory() => DeviceLayout.Build(HearingAidPlatform.Ezairo, Bins);
+
+        private static Fitting NewFitting(ProgramCode purpose, int comfortAt1000 = 61) =>
+            new Fitting(Fitting.FittingFrequencies.Select(f => new FittingPoint(f, 40, f == 1000 ? comfortAt1000 : 60, 20, 100, purpose)), purpose);
+
+        private static ProgramData NewProgram(PropertyGroup memory, ProgramCode code) =>
+            new ProgramData(memory[StandardPropertyItemIds.Programs + ".0"], 1, Bins) { ProgramCode = code };
+
+        private static HearingAid ConnectLeftAid()
+        {
+            var adapter = new SimulatedBluetoothAdapter(new CommsSimulationSettings());
+            var set = new HearingAidSet();
+            set.Connect(adapter.AcquireDevice(adapter.AvailableDevices.Single()));
+            return set[audEar.Left];
+        }
+
+        [Fact]
+        public void VolumeIsTheHighestComfortTarget()
+        {
+            Assert.Equal(75, NewFitting(ProgramCode.Everyday, comfortAt1000: 75).Volume());
+        }
+
+        [Fact]
+        public void VolumeRangeLiesAroundTheLiveVolume()
+        {
+            var aid = ConnectLeftAid();
+            var volume = aid.LiveProfile.Fitting.Volume();
+            Assert.InRange(volume, aid.MinVolume() + 1, aid.MaxVolume() - 1);
+        }
+
+        [Fact]
+        public void VolumeChangesApplyToTheOriginalFittingNotTheLiveOne()
+        {
+            var aid = ConnectLeftAid();
+            var original = new Fitting(aid.LiveProfile.Fitting.Values, aid.LiveProfile.Fitting.FittingPurpose);
+
+            aid.MakeUpdatesToVolume(original, 2);
+            aid.MakeUpdatesToVolume(original, 3);
+
+            Assert.Equal(original.Volume() + 3, aid.LiveProfile.Fitting.Volume());
+        }
+
+        [Fact]
+        public void ApplyingAFittingGivesEachProgramItsOwnPurpose()
+        {
+            var aid = ConnectLeftAid();
+            var codes = aid.AllPrograms.ToDictionary(p => p.Key, p => p.Value.ProgramCode);
+
+            aid.ApplyFitting(NewFitting(ProgramCode.QuietProgram, comfortAt1000: 70));
+
+            Assert.All(aid.AllPrograms, p => Assert.Equal((codes[p.Key], 70), (p.Value.Fitting.FittingPurpose, p.Value.Fitting[1000].ComfortTarget)));
+        }
+
+        [Fact]
+        public void BalancingStartsFromTheMeasuredLevelsOnceItHasRun()
+        {
+            var aid = ConnectLeftAid();
+            aid.IclDictionary = new Dictionary<int, int> { [500] = 75, [1000] = 80, [1500] = 80, [2000] = 85, [3000] = 90, [4000] = 95 };
+            aid.LoudnessBalancingCounter = 1;
+
+            var model = new BalanceLoudnessModel(aid, new ContinuationTaskDoer(e => { }));
+
+            Assert.Equal(aid.IclDictionary.OrderBy(kv => kv.Key), model.PreviewedState.ICLs.OrderBy(kv => kv.Key));
+        }
+
+        [Fact]
+        public void CasOffsetAppliesEachOffsetToTheBasisPoint()
+        {
+            var offset = new ProgramEnhancement.CasOffset { Frequency = 1000, GainOffset = -2, AudibilityTargetOffset = 1, ComfortTargetOffset = -3, MaximumOutputLimitOffset = -4 };
+            var point = offset.Apply(NewFitting(ProgramCode.Everyday));
+            Assert.Equal((1000, 41, 58, 18, 96), (point.Frequency, point.AudibilityTarget, point.ComfortTarget, point.MaximumGain, point.MaximumOutputLimit));
+        }
+
+        [Fact]
+        public void CasOffsetsAddOnlyAtTheSameFrequency()
+        {
+            var a = new ProgramEnhancement.CasOffset { Frequency = 500, GainOffset = 1 };
+            Assert.Equal(3, (a + new ProgramEnhancement.CasOffset { Frequency = 500, GainOffset = 2 }).GainOffset);
+            Assert.Throws<System.ArgumentException>(() => a + new ProgramEnhancement.CasOffset { Frequency = 1000 });
+        }
+
+        [Fact]
+        public void RemovingAnEnhancementRestoresTheFitting()
+        {
+            var program = NewProgram(NewMemory(), ProgramCode.Everyday);
+            program.Fitting = NewFitting(ProgramCode.Everyday);
+            var offsets = new List<ProgramEnhancement.CasOffset> { new ProgramEnhancement.CasOffset { Frequency = 1000, ComfortTargetOffset = -3, GainOffset = -2 } };
+
+            program.ApplyEnhancement(new ProgramEnhancement(ProgramEnhancementMethod.ReduceSoftSounds, offsets));
+            Assert.Equal(58, program.Fitting[1000].ComfortTarget);
+            program.RemovePrevEnhancement();
+
+            Assert.Equal((61, 20), (program.Fitting[1000].ComfortTarget, program.Fitting[1000].MaximumGain));
+            Assert.Null(program.AppliedEnhancement);
+        }
+
+        [Fact]
+        public void ProgramFittingIsStoredAtTheDeviceBinWidthAndReadBackAtTheReference()
+        {
+            var memory = NewMemory();
+            var program = NewProgram(memory, ProgramCode.Everyday);
+
+            program.Fitting = NewFitting(ProgramCode.Everyday);
+
+            var stored = memory["Programs.0.Amplifier3Module.ComfortTargets_dBSPL"].AsPoints().Value.Single(p => p.X == 1000);
+            Assert.Equal(61 + BinWidthFactor, stored.Y);
+            Assert.Equal(61, program.Fitting[1000].ComfortTarget);
+        }
+
+        [Fact]
+        public void ProgramRejectsAFittingForAnotherPurpose()
+        {
+            var program = NewProgram(NewMemory(), ProgramCode.Everyday);
+            Assert.Throws<System.ArgumentException>(() => program.Fitting = NewFitting(ProgramCode.Music));
+        }
+
+        [Fact]
+        public void CreatingAProgramSwitchesItsSlotOnWithTheFittingsPurpose()
+        {
+            var memory = NewMemory();
+            var defaults = EulearDefaults.GetDefaults(new Model(HearingAidPlatform.Ezairo, "3", Manufacturer.Unspecified, Bins, HltModelCode.E64Open));
+            var group = (PropertyGroup)memory["Programs.2"];
+            Assert.False(group[StandardPropertyItemIds.ProgramEnabled].AsBool());
+
+            var program = ProgramData.CreateProgram(group, NewFitting(ProgramCode.Music), defaults);
+
+            Assert.Equal((3, ProgramCode.Music, 61), (program.ProgramNumber, program.ProgramCode, program.Fitting[1000].ComfortTarget));
+            Assert.True(group[StandardPropertyItemIds.ProgramEnabled].AsBool());
+        }
+
+        [Fact]
+        public void TuneLevelReadsBackAsWritten()
+        {
+            var memory = NewMemory();
+            var device = new Device(memory, DeviceLayout.BuildActions(memory));
+            var defaults = EulearDefaults.GetDefaults(new Model(HearingAidPlatform.Ezairo, "3", Manufacturer.Unspecified, Bins, HltModelCode.E64Open));
+
+            foreach (var tune in defaults.GetDefaultTunesAtLevel(-7))
+            {
+                SerialisedPropertyItem.WriteValueToTarget(device.Properties[tune.Key], tune.Value);
+            }
+
+            Assert.Equal(-7m, device.TuneAlertsVolume());
+        }
+
+        [Fact]
+        public void GnModelsDefaultToVoicePromptSoundSetOne()
+        {
+            var gn = new Model(HearingAidPlatform.DCM400, "3", Manufacturer.GN, Bins, HltModelCode.HarmonyOpen);
+            Assert.Equal(1, VoicePrompt.GetDefaultAudioSetForModel(gn));
+            Assert.False(VoicePrompt.IsAudioSetSuitableForModel(gn, 0));
+        }
+
+        [Fact]
+        public void MarketingModelsShowTheirRetailName()
+        {
+            Assert.Equal("SIE-64", MarketingModel.E64.UIString());
+            Assert.Equal("Harmony", MarketingModel.Harmony.UIString());
+        }
+    }
+}
