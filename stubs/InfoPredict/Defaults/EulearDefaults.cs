@@ -125,7 +125,7 @@ namespace DORRAVEL.InfoPredict.Defaults
             WnrModule = new PresetModule<WnrPresets>((WnrPresets[])Enum.GetValues(typeof(WnrPresets)), DefaultWnrPreset,
                 p => new[] { Setting(WnrPropertyItemIds.WnrModule + "." + PresetIds.Strength_dB, WnrStrength(p)) }, p => true, Has(WnrPropertyItemIds.WnrModule + "." + PresetIds.Strength_dB));
             TelecoilAgcModule = new PresetModule<TelecoilAGCPresets>((TelecoilAGCPresets[])Enum.GetValues(typeof(TelecoilAGCPresets)), c => c == ProgramCode.Telecoil ? TelecoilAGCPresets.On : TelecoilAGCPresets.Off,
-                p => new[] { Setting(PresetIds.TelecoilAgcModule + "." + PresetIds.Enabled, p == TelecoilAGCPresets.On) }, p => true, Has(PresetIds.TelecoilAgcModule + "." + PresetIds.Enabled));
+                p => new[] { Setting(PresetIds.TelecoilAgcModule + "." + PresetIds.Enabled, p == TelecoilAGCPresets.On) }, p => true, model.HasTelecoil && Has(PresetIds.TelecoilAgcModule + "." + PresetIds.Enabled));
 
             var modules = new Func<ProgramCode, IEnumerable<KeyValuePair<string, string>>>[]
             {
