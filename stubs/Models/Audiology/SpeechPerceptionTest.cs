@@ -41,9 +41,15 @@ namespace DORRAVEL.Models.Audiology
         public const string ControlServerVariable = "CONTROL_SERVER_URL";
 
         /// <summary>
+        /// Environment variable with the port of a control server on this machine, used when
+        /// <see cref="ControlServerVariable"/> is not set.
+        /// </summary>
+        public const string ControlServerPortVariable = "CONTROL_SERVER_PORT";
+
+        /// <summary>
         /// Path, relative to the control server address, under which a result key is fetched.
         /// </summary>
-        internal const string ResultPath = "api/spt/";
+        internal const string ResultPath = "api/speechtest/";
 
         private SpeechPerceptionTest(AudioCondition condition, bool isAided, int noResponses, IReadOnlyDictionary<int, int> thresholds)
         {
@@ -133,8 +139,9 @@ namespace DORRAVEL.Models.Audiology
 
         /// <summary>
         /// Gets the result key for <paramref name="urlOrResultKey"/> from the control server
-        /// (<c>GET api/spt/&lt;key&gt;</c> under <paramref name="baseAddress"/>, or under the address in
-        /// <see cref="ControlServerVariable"/> when that is set). A URL is reduced to its last path
+        /// (<c>GET api/speechtest/&lt;key&gt;</c> under <paramref name="baseAddress"/>, or under the
+        /// address in <see cref="ControlServerVariable"/>, or at 127.0.0.1 on the port in
+        /// <see cref="ControlServerPortVariable"/>, when set). A URL is reduced to its last path
         /// segment. Throws <see cref="DORRAVELHttpRequestException"/> for an error status or an
         /// answer that is not a result key, and <see cref="HttpRequestException"/> when the server
         /// cannot be reached.
@@ -148,6 +155,12 @@ namespace DORRAVEL.Models.Audiology
             }
 
             var overrideAddress = Environment.GetEnvironmentVariable(ControlServerVariable);
+            var port = Environment.GetEnvironmentVariable(ControlServerPortVariable);
+            if (string.IsNullOrWhiteSpace(overrideAddress) && !string.IsNullOrWhiteSpace(port))
+            {
+                overrideAddress = "http://127.0.0.1:" + port.Trim() + "/";
+            }
+
             if (!string.IsNullOrWhiteSpace(overrideAddress))
             {
                 baseAddress = new Uri(overrideAddress.EndsWith("/") ? overrideAddress : overrideAddress + "/");
