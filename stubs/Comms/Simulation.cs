@@ -40,13 +40,19 @@ namespace DORRAVEL.Comms.Simulation
 
         public bool BluetoothOn { get; set; } = true;
 
+        /// <summary>Already paired with the phone; otherwise a programmer is paired by its first connection.</summary>
+        public bool Paired { get; set; }
+
+        public Version FirmwareVersion { get; set; } = SimulatedProgrammer.LatestFirmwareVersion;
+
         public SimulatedCableSettings Left { get; set; } = new SimulatedCableSettings { Serial = "L1000001" };
 
         public SimulatedCableSettings Right { get; set; } = new SimulatedCableSettings { Serial = "R1000002" };
 
         /// <summary>
         /// The defaults, changed by these environment variables when set:
-        /// IHY_SIM_INCUS_ADDRESS (comma-separated programmer addresses), IHY_SIM_BLUETOOTH ("off"),
+        /// IHY_SIM_INCUS_ADDRESS (comma-separated programmer addresses), IHY_SIM_BLUETOOTH ("off"), IHY_SIM_PAIRED ("yes"),
+        /// IHY_SIM_INCUS_FIRMWARE (a version below the latest makes Connect update it),
         /// IHY_SIM_LEFT_AID / IHY_SIM_RIGHT_AID ("absent"), IHY_SIM_MODEL (both cables) and
         /// IHY_SIM_LEFT_MODEL / IHY_SIM_RIGHT_MODEL (a MarketingModel name), IHY_SIM_LEFT_SERIAL / IHY_SIM_RIGHT_SERIAL.
         /// </summary>
@@ -57,6 +63,10 @@ namespace DORRAVEL.Comms.Simulation
             if (!string.IsNullOrWhiteSpace(addresses))
                 settings.ProgrammerAddresses = addresses.Split(',').Select(a => a.Trim()).Where(a => a.Length > 0).ToList();
             settings.BluetoothOn = !IsValue("IHY_SIM_BLUETOOTH", "off");
+            settings.Paired = IsValue("IHY_SIM_PAIRED", "yes");
+            var firmware = Environment.GetEnvironmentVariable("IHY_SIM_INCUS_FIRMWARE");
+            if (!string.IsNullOrWhiteSpace(firmware))
+                settings.FirmwareVersion = Version.Parse(firmware.Trim());
             ReadCable(settings.Left, "LEFT");
             ReadCable(settings.Right, "RIGHT");
             return settings;
@@ -159,7 +169,8 @@ namespace DORRAVEL.Comms.Simulation
 
         public bool IsPlatformAvailable => bluetoothOn;
 
-        public IList<string> AvailableDevices => programmers.Select(p => p.Address).ToList();
+        /// <summary>The paired programmers.</summary>
+        public IList<string> AvailableDevices => programmers.Where(p => p.Paired).Select(p => p.Address).ToList();
 
         public ICommsDevice CurrentlyConnectedDevice
         {
@@ -180,6 +191,7 @@ namespace DORRAVEL.Comms.Simulation
                 {
                     device = connected?.Programmer == programmer ? connected : new SimulatedCommsDevice(programmer);
                     connected = device;
+                    programmer.Paired = true;
                 }
             }
             if (device != null)
@@ -232,6 +244,8 @@ namespace DORRAVEL.Comms.Simulation
         {
             this.adapter = adapter;
             Address = address;
+            Paired = settings.Paired;
+            FirmwareVersion = settings.FirmwareVersion;
             cables = new Dictionary<ProgrammerCable, SimulatedCable>
             {
                 { ProgrammerCable.Left, new SimulatedCable(this, ProgrammerCable.Left, settings.Left) },
@@ -243,7 +257,9 @@ namespace DORRAVEL.Comms.Simulation
 
         public double BatteryVoltage { get; set; } = 1.3;
 
-        public Version FirmwareVersion { get; set; } = LatestFirmwareVersion;
+        public Version FirmwareVersion { get; set; }
+
+        public bool Paired { get; set; }
 
         public CommsDeviceMode DeviceMode { get; set; }
 

@@ -15,7 +15,7 @@ namespace DORRAVEL.IHearYou.Tests
         {
             var adapter = new SimulatedBluetoothAdapter(settings);
             var set = new HearingAidSet();
-            set.Connect(adapter.AcquireDevice(adapter.AvailableDevices.Single()));
+            set.Connect(adapter.AcquireDevice(adapter.Programmers.Single().Address));
             return set;
         }
 

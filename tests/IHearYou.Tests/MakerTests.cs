@@ -43,7 +43,7 @@ namespace DORRAVEL.IHearYou.Tests
         {
             var adapter = new SimulatedBluetoothAdapter(new CommsSimulationSettings());
             var set = new HearingAidSet();
-            set.Connect(adapter.AcquireDevice(adapter.AvailableDevices.Single()));
+            set.Connect(adapter.AcquireDevice(adapter.Programmers.Single().Address));
             return set[audEar.Left];
         }
 

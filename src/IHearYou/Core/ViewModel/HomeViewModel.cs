@@ -104,8 +104,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
         private Models.DeviceState GetAmbientDeviceState()
         {
-            // Any ear that is not idle makes the whole programmer appear busy.
-            if (Busy.Values.Any((arg) => arg != BusyState.NotBusy))
+            // Any ear that is busy makes the whole programmer appear busy; Unknown (no aid yet) is not busy.
+            if (Busy.Values.Any((arg) => arg > BusyState.NotBusy))
             {
                 return Models.DeviceState.Busy;
             }

@@ -1,0 +1,357 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Input;
+using DORRAVEL.IHearYou.Core.DataModel;
+using DORRAVEL.IHearYou.Core.ViewModel;
+using MvvmCross.Core.ViewModels;
+using OxyPlot;
+using Plugin.GoogleAnalytics;
+
+namespace DORRAVEL.IHearYou.Host
+{
+    /// <summary>
+    /// The console views: prints the current screen (type, title, public properties and commands) and lets the
+    /// user run a command, set a property or go to a side-menu section.
+    /// </summary>
+    public class ConsoleShell
+    {
+        private const string Help =
+            "commands: show [path] | commands | run <command path> [argument] | set <property path> <value> | menu | go <section> | hits | help | quit\n" +
+            "  a path names a member of the screen, e.g. LeftViewModel.VolumeUpCommand or AllPrograms[2].Activate;\n" +
+            "  an argument starting with @ is a path too, e.g. run SelectMenuItemCommand @MenuItems[1]";
+
+        private static readonly Type[] HiddenTypes =
+        {
+            typeof(DORRAVEL.IHearYou.Core.Helpers.IStringResources), typeof(HearingAidSet), typeof(DORRAVEL.Comms.Managed.ICommsAdapter),
+            typeof(DORRAVEL.IHearYou.Helpers.IncusUsageStore), typeof(DORRAVEL.IHearYou4.Core.Models.ConnectionModel),
+        };
+
+        private readonly Setup _setup;
+        private int _hitsShown;
+
+        public ConsoleShell(Setup setup)
+        {
+            _setup = setup;
+        }
+
+        private ConsoleIO IO => _setup.IO;
+        private object Screen => _setup.Presenter.Current;
+        private object Host => _setup.Presenter.CurrentHost;
+
+        public void Run()
+        {
+            IO.WriteLine(Help);
+            IO.WriteLine(Describe(Screen));
+            string line;
+            while ((line = IO.Ask("> ")) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                if (line == "quit" || line == "exit")
+                    break;
+                IO.WriteLine(Execute(line));
+            }
+        }
+
+        /// <summary>Runs one typed command and returns what to print.</summary>
+        public string Execute(string line)
+        {
+            var parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            try
+            {
+                switch (parts[0])
+                {
+                    case "help":
+                        return Help;
+                    case "show":
+                        return parts.Length > 1 ? FormatValue(parts[1], Resolve(parts[1]), 1, "") : Describe(Screen);
+                    case "commands":
+                        return string.Join(Environment.NewLine, Commands(Screen, ""));
+                    case "menu":
+                        return string.Join(Environment.NewLine, MenuItems().Select(m => $"  {m.Section}{(m.IsVisible ? "" : " (hidden)")}"));
+                    case "go":
+                        var item = MenuItems().FirstOrDefault(m => m.IsVisible && string.Equals(m.Section.ToString(), parts.ElementAtOrDefault(1), StringComparison.OrdinalIgnoreCase));
+                        if (item == null)
+                            return $"no visible section {parts.ElementAtOrDefault(1)}";
+                        _setup.Do(() => ((NavigationViewModel)Host).SelectMenuItemCommand.Execute(item));
+                        return Describe(Screen);
+                    case "run":
+                        return RunCommand(parts[1], parts.Length > 2 ? parts[2] : null);
+                    case "set":
+                        return SetProperty(parts[1], parts.Length > 2 ? parts[2] : string.Empty);
+                    case "hits":
+                        var hits = GoogleAnalytics.Current.Tracker.Hits;
+                        var shown = hits.Skip(_hitsShown).Select(h => "  " + h).ToList();
+                        _hitsShown = hits.Count;
+                        return shown.Any() ? string.Join(Environment.NewLine, shown) : "  (no new analytics hits)";
+                    default:
+                        return $"unknown command {parts[0]}; type help";
+                }
+            }
+            catch (Exception e)
+            {
+                return $"error: {Unwrap(e).Message}";
+            }
+        }
+
+        private IEnumerable<MenuViewModel> MenuItems() => (Host as NavigationViewModel)?.MenuItems ?? Enumerable.Empty<MenuViewModel>();
+
+        private string RunCommand(string path, string argument)
+        {
+            if (!(Resolve(path) is ICommand command))
+                return $"{path} is not a command";
+            var parameterType = CommandParameterType(command.GetType());
+            var parameter = parameterType == null || argument == null ? null : ConvertArgument(argument, parameterType);
+            if (!command.CanExecute(parameter))
+                return $"{path} cannot execute now";
+            _setup.Do(() => command.Execute(parameter));
+            return Describe(Screen);
+        }
+
+        private string SetProperty(string path, string value)
+        {
+            var split = path.LastIndexOf('.');
+            var owner = split < 0 ? Screen : Resolve(path.Substring(0, split));
+            var property = owner.GetType().GetProperty(path.Substring(split + 1));
+            if (property == null || !property.CanWrite)
+                return $"{path} is not a settable property";
+            var converted = ConvertArgument(value, property.PropertyType);
+            _setup.Do(() => property.SetValue(owner, converted));
+            return Describe(Screen);
+        }
+
+        /// <summary>Resolves a dotted path with optional [index] parts on the screen, then on the host.</summary>
+        private object Resolve(string path)
+        {
+            try
+            {
+                return Resolve(Screen, path);
+            }
+            catch (ArgumentException) when (Host != null)
+            {
+                return Resolve(Host, path);
+            }
+        }
+
+        private static object Resolve(object root, string path)
+        {
+            var current = root;
+            foreach (var segment in path.Split('.'))
+            {
+                var match = Regex.Match(segment, @"^(\w+)((\[\d+\])*)$");
+                if (!match.Success || current == null)
+                    throw new ArgumentException($"cannot resolve {path}");
+                var property = current.GetType().GetProperty(match.Groups[1].Value, BindingFlags.Public | BindingFlags.Instance);
+                if (property == null)
+                    throw new ArgumentException($"no member {match.Groups[1].Value} in {path}");
+                current = property.GetValue(current);
+                foreach (Match index in Regex.Matches(match.Groups[2].Value, @"\d+"))
+                    current = ((IEnumerable)current).Cast<object>().ElementAt(int.Parse(index.Value));
+            }
+            return current;
+        }
+
+        private object ConvertArgument(string text, Type type)
+        {
+            if (text.StartsWith("@"))
+                return Resolve(text.Substring(1));
+            var target = Nullable.GetUnderlyingType(type) ?? type;
+            if (text == "null" && (!target.IsValueType || target != type))
+                return null;
+            if (target == typeof(string) || target == typeof(object))
+                return text;
+            if (target.IsEnum)
+                return Enum.Parse(target, text, true);
+            return Convert.ChangeType(text, target, CultureInfo.InvariantCulture);
+        }
+
+        private static Type CommandParameterType(Type commandType)
+        {
+            for (var t = commandType; t != null; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(MvxCommand<>))
+                    return t.GetGenericArguments()[0];
+            return null;
+        }
+
+        /// <summary>The screen's type, title, properties and commands.</summary>
+        public string Describe(object screen)
+        {
+            if (screen == null)
+                return "(no screen)";
+            var builder = new StringBuilder();
+            var title = Read(screen, "MenuTitle");
+            builder.AppendLine($"== {screen.GetType().Name}{(string.IsNullOrEmpty(title as string) ? "" : ": " + title)}");
+            builder.Append(Format(screen, 1, "  "));
+            var commands = Commands(screen, "").ToList();
+            if (commands.Any())
+                builder.AppendLine("  commands: " + string.Join(", ", commands));
+            return builder.ToString().TrimEnd();
+        }
+
+        private IEnumerable<string> Commands(object owner, string prefix, int depth = 0)
+        {
+            foreach (var property in VisibleProperties(owner.GetType()))
+            {
+                if (typeof(ICommand).IsAssignableFrom(property.PropertyType))
+                {
+                    if (!(SafeGet(property, owner) is ICommand command))
+                        continue;
+                    bool canExecute;
+                    try { canExecute = CommandParameterType(command.GetType()) != null || command.CanExecute(null); }
+                    catch { canExecute = false; }
+                    yield return prefix + property.Name + (canExecute ? "" : " (disabled)");
+                }
+                else if (depth < 2 && IsViewModel(property.PropertyType))
+                {
+                    var nested = SafeGet(property, owner);
+                    if (nested != null)
+                        foreach (var c in Commands(nested, prefix + property.Name + ".", depth + 1))
+                            yield return c;
+                }
+                else if (depth < 2 && typeof(IEnumerable).IsAssignableFrom(property.PropertyType) && property.PropertyType != typeof(string))
+                {
+                    if (SafeGet(property, owner) is IEnumerable items)
+                    {
+                        int i = 0;
+                        foreach (var itemObject in items.Cast<object>().Take(20).ToList())
+                        {
+                            if (itemObject != null && IsViewModel(itemObject.GetType()))
+                                foreach (var c in Commands(itemObject, $"{prefix}{property.Name}[{i}].", depth + 1))
+                                    yield return c;
+                            i++;
+                        }
+                    }
+                }
+            }
+        }
+
+        private static IEnumerable<PropertyInfo> VisibleProperties(Type type) =>
+            type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.GetIndexParameters().Length == 0 && p.CanRead && p.GetMethod.IsPublic)
+                .Where(p => !HiddenTypes.Any(h => h.IsAssignableFrom(p.PropertyType)))
+                .Where(p => p.DeclaringType?.Namespace?.StartsWith("MvvmCross") != true)
+                .OrderBy(p => p.Name);
+
+        private static bool IsViewModel(Type type) => typeof(INotifyPropertyChanged).IsAssignableFrom(type) && !typeof(HearingAid).IsAssignableFrom(type) && type.Namespace?.StartsWith("DORRAVEL") == true;
+
+        private string Format(object value, int depth, string indent)
+        {
+            var builder = new StringBuilder();
+            if (value is PlotModel plot)
+            {
+                foreach (var line in DescribePlot(plot))
+                    builder.AppendLine(indent + line);
+                return builder.ToString();
+            }
+            foreach (var property in VisibleProperties(value.GetType()).Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
+            {
+                object propertyValue;
+                try
+                {
+                    propertyValue = property.GetValue(value);
+                }
+                catch (Exception e)
+                {
+                    builder.AppendLine($"{indent}{property.Name}: <error: {Unwrap(e).Message}>");
+                    continue;
+                }
+                builder.Append(FormatValue(property.Name, propertyValue, depth, indent));
+            }
+            return builder.ToString();
+        }
+
+        /// <summary>One named value: view models and charts as indented blocks, lists of them item by item.</summary>
+        private string FormatValue(string name, object value, int depth, string indent)
+        {
+            if (value is PlotModel || (value != null && depth < 4 && IsViewModel(value.GetType())))
+                return $"{indent}{name}:{Environment.NewLine}{Format(value, depth + 1, indent + "  ")}";
+            if (depth < 4 && value is IEnumerable items && !(value is string) && !(value is IDictionary) && items.Cast<object>().Any(i => IsBlock(i)))
+            {
+                var builder = new StringBuilder($"{indent}{name}:{Environment.NewLine}");
+                int i = 0;
+                foreach (var item in items.Cast<object>().Take(20))
+                    builder.Append(FormatValue($"[{i++}]", item, depth + 1, indent + "  "));
+                return builder.ToString();
+            }
+            return $"{indent}{name}: {Inline(value).Replace("\n", "\n" + indent + "  ")}{Environment.NewLine}";
+        }
+
+        private static bool IsBlock(object item) =>
+            item != null && (IsViewModel(item.GetType()) || (item is IEnumerable nested && !(item is string) && nested.Cast<object>().Any(IsBlock)));
+
+        private static string Inline(object value)
+        {
+            switch (value)
+            {
+                case null:
+                    return "null";
+                case string s:
+                    return s;
+                case HearingAid aid:
+                    return $"HearingAid({Try(() => aid.Ear)}, serial {Try(() => aid.Serial)}, {Try(() => aid.ConnectionStatus)})";
+                case IDictionary dictionary:
+                    return "{" + string.Join(", ", dictionary.Keys.Cast<object>().Take(30).Select(k => $"{Inline(k)}: {Inline(dictionary[k])}")) + "}";
+                case IEnumerable items:
+                    return "[" + string.Join(", ", items.Cast<object>().Take(30).Select(Inline)) + "]";
+                case IFormattable formattable:
+                    return formattable.ToString(null, CultureInfo.InvariantCulture);
+                default:
+                    var type = value.GetType();
+                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(KeyValuePair<,>))
+                        return $"{Inline(type.GetProperty("Key").GetValue(value))}: {Inline(type.GetProperty("Value").GetValue(value))}";
+                    return value.ToString();
+            }
+        }
+
+        /// <summary>A chart as text: each series with its title and points, then the annotations.</summary>
+        private static IEnumerable<string> DescribePlot(PlotModel plot)
+        {
+            foreach (var series in plot.Series)
+            {
+                var points = series is OxyPlot.Series.DataPointSeries dataSeries
+                    ? dataSeries.ItemsSource?.Cast<object>().Select(p => dataSeries.Mapping != null ? dataSeries.Mapping(p) : (p is DataPoint d ? d : DataPoint.Undefined))
+                    : null;
+                yield return $"series {series.GetType().Name} {series.Title}: " +
+                             (points == null ? "" : string.Join(" ", points.Select(p => $"({p.X:0.##},{p.Y:0.#})")));
+            }
+            foreach (var annotation in plot.Annotations)
+            {
+                var text = annotation is OxyPlot.Annotations.TextAnnotation t ? $" \"{t.Text}\" at ({t.TextPosition.X:0.##},{t.TextPosition.Y:0.#})" : "";
+                yield return $"annotation {annotation.GetType().Name}{text}";
+            }
+        }
+
+        private static object SafeGet(PropertyInfo property, object owner)
+        {
+            try { return property.GetValue(owner); }
+            catch { return null; }
+        }
+
+        private static object Read(object owner, string name)
+        {
+            var property = owner.GetType().GetProperty(name);
+            return property == null ? null : SafeGet(property, owner);
+        }
+
+        private static string Try(Func<object> read)
+        {
+            try { return Inline(read()); }
+            catch (Exception e) { return $"<error: {Unwrap(e).Message}>"; }
+        }
+
+        private static Exception Unwrap(Exception e)
+        {
+            while ((e is TargetInvocationException || e is AggregateException) && e.InnerException != null)
+                e = e.InnerException;
+            return e;
+        }
+    }
+}
