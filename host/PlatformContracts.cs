@@ -72,7 +72,7 @@ namespace DORRAVEL.IHearYou.Host
     {
         private static readonly Dictionary<string, string> Templates = new Dictionary<string, string>
         {
-            ["ChooseBackupPromptMessage"] = "Choose a backup:{0}",
+            ["ChooseBackupPromptMessage"] = "Back up the hearing aid settings online?{0}They are sent to the control server.",
             ["ErrorWhileSavingMessage"] = "Error while saving.{0}{1}",
             ["ErrorInCommunication"] = "Communication error.{0}{1}",
             ["ErrorBadHearingAidSettingTechMode"] = "Bad hearing aid setting: {0}",
@@ -253,7 +253,7 @@ namespace DORRAVEL.IHearYou.Host
 
         protected override void ReportError(Exception exception, string logs)
         {
-            var lastLines = logs.Split('\n').Where(l => l.Length > 0).TakeLast(10);
+            var lastLines = logs.Split('\n').Where(l => l.Length > 0).TakeLast(5);
             _error.WriteLine($"[crash report] {exception.GetType().Name}: {exception.Message}{Environment.NewLine}  {string.Join(Environment.NewLine + "  ", lastLines)}");
         }
     }
