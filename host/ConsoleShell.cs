@@ -24,7 +24,7 @@ namespace DORRAVEL.IHearYou.Host
     {
         private const string Help =
             "commands: show [path] | commands | run <command path> [argument] | set <property path> <value> | menu | go <section> | hits | help | quit\n" +
-            "  a path names a member of the screen, e.g. LeftViewModel.VolumeUpCommand or AllPrograms[2].Activate;\n" +
+            "  a path names a member of the screen, e.g. LeftSide.VolumeUpCommand or AllPrograms[2].Activate;\n" +
             "  an argument starting with @ is a path too, e.g. run SelectMenuItemCommand @MenuItems[1]";
 
         private static readonly Type[] HiddenTypes =
