@@ -38,14 +38,16 @@ namespace DORRAVEL.IHearYou.Tests
         [Fact]
         public void BackupThenRestoreReturnsTheAidsToTheBackedUpState()
         {
-            // Answers: no online backup; remove Telecoil; cancel the selector; pick the created backup (the save's
-            // automatic backup is newer); take the matching one for the right ear.
+            // Answers: no online backup; remove Telecoil; cancel the selector; pick the created backup (between the
+            // saves' automatic backups); take the matching one for the right ear.
             using var session = new HostSession(dialogAnswers: "n\ny\nc\n2\ny\n").Connected();
-            session.Run("go BackupRestore", "run CreateCommand");
-            session.Run("go Volume");
+            // A first fitting save also runs the backup code once, so the two created backups lie well within the
+            // one second that pairs them.
+            session.Run("go Volume", "run LeftSide.VolumeUpCommand", "run SaveCommand");
             var volumes = Assert.IsType<VolumeViewModel>(session.Screen);
             var backedUp = (volumes.LeftSide.Volume, volumes.RightSide.Volume);
-            session.Run("run LeftSide.VolumeUpCommand", "run RightSide.VolumeDownCommand", "run SaveCommand");
+            session.Run("go BackupRestore", "run CreateCommand");
+            session.Run("go Volume", "run LeftSide.VolumeDownCommand", "run RightSide.VolumeDownCommand", "run SaveCommand");
             session.Run("go SwitchPrograms", "run AllPrograms[1].Remove", "run SaveCommand");
             Assert.DoesNotContain(2, session.Setup.HearingAids[audEar.Left].AllPrograms.Keys);
 
