@@ -302,7 +302,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
 				get { return CurrentPreset.InputMode == InputModePresets.MixedMode; }
 				// Turning mixing off falls back to TeleAgcOff, so this is meaningful only while a
 				// telecoil preset is active.
-				set { CurrentPreset = new InputModuleData(IsAdaptiveMic, value ? InputModePresets.MixedMode : InputModePresets.TeleAgcOff, CurrentPolarPattern, CurrentOmniThreshold); }
+				set { CurrentPreset = new InputModuleData(IsAdaptiveMic, value ? InputModePresets.MixedMode : InputModePresets.TeleAgcOff, CurrentPreset.PolarPattern, CurrentOmniThreshold); }
 			}
             public decimal MixedModeRatio
             {
