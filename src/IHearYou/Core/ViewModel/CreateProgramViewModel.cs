@@ -134,9 +134,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         private List<ProgramItemViewModel> _allProgramViewModels = new List<ProgramItemViewModel>();
 
         /// <summary>
-        /// The mute program is never a target for next or previous.
+        /// The mute program and empty slots are never a target for next or previous.
         /// </summary>
-        private IEnumerable<ProgramItemViewModel> ValidPrograms => this.AllPrograms.Where(obj => obj.ProgramCode != ProgramCode.MuteProgram);
+        private IEnumerable<ProgramItemViewModel> ValidPrograms => this.AllPrograms.Where(obj => obj.ProgramCode != ProgramCode.MuteProgram && obj.ProgramCode != ProgramCode.OFF);
 
         private void updateLiveProgram(ProgramItemViewModel vm)
         {
