@@ -602,7 +602,8 @@ public class ProgramData
                 CompensationCalculator.ToReferenceBinWidth(key, AudibilityTargetsProperty.Value[idx].Y), 
                 CompensationCalculator.ToReferenceBinWidth(key, ComfortTargetsProperty.Value[idx].Y), 
                 (int)MaximumGainProperty.Value[idx].Y, 
-                CompensationCalculator.ToReferenceBinWidth(key, MaximumOutputLimitProperty.Value[idx].Y), FittingPurpose);
+                CompensationCalculator.ToReferenceBinWidth(key, MaximumOutputLimitProperty.Value[idx].Y), FittingPurpose,
+                (int)MinimumGainProperty.Value[idx].Y);
 
             return true;
         }

@@ -7,8 +7,8 @@ namespace DORRAVEL.IHearYou.Core.DataModel
     using DORRAVEL.InfoPredict;
 
     /// <summary>
-    /// Holds a set of per-frequency offsets to apply to a fitting. It enumerates them lazily, so
-    /// every pass re-runs whatever sequence was passed in.
+    /// Holds a set of per-frequency offsets to apply to a fitting. They are computed once, when
+    /// the enhancement is made, so its inverse undoes exactly what was applied.
     /// </summary>
     public class ProgramEnhancement : IEnumerable<ProgramEnhancement.CasOffset>
     {
@@ -17,7 +17,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
         public ProgramEnhancement(ProgramEnhancementMethod method, IEnumerable<CasOffset> offsets)
         {
             this.Method = method;
-            this.Offsets = offsets;
+            this.Offsets = offsets.ToList();
         }
 
         public IEnumerator<CasOffset> GetEnumerator()
@@ -38,8 +38,6 @@ namespace DORRAVEL.IHearYou.Core.DataModel
         /// </summary>
         public ProgramEnhancement GetInverse()
         {
-            // Select is deferred, so the inverse reads Offsets at the time it is enumerated, not
-            // at the time it is created.
             return new ProgramEnhancement(ProgramEnhancementMethod.Undefined, Offsets.Select(o => -o));
         }
 
@@ -105,7 +103,8 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                     point.ComfortTarget + this.ComfortTargetOffset,
                     point.MaximumGain + this.GainOffset,
                     point.MaximumOutputLimit + this.MaximumOutputLimitOffset,
-                    basis.FittingPurpose);
+                    basis.FittingPurpose,
+                    point.MinimumGain);
             }
         }
     }
