@@ -191,14 +191,24 @@ namespace MvvmCross.Platform.Platform
 
 namespace MvvmCross.Platform.Core
 {
+    /// <summary>The platform's UI thread, as the host supplies it.</summary>
+    public interface IMvxMainThreadDispatcher
+    {
+        bool RequestMainThreadAction(Action action);
+    }
+
     /// <summary>
-    /// Headless form: there is no UI thread, so actions run inline on the calling thread.
+    /// Actions go to the registered UI-thread dispatcher; headless, with none registered, they run inline on the
+    /// calling thread.
     /// </summary>
     public abstract class MvxMainThreadDispatchingObject
     {
         protected void InvokeOnMainThread(Action action)
         {
-            action();
+            if (Mvx.TryResolve(out IMvxMainThreadDispatcher dispatcher))
+                dispatcher.RequestMainThreadAction(action);
+            else
+                action();
         }
     }
 }

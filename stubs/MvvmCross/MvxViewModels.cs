@@ -156,9 +156,10 @@ namespace MvvmCross.Core.ViewModels
             RaisePropertyChanged(new PropertyChangedEventArgs(string.Empty));
         }
 
+        /// <summary>Handlers run on the UI thread, as the framework raises them there.</summary>
         public virtual void RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
         {
-            PropertyChanged?.Invoke(this, changedArgs);
+            InvokeOnMainThread(() => PropertyChanged?.Invoke(this, changedArgs));
         }
     }
 
