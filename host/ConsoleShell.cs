@@ -247,8 +247,12 @@ namespace DORRAVEL.IHearYou.Host
             var builder = new StringBuilder();
             if (value is PlotModel plot)
             {
-                foreach (var line in DescribePlot(plot))
-                    builder.AppendLine(indent + line);
+                // Read on the UI thread, as a plot view draws, so that no refresh changes the chart meanwhile.
+                _setup.Work.Run(() =>
+                {
+                    foreach (var line in DescribePlot(plot))
+                        builder.AppendLine(indent + line);
+                });
                 return builder.ToString();
             }
             foreach (var property in VisibleProperties(value.GetType()).Where(p => !typeof(ICommand).IsAssignableFrom(p.PropertyType)))
@@ -311,23 +315,79 @@ namespace DORRAVEL.IHearYou.Host
             }
         }
 
-        /// <summary>A chart as text: each series with its title and points, then the annotations.</summary>
+        /// <summary>The chart's colours in words, as a reader of the picture would name them.</summary>
+        private static readonly Dictionary<OxyColor, string> ColourNames = new Dictionary<OxyColor, string>
+        {
+            [OxyColor.FromRgb(76, 170, 164)] = "comfort",
+            [OxyColor.FromRgb(200, 130, 75)] = "speech",
+            [OxyColor.FromRgb(141, 141, 141)] = "grey",
+            [OxyColor.FromRgb(249, 81, 71)] = "right-ear",
+            [OxyColor.FromRgb(69, 192, 249)] = "left-ear",
+            [OxyColors.Black] = "black",
+        };
+
+        /// <summary>
+        /// A chart as text: each series with its title (or, untitled, its colour and kind) and points, then the
+        /// annotations. The chart is first laid out as the phone's plot view does when it draws it (the picture is
+        /// dropped), so its axes exist and have a scale, which the chart's number callouts are placed by.
+        /// </summary>
         private static IEnumerable<string> DescribePlot(PlotModel plot)
         {
+            SvgExporter.ExportToString(plot, 400, 300, false);
+            foreach (var axis in plot.Axes.OfType<OxyPlot.Axes.CategoryAxis>().Where(a => !string.IsNullOrEmpty(a.Title)))
+                yield return $"axis {axis.Title}: " + string.Join(" ", axis.Labels.Select((label, i) => $"{i}={label}").Where(l => !l.EndsWith("=")));
             foreach (var series in plot.Series)
             {
                 var points = series is OxyPlot.Series.DataPointSeries dataSeries
-                    ? dataSeries.ItemsSource?.Cast<object>().Select(p => dataSeries.Mapping != null ? dataSeries.Mapping(p) : (p is DataPoint d ? d : DataPoint.Undefined))
+                    ? dataSeries.ItemsSource?.Cast<object>().Select(p => dataSeries.Mapping != null ? dataSeries.Mapping(p) : (p is DataPoint d ? d : DataPoint.Undefined)).ToList()
                     : null;
-                yield return $"series {series.GetType().Name} {series.Title}: " +
-                             (points == null ? "" : string.Join(" ", points.Select(p => $"({p.X:0.##},{p.Y:0.#})")));
+                var title = string.IsNullOrEmpty(series.Title) ? SeriesLook(series) : series.Title;
+                yield return $"series {title}: " + (points == null || points.Count == 0 ? "(none)" : string.Join(" ", points.Select(Point)));
             }
             foreach (var annotation in plot.Annotations)
             {
-                var text = annotation is OxyPlot.Annotations.TextAnnotation t ? $" \"{t.Text}\" at ({t.TextPosition.X:0.##},{t.TextPosition.Y:0.#})" : "";
-                yield return $"annotation {annotation.GetType().Name}{text}";
+                switch (annotation)
+                {
+                    case OxyPlot.Annotations.TextAnnotation text:
+                        yield return $"text \"{text.Text}\" at {Point(text.TextPosition)}";
+                        break;
+                    case OxyPlot.Annotations.ImageAnnotation image:
+                        yield return string.Format(CultureInfo.InvariantCulture, "image at ({0:0.##},{1:0.#}), width {2:0.##}{3}", image.X.Value, image.Y.Value, image.Width.Value,
+                            image.X.Unit == PlotLengthUnit.Data ? "" : $" ({image.X.Unit})");
+                        break;
+                    case OxyPlot.Annotations.PolylineAnnotation line:
+                        yield return $"{Colour(line.Color)} line " + string.Join(" ", line.Points.Select(Point));
+                        break;
+                    case OxyPlot.Annotations.PolygonAnnotation polygon:
+                        yield return $"{Colour(polygon.Fill)} box " + string.Join(" ", polygon.Points.Select(Point));
+                        break;
+                    default:
+                        yield return $"annotation {annotation.GetType().Name}";
+                        break;
+                }
             }
         }
+
+        private static string SeriesLook(OxyPlot.Series.Series series)
+        {
+            switch (series)
+            {
+                case OxyPlot.Series.AreaSeries area:
+                    return Colour(area.Color) + " area";
+                case OxyPlot.Series.LineSeries line when line.MarkerType != MarkerType.None:
+                    return line.MarkerFill == OxyColors.White ? Colour(line.Color) + " markers" : $"{Colour(line.MarkerFill)} markers on {Colour(line.Color)} line";
+                case OxyPlot.Series.LineSeries line:
+                    return Colour(line.Color) + (line.StrokeThickness > 2 ? " thick line" : " line");
+                default:
+                    return series.GetType().Name;
+            }
+        }
+
+        private static string Colour(OxyColor colour) =>
+            ColourNames.TryGetValue(colour, out var name) ? name : colour.ToString();
+
+        private static string Point(DataPoint point) =>
+            string.Format(CultureInfo.InvariantCulture, "({0:0.##},{1:0.#})", point.X, point.Y);
 
         private static object SafeGet(PropertyInfo property, object owner)
         {
