@@ -10,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Input;
 using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.IHearYou.Core.ViewModel;
+using DORRAVEL.Models.Fitting;
 using MvvmCross.Core.ViewModels;
 using OxyPlot;
 using Plugin.GoogleAnalytics;
@@ -109,7 +110,7 @@ namespace DORRAVEL.IHearYou.Host
             if (!(Resolve(path) is ICommand command))
                 return $"{path} is not a command";
             var parameterType = CommandParameterType(command.GetType());
-            var parameter = parameterType == null || argument == null ? null : ConvertArgument(argument, parameterType);
+            var parameter = argument == null ? null : ConvertArgument(argument, parameterType ?? typeof(object));
             if (!command.CanExecute(parameter))
                 return $"{path} cannot execute now";
             _setup.Do(() => command.Execute(parameter));
@@ -166,8 +167,18 @@ namespace DORRAVEL.IHearYou.Host
             var target = Nullable.GetUnderlyingType(type) ?? type;
             if (text == "null" && (!target.IsValueType || target != type))
                 return null;
+            // A command without a typed parameter takes an enum value written as Type.Member, e.g. DfbcPresets.Off.
+            var enumValue = Regex.Match(text, @"^(\w+)\.(\w+)$");
+            var enumType = enumValue.Success && target == typeof(object)
+                ? typeof(App).Assembly.GetTypes().FirstOrDefault(t => t.IsEnum && t.Name == enumValue.Groups[1].Value)
+                : null;
+            if (enumType != null)
+                return Enum.Parse(enumType, enumValue.Groups[2].Value, true);
             if (target == typeof(string) || target == typeof(object))
                 return text;
+            // Past tune-up files are picked as paths, comma-separated, as a file picker would give them.
+            if (type == typeof(IEnumerable<Tuneup>))
+                return text.Split(',').Select(path => Tuneup.Load(path.Trim())).ToList();
             if (target.IsEnum)
                 return Enum.Parse(target, text, true);
             return Convert.ChangeType(text, target, CultureInfo.InvariantCulture);
