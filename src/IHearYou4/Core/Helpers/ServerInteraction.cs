@@ -112,6 +112,12 @@ namespace DORRAVEL.IHearYou4.Core.Helpers
         private const string ControlDORRAVELBaseAddress = @"https://control.example/api/";
 
         /// <summary>
+        /// The control server's api root that backups are posted to; the platform may point it at another server
+        /// (e.g. one on this machine) at start. The constant above is the default.
+        /// </summary>
+        public static Uri ControlServerBaseAddress { get; set; } = new Uri(ControlDORRAVELBaseAddress);
+
+        /// <summary>
         /// Swallows every failure, including non-success status codes raised by
         /// EnsureSuccessStatusCode, and only reports it; callers cannot tell whether the backup
         /// reached the server.
@@ -127,7 +133,7 @@ namespace DORRAVEL.IHearYou4.Core.Helpers
                 var client = new System.Net.Http.HttpClient(
                     new System.Net.Http.HttpClientHandler {UseProxy = false})
                     {
-                        BaseAddress = new Uri(ControlDORRAVELBaseAddress)
+                        BaseAddress = ControlServerBaseAddress
                     };
                 var content = new System.Net.Http.StringContent(
                     dataToBackUp.JsonData,
