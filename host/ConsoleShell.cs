@@ -136,7 +136,7 @@ namespace DORRAVEL.IHearYou.Host
             {
                 return Resolve(Screen, path);
             }
-            catch (ArgumentException) when (Host != null)
+            catch (ArgumentException) when (Host != null && Host.GetType().GetProperty(path.Split('.', '[')[0]) != null)
             {
                 return Resolve(Host, path);
             }
