@@ -50,7 +50,7 @@ namespace DORRAVEL.IHearYou.Host
                 host.Show(request);
                 return;
             }
-            var hostViewModel = _loader.LoadViewModel(request.HostRequest(), null);
+            var hostViewModel = _loader.LoadViewModel(request.HostRequest());
             foreach (var other in new List<IChildViewHost>(_hosts.Values))
                 other.CloseHost();
             RegisterHost(new ConsoleHostView(this, navigation, hostViewModel));
@@ -89,7 +89,7 @@ namespace DORRAVEL.IHearYou.Host
 
             public void Show(MvxViewModelRequest request)
             {
-                _presenter.Present(_hostViewModel, _presenter._loader.LoadViewModel(request, null));
+                _presenter.Present(_hostViewModel, _presenter._loader.LoadViewModel(request));
             }
 
             public void CloseHost()

@@ -13,10 +13,9 @@ namespace Plugin.GoogleAnalytics
 
         public ITracker Tracker { get; } = new MemoryTracker();
 
-        /// <summary>The tracker exists from the start, so this only records the configuration in use.</summary>
+        /// <summary>The tracker exists from the start, so there is nothing left to set up.</summary>
         public void InitTracker()
         {
-            ((MemoryTracker)Tracker).Add("init", Config.AppId, Config.TrackingId, null);
         }
 
         private class MemoryTrackerConfig : ITrackerConfig

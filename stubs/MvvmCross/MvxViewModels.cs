@@ -40,22 +40,16 @@ namespace MvvmCross.Core.ViewModels
         {
             ViewModelType = viewModelType;
             ParameterValues = parameterBundle?.Data;
-            PresentationValues = presentationBundle?.Data;
-            RequestedBy = requestedBy;
         }
 
         public Type ViewModelType { get; }
         public IDictionary<string, string> ParameterValues { get; }
-        public IDictionary<string, string> PresentationValues { get; }
-        public MvxRequestedBy RequestedBy { get; }
     }
 
     public interface IMvxViewModel
     {
         void Init(IMvxBundle parameters);
-        void ReloadState(IMvxBundle state);
         void Start();
-        void SaveState(IMvxBundle state);
     }
 
     public interface IMvxAppStart
@@ -186,11 +180,7 @@ namespace MvvmCross.Core.ViewModels
 
         public void Init(IMvxBundle parameters) => InitFromBundle(parameters);
 
-        public void ReloadState(IMvxBundle state) => ReloadFromBundle(state);
-
         public virtual void Start() { }
-
-        public void SaveState(IMvxBundle state) => SaveStateToBundle(state);
 
         protected virtual void InitFromBundle(IMvxBundle parameters) { }
 
@@ -200,17 +190,15 @@ namespace MvvmCross.Core.ViewModels
     }
 
     /// <summary>
-    /// Builds a requested view model: construct with injection, InitFromBundle, ReloadFromBundle when saved state
-    /// exists, then Start.
+    /// Builds a requested view model: construct with injection, InitFromBundle, then Start. (Saved state is never
+    /// restored: the host does not tombstone views.)
     /// </summary>
     public class MvxViewModelLoader
     {
-        public IMvxViewModel LoadViewModel(MvxViewModelRequest request, IMvxBundle savedState)
+        public IMvxViewModel LoadViewModel(MvxViewModelRequest request)
         {
             var viewModel = (IMvxViewModel)Mvx.IocConstruct(request.ViewModelType);
             viewModel.Init(new MvxBundle(request.ParameterValues));
-            if (savedState != null)
-                viewModel.ReloadState(savedState);
             viewModel.Start();
             return viewModel;
         }
