@@ -10,10 +10,6 @@ namespace DORRAVEL.Comms
     /// </summary>
     public class TransportException : Exception
     {
-        public TransportException(string message)
-            : base(message)
-        {
-        }
     }
 
     /// <summary>
@@ -21,10 +17,6 @@ namespace DORRAVEL.Comms
     /// </summary>
     public class CommsUnlockFailException : Exception
     {
-        public CommsUnlockFailException(string message)
-            : base(message)
-        {
-        }
     }
 
     /// <summary>

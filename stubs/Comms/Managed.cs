@@ -69,7 +69,6 @@ namespace DORRAVEL.Comms.Managed
     /// </summary>
     public enum AhpReturnCode
     {
-        Success,
         Unexpected,
         UnknownError,
         ModuleRejectedModuleDevice,
@@ -82,12 +81,6 @@ namespace DORRAVEL.Comms.Managed
     /// </summary>
     public class AhpException : Exception
     {
-        public AhpException(AhpReturnCode errorCode, string message)
-            : base(message)
-        {
-            ErrorCode = errorCode;
-        }
-
         public AhpReturnCode ErrorCode { get; }
     }
 
@@ -111,7 +104,6 @@ namespace DORRAVEL.Comms.Managed
 
         public CommsDeviceMode DeviceMode
         {
-            get => device.Programmer.DeviceMode;
             set => device.Programmer.DeviceMode = value;
         }
 

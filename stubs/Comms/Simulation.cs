@@ -45,9 +45,9 @@ namespace DORRAVEL.Comms.Simulation
 
         public Version FirmwareVersion { get; set; } = SimulatedProgrammer.LatestFirmwareVersion;
 
-        public SimulatedCableSettings Left { get; set; } = new SimulatedCableSettings { Serial = "L1000001" };
+        public SimulatedCableSettings Left { get; } = new SimulatedCableSettings { Serial = "L1000001" };
 
-        public SimulatedCableSettings Right { get; set; } = new SimulatedCableSettings { Serial = "R1000002" };
+        public SimulatedCableSettings Right { get; } = new SimulatedCableSettings { Serial = "R1000002" };
 
         /// <summary>
         /// The defaults, changed by these environment variables when set:
@@ -93,7 +93,7 @@ namespace DORRAVEL.Comms.Simulation
 
     /// <summary>
     /// The phone's Bluetooth adapter with the paired Incus programmers of the settings. Its switches (Bluetooth,
-    /// programmers reachable, aid on each cable) may be changed while the app runs.
+    /// aid on each cable) may be changed while the app runs.
     /// </summary>
     public class SimulatedBluetoothAdapter : IDiscoveringCommsAdapter, INotifyPropertyChanged
     {
@@ -136,19 +136,6 @@ namespace DORRAVEL.Comms.Simulation
             }
         }
 
-        /// <summary>
-        /// Every programmer in range and switched on; false drops the link.
-        /// </summary>
-        public bool IncusReachable
-        {
-            get => programmers.All(p => p.Reachable);
-            set
-            {
-                foreach (var programmer in programmers)
-                    programmer.Reachable = value;
-            }
-        }
-
         public IReadOnlyList<SimulatedProgrammer> Programmers => programmers;
 
         /// <summary>
@@ -187,7 +174,7 @@ namespace DORRAVEL.Comms.Simulation
             lock (sync)
             {
                 var programmer = programmers.FirstOrDefault(p => p.Address == address);
-                if (bluetoothOn && programmer != null && programmer.Reachable)
+                if (bluetoothOn && programmer != null)
                 {
                     device = connected?.Programmer == programmer ? connected : new SimulatedCommsDevice(programmer);
                     connected = device;
@@ -203,12 +190,10 @@ namespace DORRAVEL.Comms.Simulation
         /// The addresses of the programmers in range (none with Bluetooth off).
         /// </summary>
         public Task<IList<string>> GetAvailableDevicesAsync() =>
-            Task.Run<IList<string>>(() => bluetoothOn ? programmers.Where(p => p.Reachable).Select(p => p.Address).ToList() : new List<string>());
-
-        internal bool IsLinkUp(SimulatedProgrammer programmer) => bluetoothOn && programmer.Reachable;
+            Task.Run<IList<string>>(() => bluetoothOn ? programmers.Select(p => p.Address).ToList() : new List<string>());
 
         /// <summary>
-        /// The programmer went out of reach or restarted: a link to it is lost.
+        /// The programmer restarted: a link to it is lost.
         /// </summary>
         internal void Drop(SimulatedProgrammer programmer)
         {
@@ -238,7 +223,6 @@ namespace DORRAVEL.Comms.Simulation
 
         private readonly SimulatedBluetoothAdapter adapter;
         private readonly Dictionary<ProgrammerCable, SimulatedCable> cables;
-        private bool reachable = true;
 
         internal SimulatedProgrammer(SimulatedBluetoothAdapter adapter, string address, CommsSimulationSettings settings)
         {
@@ -255,7 +239,7 @@ namespace DORRAVEL.Comms.Simulation
 
         public string Address { get; }
 
-        public double BatteryVoltage { get; set; } = 1.3;
+        public double BatteryVoltage { get; } = 1.3;
 
         public Version FirmwareVersion { get; set; }
 
@@ -263,23 +247,9 @@ namespace DORRAVEL.Comms.Simulation
 
         public CommsDeviceMode DeviceMode { get; set; }
 
-        /// <summary>
-        /// In range and switched on; false drops a link to it.
-        /// </summary>
-        public bool Reachable
-        {
-            get => reachable;
-            set
-            {
-                reachable = value;
-                if (!value)
-                    adapter.Drop(this);
-            }
-        }
-
         public SimulatedCable Cable(ProgrammerCable cable) => cables[cable];
 
-        internal bool IsLinkUp => adapter.IsLinkUp(this);
+        internal bool IsLinkUp => adapter.BluetoothOn;
 
         internal bool UpgradeFirmware(IProgress<(FirmwareStatus, int)> progress)
         {
@@ -309,13 +279,10 @@ namespace DORRAVEL.Comms.Simulation
         internal SimulatedCable(SimulatedProgrammer programmer, ProgrammerCable side, SimulatedCableSettings settings)
         {
             this.programmer = programmer;
-            Side = side;
             Aid = SimulatedAids.Create(settings.MarketingModel, settings.Serial, (audEar)side);
             Aid.IsLinkUp = () => programmer.IsLinkUp;
             AidPresent = settings.AidPresent;
         }
-
-        public ProgrammerCable Side { get; }
 
         public SimulatedHearingAid Aid { get; }
 
@@ -358,22 +325,16 @@ namespace DORRAVEL.Comms.Simulation
 
         internal SimulatedProgrammer Programmer { get; }
 
-        internal bool IsOpen { get; private set; } = true;
-
         public string Address => Programmer.Address;
 
-        public void Close() => IsOpen = false;
+        public void Close()
+        {
+        }
 
         /// <summary>
         /// Reopens the link for an exchange; false when the programmer cannot be reached.
         /// </summary>
-        internal bool Use()
-        {
-            if (!Programmer.IsLinkUp)
-                return false;
-            IsOpen = true;
-            return true;
-        }
+        internal bool Use() => Programmer.IsLinkUp;
     }
 
     /// <summary>
