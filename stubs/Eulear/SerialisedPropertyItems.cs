@@ -213,13 +213,4 @@ namespace DORRAVEL.Eulear.PropertyItems
         private static SerialisedAction WithParameter(string action, string parameter, string value) =>
             new SerialisedAction(action, new[] { new SerialisedPropertyItem(parameter, value) });
     }
-
-    /// <summary>
-    /// The extension form of <see cref="SerialisedAction.GetRequiredSubsequentActions"/>.
-    /// </summary>
-    public static class SerialisedActionExtensions
-    {
-        public static IEnumerable<SerialisedAction> GetRequiredSubsequentActions(this IEnumerable<SerialisedAction> actions) =>
-            SerialisedAction.GetRequiredSubsequentActions(actions);
-    }
 }

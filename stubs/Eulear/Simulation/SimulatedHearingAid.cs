@@ -70,7 +70,7 @@ namespace TorreVik.Eulear.Simulation
         /// <summary>
         /// The firmware version the GetFirmwareInfo action reports.
         /// </summary>
-        public decimal FirmwareVersion { get; set; } = 3m;
+        public decimal FirmwareVersion { get; } = 3m;
 
         /// <summary>
         /// Once set, opening the aid and every action throw <see cref="HearingAidDisconnectionException"/>, as when
@@ -165,7 +165,7 @@ namespace TorreVik.Eulear.Simulation
 
         private void CheckReachable()
         {
-            if (IsLinkUp != null && !IsLinkUp())
+            if (!IsLinkUp())
                 throw new IOException("The programmer does not answer");
             if (Unplugged)
                 throw new HearingAidDisconnectionException("The hearing aid is not on its cable");
@@ -211,7 +211,7 @@ namespace TorreVik.Eulear.Simulation
         {
             if (template == DeviceLayout.ProgramWideLeaves)
             {
-                return (Aid.Memory[DeviceLayout.ProgramsId] as PropertyGroup ?? Enumerable.Empty<PropertyItem>())
+                return ((PropertyGroup)Aid.Memory[DeviceLayout.ProgramsId])
                     .Where(p => !(p is PropertyGroup))
                     .Select(p => DeviceLayout.ProgramsId + "." + p.Identifier)
                     .ToList();
