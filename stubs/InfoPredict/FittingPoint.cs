@@ -78,7 +78,6 @@ namespace DORRAVEL.InfoPredict
             MaximumGain = maximumGain;
             MaximumOutputLimit = maximumOutputLimit;
             MinimumGain = minimumGain;
-            Purpose = purpose;
         }
 
         public int Frequency { get; }
@@ -92,11 +91,6 @@ namespace DORRAVEL.InfoPredict
         public int MaximumGain { get; }
 
         public int MinimumGain { get; }
-
-        /// <summary>
-        /// The program purpose the point was made for.
-        /// </summary>
-        internal ProgramCode Purpose { get; }
 
         /// <summary>
         /// A copy of any point for another purpose.

@@ -104,10 +104,8 @@ namespace DORRAVEL.InfoPredict.Defaults
             var programGroup = (PropertyGroup)layout[StandardPropertyItemIds.Programs + ".0"];
             var programLeaves = programGroup.Flatten().ToDictionary(kv => kv.Key, kv => kv.Value.ValueAsString());
 
-            var tuneModule = layout[StandardPropertyItemIds.GlobalModules + "." + TuneAlertsPropertyItemIds.TuneAlertsModule] as PropertyGroup;
-            tuneEvents = tuneModule == null
-                ? new List<string>()
-                : tuneModule.OfType<PropertyGroup>().Where(g => g[TuneAlertsPropertyItemIds.CustomId] != null).Select(g => g.Identifier).ToList();
+            var tuneModule = (PropertyGroup)layout[StandardPropertyItemIds.GlobalModules + "." + TuneAlertsPropertyItemIds.TuneAlertsModule];
+            tuneEvents = tuneModule.OfType<PropertyGroup>().Select(g => g.Identifier).ToList();
 
             bool Has(string id) => programLeaves.ContainsKey(id);
 

@@ -23,12 +23,6 @@ namespace DORRAVEL.InfoPredict.IO
     /// </summary>
     public class AudiogramFileMetadata
     {
-        public AudiogramFileMetadata(string filePath)
-        {
-            FilePath = filePath;
-        }
-
-        public string FilePath { get; }
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the maker's DORRAVEL.Models library (not served): the session serialiser. It turns an aid's settings
-// into data points for the control server, and writes and reads tune-up files in its own XML form.
+// into data points for the control server, and reads tune-up files in its own XML form.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -150,32 +150,6 @@ namespace DORRAVEL.Models.Fitting
         }
 
         /// <summary>
-        /// The XML form of a tune-up file.
-        /// </summary>
-        internal static XDocument WriteTuneup(Tuneup tuneup)
-        {
-            XElement Levels(string name, IDictionary<int, int> levels) =>
-                new XElement(name, levels.OrderBy(kv => kv.Key).Select(kv => new XElement("Level", new XAttribute("Frequency", kv.Key), new XAttribute("Value", kv.Value))));
-
-            XElement Item(KeyValuePair<string, string> item) =>
-                new XElement("Item", new XAttribute("Id", item.Key), new XAttribute("Value", item.Value));
-
-            return new XDocument(new XElement("Tuneup",
-                new XAttribute("Version", TuneupVersion),
-                new XAttribute("Ear", tuneup.Scope.Value),
-                new XAttribute("AmplifierModule", tuneup.AmplifierModule),
-                Levels("Htl", tuneup.Htl),
-                Levels("Icl", tuneup.Icl),
-                tuneup.HearingAidInfo.Programs.Select(p => new XElement("Program",
-                    new XAttribute("Number", p.ProgramNumber),
-                    new XAttribute("Code", p.ProgramCode),
-                    p.CasVectors.Select(v => new XElement("Cas", new XAttribute("Id", v.Key),
-                        v.Value.Select(pt => new XElement("Point", new XAttribute("Frequency", pt.Key), new XAttribute("Value", pt.Value))))),
-                    p.Items.Select(Item))),
-                new XElement("Global", tuneup.GlobalItems.Select(Item))));
-        }
-
-        /// <summary>
         /// Reads the XML form of a tune-up file; throws <see cref="FormatException"/> when it is not one.
         /// </summary>
         internal static Tuneup ReadTuneup(XDocument document)
@@ -229,10 +203,8 @@ namespace DORRAVEL.Models.Fitting
         {
             var top = device.Properties.Where(g => g.Identifier != StandardPropertyItemIds.Programs).OfType<PropertyGroup>()
                 .SelectMany(g => g.Flatten(g.Identifier));
-            var programsGroup = device.Properties[StandardPropertyItemIds.Programs] as PropertyGroup;
-            var programWide = programsGroup == null
-                ? Enumerable.Empty<KeyValuePair<string, PropertyItem>>()
-                : programsGroup.Where(i => !(i is PropertyGroup)).Select(i => new KeyValuePair<string, PropertyItem>(programsGroup.Identifier + "." + i.Identifier, i));
+            var programsGroup = (PropertyGroup)device.Properties[StandardPropertyItemIds.Programs];
+            var programWide = programsGroup.Where(i => !(i is PropertyGroup)).Select(i => new KeyValuePair<string, PropertyItem>(programsGroup.Identifier + "." + i.Identifier, i));
             return top.Concat(programWide);
         }
 

@@ -13,7 +13,7 @@ namespace DORRAVEL.Models.Fitting
 {
     /// <summary>
     /// One tune-up file: the settings of one ear's aid, in the XML form <see cref="SessionXML"/>
-    /// writes and reads.
+    /// reads.
     /// </summary>
     public class Tuneup
     {
@@ -51,14 +51,6 @@ namespace DORRAVEL.Models.Fitting
             {
                 throw new FormatException($"{path} holds a value twice: {e.Message}", e);
             }
-        }
-
-        /// <summary>
-        /// Writes the tune-up file.
-        /// </summary>
-        internal void Save(string path)
-        {
-            SessionXML.WriteTuneup(this).Save(path);
         }
 
         /// <summary>
