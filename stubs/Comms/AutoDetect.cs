@@ -1,6 +1,7 @@
 // Stand-in for the maker's DORRAVEL.Comms library (not served): detecting the hearing aid on a cable and its chip.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DORRAVEL.Comms.Managed.Protocols;
 using DORRAVEL.Comms.Simulation;
 using TorreVik.Eulear.EulearApi;
@@ -41,17 +42,6 @@ namespace DORRAVEL.Comms.AutoDetect
     /// </summary>
     public static class HearingAidDetector
     {
-        private static readonly IReadOnlyDictionary<HearingAidPlatform, DetectedHearingAid> ChipOfPlatform = new Dictionary<HearingAidPlatform, DetectedHearingAid>
-        {
-            { HearingAidPlatform.AMO, DetectedHearingAid.BigMocronV1_1 },
-            { HearingAidPlatform.Voyageur, DetectedHearingAid.Voyageur },
-            { HearingAidPlatform.Wolverine, DetectedHearingAid.Wolverine },
-            { HearingAidPlatform.Ezairo, DetectedHearingAid.Ezairo },
-            { HearingAidPlatform.DCM300, DetectedHearingAid.Dcm300 },
-            { HearingAidPlatform.DCM400, DetectedHearingAid.Dcm400 },
-            { HearingAidPlatform.Adonis, DetectedHearingAid.Adonis },
-        };
-
         private static readonly IReadOnlyDictionary<DetectedHearingAid, HearingAidPlatform> PlatformOfChip = new Dictionary<DetectedHearingAid, HearingAidPlatform>
         {
             { DetectedHearingAid.BigMocronV1_1, HearingAidPlatform.AMO },
@@ -63,6 +53,12 @@ namespace DORRAVEL.Comms.AutoDetect
             { DetectedHearingAid.Dcm400, HearingAidPlatform.DCM400 },
             { DetectedHearingAid.Adonis, HearingAidPlatform.Adonis },
         };
+
+        /// <summary>
+        /// The chip a simulated aid of each platform declares: the table above read backwards (an AMO aid is a BigMocronV1_1).
+        /// </summary>
+        private static readonly IReadOnlyDictionary<HearingAidPlatform, DetectedHearingAid> ChipOfPlatform =
+            PlatformOfChip.Where(c => c.Key != DetectedHearingAid.BigMocronV12).ToDictionary(c => c.Value, c => c.Key);
 
         /// <summary>
         /// Probes the cable (blocking): the chip of the aid on it, or <see cref="DetectedHearingAid.None"/>.
