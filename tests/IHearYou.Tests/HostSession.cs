@@ -52,8 +52,10 @@ namespace DORRAVEL.IHearYou.Tests
             return this;
         }
 
+        /// <summary>Lets the work the session started finish before its data folder goes, so none of it reaches the next test.</summary>
         public void Dispose()
         {
+            Setup.WaitForIdle();
             if (Directory.Exists(DataFolder))
                 Directory.Delete(DataFolder, true);
         }
