@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -29,6 +30,9 @@ namespace DORRAVEL.Comms.Simulation
         public MarketingModel MarketingModel { get; set; } = MarketingModel.Harmony;
 
         public string Serial { get; set; }
+
+        /// <summary>The ear the aid is made for (its record's side).</summary>
+        public audEar Ear { get; set; }
     }
 
     /// <summary>
@@ -45,16 +49,19 @@ namespace DORRAVEL.Comms.Simulation
 
         public Version FirmwareVersion { get; set; } = SimulatedProgrammer.LatestFirmwareVersion;
 
-        public SimulatedCableSettings Left { get; } = new SimulatedCableSettings { Serial = "L1000001" };
+        public double BatteryVoltage { get; set; } = 1.3;
 
-        public SimulatedCableSettings Right { get; } = new SimulatedCableSettings { Serial = "R1000002" };
+        public SimulatedCableSettings Left { get; } = new SimulatedCableSettings { Serial = "L1000001", Ear = audEar.Left };
+
+        public SimulatedCableSettings Right { get; } = new SimulatedCableSettings { Serial = "R1000002", Ear = audEar.Right };
 
         /// <summary>
         /// The defaults, changed by these environment variables when set:
         /// IHY_SIM_INCUS_ADDRESS (comma-separated programmer addresses), IHY_SIM_BLUETOOTH ("off"), IHY_SIM_PAIRED ("yes"),
-        /// IHY_SIM_INCUS_FIRMWARE (a version below the latest makes Connect update it),
+        /// IHY_SIM_INCUS_FIRMWARE (a version below the latest makes Connect update it), IHY_SIM_INCUS_BATTERY (volts),
         /// IHY_SIM_LEFT_AID / IHY_SIM_RIGHT_AID ("absent"), IHY_SIM_MODEL (both cables) and
-        /// IHY_SIM_LEFT_MODEL / IHY_SIM_RIGHT_MODEL (a MarketingModel name), IHY_SIM_LEFT_SERIAL / IHY_SIM_RIGHT_SERIAL.
+        /// IHY_SIM_LEFT_MODEL / IHY_SIM_RIGHT_MODEL (a MarketingModel name), IHY_SIM_LEFT_SERIAL / IHY_SIM_RIGHT_SERIAL,
+        /// IHY_SIM_LEFT_EAR / IHY_SIM_RIGHT_EAR (the ear the aid on that cable is made for).
         /// </summary>
         public static CommsSimulationSettings FromEnvironment()
         {
@@ -67,6 +74,9 @@ namespace DORRAVEL.Comms.Simulation
             var firmware = Environment.GetEnvironmentVariable("IHY_SIM_INCUS_FIRMWARE");
             if (!string.IsNullOrWhiteSpace(firmware))
                 settings.FirmwareVersion = Version.Parse(firmware.Trim());
+            var battery = Environment.GetEnvironmentVariable("IHY_SIM_INCUS_BATTERY");
+            if (!string.IsNullOrWhiteSpace(battery))
+                settings.BatteryVoltage = double.Parse(battery.Trim(), CultureInfo.InvariantCulture);
             ReadCable(settings.Left, "LEFT");
             ReadCable(settings.Right, "RIGHT");
             return settings;
@@ -85,6 +95,13 @@ namespace DORRAVEL.Comms.Simulation
             var serial = Environment.GetEnvironmentVariable($"IHY_SIM_{side}_SERIAL");
             if (!string.IsNullOrWhiteSpace(serial))
                 cable.Serial = serial.Trim();
+            var ear = Environment.GetEnvironmentVariable($"IHY_SIM_{side}_EAR");
+            if (!string.IsNullOrWhiteSpace(ear))
+            {
+                if (!Enum.TryParse(ear.Trim(), true, out audEar madeFor))
+                    throw new ArgumentException($"\"{ear}\" is not an ear");
+                cable.Ear = madeFor;
+            }
         }
 
         private static bool IsValue(string variable, string value) =>
@@ -230,16 +247,17 @@ namespace DORRAVEL.Comms.Simulation
             Address = address;
             Paired = settings.Paired;
             FirmwareVersion = settings.FirmwareVersion;
+            BatteryVoltage = settings.BatteryVoltage;
             cables = new Dictionary<ProgrammerCable, SimulatedCable>
             {
-                { ProgrammerCable.Left, new SimulatedCable(this, ProgrammerCable.Left, settings.Left) },
-                { ProgrammerCable.Right, new SimulatedCable(this, ProgrammerCable.Right, settings.Right) },
+                { ProgrammerCable.Left, new SimulatedCable(this, settings.Left) },
+                { ProgrammerCable.Right, new SimulatedCable(this, settings.Right) },
             };
         }
 
         public string Address { get; }
 
-        public double BatteryVoltage { get; } = 1.3;
+        public double BatteryVoltage { get; }
 
         public Version FirmwareVersion { get; set; }
 
@@ -276,10 +294,10 @@ namespace DORRAVEL.Comms.Simulation
         private readonly SimulatedProgrammer programmer;
         private bool aidPresent;
 
-        internal SimulatedCable(SimulatedProgrammer programmer, ProgrammerCable side, SimulatedCableSettings settings)
+        internal SimulatedCable(SimulatedProgrammer programmer, SimulatedCableSettings settings)
         {
             this.programmer = programmer;
-            Aid = SimulatedAids.Create(settings.MarketingModel, settings.Serial, (audEar)side);
+            Aid = SimulatedAids.Create(settings.MarketingModel, settings.Serial, settings.Ear);
             Aid.IsLinkUp = () => programmer.IsLinkUp;
             AidPresent = settings.AidPresent;
         }

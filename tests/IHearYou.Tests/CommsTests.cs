@@ -1,7 +1,10 @@
+using System;
 using System.Linq;
 using DORRAVEL.Comms;
 using DORRAVEL.Comms.Simulation;
 using DORRAVEL.IHearYou.Core.DataModel;
+using DORRAVEL.IHearYou.Helpers;
+using DORRAVEL.Models.Device;
 using Xunit;
 
 namespace DORRAVEL.IHearYou.Tests
@@ -42,6 +45,15 @@ namespace DORRAVEL.IHearYou.Tests
 
             Assert.Equal(new[] { audEar.Left }, set.ConnectedSides);
             Assert.Equal(HAConnection.Disconnected, set[audEar.Right].ConnectionStatus);
+        }
+
+        [Fact]
+        public void AnIncusUsageRecordReadsBackWithModelNamesHoldingUnderscores()
+        {
+            var record = new IncusUsageRecord("00:1A:7D:DA:71:99", new DateTime(2026, 1, 2, 15, 4, 5), new[] { MarketingModel.X6A_Retail, MarketingModel.Harmony });
+
+            Assert.True(IncusUsageRecord.TryParse(record.ToString(), out var read));
+            Assert.Equal(record.ModelsConnected, read.ModelsConnected);
         }
     }
 }

@@ -80,6 +80,7 @@ namespace DORRAVEL.IHearYou.Tests
             var assemblies = about.AboutDataListContent.Last();
             Assert.Equal("Assemblies", assemblies.Title);
             Assert.Contains(assemblies.ChildData, row => row.Title == "DORRAVEL.Models");
+            Assert.Equal(typeof(App).Assembly.GetName().Version.ToString(), assemblies.ChildData.First().SubTitle);
         }
     }
 }

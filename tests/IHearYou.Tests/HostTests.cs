@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.IHearYou.Core.ViewModel;
@@ -35,6 +36,25 @@ namespace DORRAVEL.IHearYou.Tests
             session.Run("run ToggleConnection");
             Assert.Empty(session.Setup.HearingAids.ConnectedHearingAids);
             Assert.False(home.AnyEarReady);
+        }
+
+        [Theory]
+        [InlineData("IHY_SIM_INCUS_BATTERY", "1.0", "", "Incus critical battery warning")]
+        [InlineData("IHY_SIM_LEFT_EAR", "Right", "1\n", "The Right aid is on the Left cable.")]
+        public void ConnectIsRefusedOnACriticalBatteryOrWhenAskedToReattachAnAidOnTheWrongCable(string variable, string value, string answers, string shown)
+        {
+            Environment.SetEnvironmentVariable(variable, value);
+            try
+            {
+                using var session = new HostSession(answers).Connected();
+
+                Assert.Contains(shown, session.Output);
+                Assert.Empty(session.Setup.HearingAids.ConnectedHearingAids);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(variable, null);
+            }
         }
     }
 }

@@ -34,7 +34,7 @@ namespace DORRAVEL.IHearYou.Helpers
         /// Groups: 1 address, 2 time in 12-hour form with AM/PM, 3 comma-separated model names.
         /// Example: "0A:1B:2C:3D:4E:5F -- 2020-01-02 03:04:05 PM -- A,B".
         /// </summary>
-        private const string RecordRegex = "(" + AddressRegex + @") -- (\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2} [A-Z]{2}) -- ([A-Za-z\d,]+)";
+        private const string RecordRegex = "(" + AddressRegex + @") -- (\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2} [A-Z]{2}) -- ([A-Za-z\d,_]+)";
         public string Address { get; }
         public DateTime LastUse { get; }
         public IEnumerable<MarketingModel> ModelsConnected { get; }
