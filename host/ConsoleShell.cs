@@ -111,7 +111,10 @@ namespace DORRAVEL.IHearYou.Host
                 return $"{path} is not a command";
             var parameterType = CommandParameterType(command.GetType());
             var parameter = argument == null ? null : ConvertArgument(argument, parameterType ?? typeof(object));
-            if (!command.CanExecute(parameter))
+            var split = path.LastIndexOf('.');
+            var name = path.Substring(split + 1);
+            var owner = split >= 0 ? Resolve(path.Substring(0, split)) : Screen.GetType().GetProperty(name) != null ? Screen : Host;
+            if (!command.CanExecute(parameter) || !ViewEnables(owner, name))
                 return $"{path} cannot execute now";
             _setup.Do(() => command.Execute(parameter));
             return Describe(Screen);
@@ -216,7 +219,7 @@ namespace DORRAVEL.IHearYou.Host
                     if (!(SafeGet(property, owner) is ICommand command))
                         continue;
                     bool canExecute;
-                    try { canExecute = CommandParameterType(command.GetType()) != null || command.CanExecute(null); }
+                    try { canExecute = (CommandParameterType(command.GetType()) != null || command.CanExecute(null)) && ViewEnables(owner, property.Name); }
                     catch { canExecute = false; }
                     yield return prefix + property.Name + (canExecute ? "" : " (disabled)");
                 }
@@ -244,6 +247,9 @@ namespace DORRAVEL.IHearYou.Host
             }
         }
 
+        /// <summary>False where the command's owner has a bool CanExecute&lt;command&gt; that is false: the view enables the command by it.</summary>
+        private static bool ViewEnables(object owner, string commandName) => !(Read(owner, "CanExecute" + commandName) is false);
+
         private static IEnumerable<PropertyInfo> VisibleProperties(Type type) =>
             type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.GetIndexParameters().Length == 0 && p.CanRead && p.GetMethod.IsPublic)
@@ -251,7 +257,15 @@ namespace DORRAVEL.IHearYou.Host
                 .Where(p => p.DeclaringType?.Namespace?.StartsWith("MvvmCross") != true)
                 .OrderBy(p => p.Name);
 
-        private static bool IsViewModel(Type type) => typeof(INotifyPropertyChanged).IsAssignableFrom(type) && !typeof(HearingAid).IsAssignableFrom(type) && type.Namespace?.StartsWith("DORRAVEL") == true;
+        private static bool IsViewModel(Type type) => typeof(INotifyPropertyChanged).IsAssignableFrom(type) && IsAppObject(type);
+
+        /// <summary>
+        /// An object of the app's own types without a text form of its own, printed as a block of its properties
+        /// (enums, lists and hearing aids print inline).
+        /// </summary>
+        private static bool IsAppObject(Type type) =>
+            type.Namespace?.StartsWith("DORRAVEL") == true && !type.IsEnum && !typeof(IEnumerable).IsAssignableFrom(type) && !typeof(HearingAid).IsAssignableFrom(type)
+            && (typeof(INotifyPropertyChanged).IsAssignableFrom(type) || type.GetMethod("ToString", Type.EmptyTypes).DeclaringType.Namespace == "System");
 
         private string Format(object value, int depth, string indent)
         {
@@ -283,24 +297,29 @@ namespace DORRAVEL.IHearYou.Host
             return builder.ToString();
         }
 
-        /// <summary>One named value: view models and charts as indented blocks, lists of them item by item.</summary>
+        /// <summary>
+        /// One named value: the app's objects and charts as indented blocks, lists and dictionaries of them entry by
+        /// entry (at the list's depth).
+        /// </summary>
         private string FormatValue(string name, object value, int depth, string indent)
         {
-            if (value is PlotModel || (value != null && depth < 4 && IsViewModel(value.GetType())))
+            if (value is PlotModel || (value != null && depth < 4 && IsAppObject(value.GetType())))
                 return $"{indent}{name}:{Environment.NewLine}{Format(value, depth + 1, indent + "  ")}";
-            if (depth < 4 && value is IEnumerable items && !(value is string) && !(value is IDictionary) && items.Cast<object>().Any(i => IsBlock(i)))
+            var entries = value is IDictionary dictionary ? dictionary.Keys.Cast<object>().Select(key => (Name: Inline(key), Item: dictionary[key]))
+                : value is IEnumerable items && !(value is string) ? items.Cast<object>().Select((item, i) => (Name: $"[{i}]", Item: item))
+                : null;
+            if (depth < 4 && entries != null && entries.Any(e => IsBlock(e.Item)))
             {
                 var builder = new StringBuilder($"{indent}{name}:{Environment.NewLine}");
-                int i = 0;
-                foreach (var item in items.Cast<object>().Take(20))
-                    builder.Append(FormatValue($"[{i++}]", item, depth + 1, indent + "  "));
+                foreach (var entry in entries.Take(20))
+                    builder.Append(FormatValue(entry.Name, entry.Item, depth, indent + "  "));
                 return builder.ToString();
             }
             return $"{indent}{name}: {Inline(value).Replace("\n", "\n" + indent + "  ")}{Environment.NewLine}";
         }
 
         private static bool IsBlock(object item) =>
-            item != null && (IsViewModel(item.GetType()) || (item is IEnumerable nested && !(item is string) && nested.Cast<object>().Any(IsBlock)));
+            item != null && (IsAppObject(item.GetType()) || (item is IEnumerable nested && !(item is string) && nested.Cast<object>().Any(IsBlock)));
 
         private static string Inline(object value)
         {

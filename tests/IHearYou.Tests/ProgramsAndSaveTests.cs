@@ -48,7 +48,9 @@ namespace DORRAVEL.IHearYou.Tests
         {
             using var session = new HostSession().Connected();
 
-            session.Run("go SwitchPrograms", "run AllPrograms[2].Create Music");
+            session.Run("go SwitchPrograms");
+            Assert.Contains("cannot execute now", session.Run("run AllPrograms[0].Create Music"));
+            session.Run("run AllPrograms[2].Create Music");
 
             var programs = Assert.IsType<CreateProgramViewModel>(session.Screen);
             Assert.Equal(ProgramCode.Music, programs.AllPrograms[2].ProgramCode);

@@ -90,15 +90,13 @@ namespace DORRAVEL.IHearYou.Tests
         }
 
         [Fact]
-        public void ErrorsReportedToTheErrorChannelReachItsSubscribers()
+        public void ErrorsReportedToTheErrorChannelArePrinted()
         {
             using var session = new HostSession();
-            var received = new List<string>();
-            Mvx.Resolve<IErrorSource>().ErrorReported += (sender, e) => received.Add(e.Message);
 
             Mvx.Resolve<IErrorReporter>().ReportError("no programmer");
 
-            Assert.Equal(new[] { "no programmer" }, received);
+            Assert.Contains("[error] no programmer", session.Output);
         }
 
         [Fact]
