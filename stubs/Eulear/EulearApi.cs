@@ -11,15 +11,10 @@ namespace TorreVik.Eulear.EulearApi
     /// </summary>
     public class Device
     {
-        public Device(PropertyGroup properties, PropertyGroup actions)
-        {
-            Properties = properties ?? throw new ArgumentNullException(nameof(properties));
-            Actions = actions ?? throw new ArgumentNullException(nameof(actions));
-        }
-
         internal Device(PropertyGroup properties, PropertyGroup actions, SimulatedHearingAid aid)
-            : this(properties, actions)
         {
+            Properties = properties;
+            Actions = actions;
             Aid = aid;
         }
 
@@ -28,7 +23,7 @@ namespace TorreVik.Eulear.EulearApi
         public PropertyGroup Actions { get; }
 
         /// <summary>
-        /// The simulated aid behind this device; null for a device built without one.
+        /// The simulated aid behind this device.
         /// </summary>
         internal SimulatedHearingAid Aid { get; }
 

@@ -65,8 +65,6 @@ namespace TorreVik.Eulear.Utilities
         {
             if (device == null)
                 throw new ArgumentNullException(nameof(device));
-            if (device.Aid == null)
-                throw new InvalidOperationException("The device was not opened by Eulear");
             if (device.IsClosed)
                 throw new InvalidOperationException("The device has been closed");
             return device.Aid.Execute(actionName, device);

@@ -60,8 +60,6 @@ namespace MvvmCross.Core.ViewModels
     public interface IMvxCommand : ICommand
     {
         void RaiseCanExecuteChanged();
-        void Execute();
-        bool CanExecute();
     }
 
     /// <summary>A command that runs its action only while it can execute.</summary>
@@ -113,15 +111,11 @@ namespace MvvmCross.Core.ViewModels
 
         public bool CanExecute(object parameter) => _canExecute == null || _canExecute(ToParameter(parameter));
 
-        public bool CanExecute() => CanExecute(null);
-
         public void Execute(object parameter)
         {
             if (CanExecute(parameter))
                 _execute(ToParameter(parameter));
         }
-
-        public void Execute() => Execute(null);
 
         public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 

@@ -76,18 +76,6 @@ namespace ServerStandIn
             get { lock (_gate) { return _errorEmails.ToArray(); } }
         }
 
-        /// <summary>The inserted calibrations (a:Calibration elements, members in contract order), oldest first.</summary>
-        public IReadOnlyList<XElement> Calibrations
-        {
-            get { lock (_gate) { return _calibrations.Select(c => new XElement(c)).ToArray(); } }
-        }
-
-        /// <summary>The speech-test results stored by key.</summary>
-        public IReadOnlyDictionary<string, string> SpeechTests
-        {
-            get { lock (_gate) { return new Dictionary<string, string>(_speechTests); } }
-        }
-
         /// <summary>Starts listening on 127.0.0.1:<paramref name="port"/>; 0 picks a free port.</summary>
         public void Start(int port)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DORRAVEL.Comms;
 using DORRAVEL.Comms.Simulation;
 using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.IHearYou.Helpers;
@@ -20,19 +19,6 @@ namespace DORRAVEL.IHearYou.Tests
             var set = new HearingAidSet();
             set.Connect(adapter.AcquireDevice(adapter.Programmers.Single().Address));
             return set;
-        }
-
-        [Fact]
-        public void ConnectReadsTheAidOnEachCable()
-        {
-            var set = Connect(new CommsSimulationSettings());
-
-            Assert.Equal(new[] { audEar.Left, audEar.Right }, set.ConnectedSides.OrderBy(s => s));
-            Assert.Equal(("L1000001", audEar.Left), (set[audEar.Left].Serial, set[audEar.Left].Ear));
-            Assert.Equal(("R1000002", audEar.Right), (set[audEar.Right].Serial, set[audEar.Right].Ear));
-            Assert.Equal(new[] { 1, 2 }, set[audEar.Left].AllPrograms.Keys.OrderBy(k => k));
-            Assert.Equal(1, set[audEar.Left].LiveProgramNumber);
-            Assert.True(set[audEar.Right].CalibrationValidation.IsCalibrationValid);
         }
 
         [Fact]

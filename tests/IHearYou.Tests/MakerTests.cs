@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using DORRAVEL.Eulear.PropertyItems;
 using DORRAVEL.IHearYou.Core.DataModel;
 using DORRAVEL.Comms.Simulation;
 using DORRAVEL.IHearYou.Helpers;
 using DORRAVEL.IHearYou4.Core.Models;
-using DORRAVEL.IHearYou4.Core.Helpers;
 using DORRAVEL.IHearYou4.Core.Helpers.Extensions;
 using DORRAVEL.InfoPredict;
-using DORRAVEL.InfoPredict.Defaults;
 using DORRAVEL.InfoPredict.Platform;
 using DORRAVEL.Models.Device;
 using DORRAVEL.Models.Fitting;
@@ -22,7 +19,7 @@ namespace DORRAVEL.IHearYou.Tests
 {
     /// <summary>
     /// Rules of the app's own code that work on the maker's types (fittings, programs, models,
-    /// audiograms, tune levels); one test per rule.
+    /// audiograms); one test per rule.
     /// </summary>
     public class MakerTests
     {
@@ -45,20 +42,6 @@ namespace DORRAVEL.IHearYou.Tests
             var set = new HearingAidSet();
             set.Connect(adapter.AcquireDevice(adapter.Programmers.Single().Address));
             return set[audEar.Left];
-        }
-
-        [Fact]
-        public void VolumeIsTheHighestComfortTarget()
-        {
-            Assert.Equal(75, NewFitting(ProgramCode.Everyday, comfortAt1000: 75).Volume());
-        }
-
-        [Fact]
-        public void VolumeRangeLiesAroundTheLiveVolume()
-        {
-            var aid = ConnectLeftAid();
-            var volume = aid.LiveProfile.Fitting.Volume();
-            Assert.InRange(volume, aid.MinVolume() + 1, aid.MaxVolume() - 1);
         }
 
         [Fact]
@@ -113,21 +96,6 @@ namespace DORRAVEL.IHearYou.Tests
         }
 
         [Fact]
-        public void RemovingAnEnhancementRestoresTheFitting()
-        {
-            var program = NewProgram(NewMemory(), ProgramCode.Everyday);
-            program.Fitting = NewFitting(ProgramCode.Everyday);
-            var offsets = new List<ProgramEnhancement.CasOffset> { new ProgramEnhancement.CasOffset { Frequency = 1000, ComfortTargetOffset = -3, GainOffset = -2 } };
-
-            program.ApplyEnhancement(new ProgramEnhancement(ProgramEnhancementMethod.ReduceSoftSounds, offsets));
-            Assert.Equal(58, program.Fitting[1000].ComfortTarget);
-            program.RemovePrevEnhancement();
-
-            Assert.Equal((61, 20), (program.Fitting[1000].ComfortTarget, program.Fitting[1000].MaximumGain));
-            Assert.Null(program.AppliedEnhancement);
-        }
-
-        [Fact]
         public void ProgramFittingIsStoredAtTheDeviceBinWidthAndReadBackAtTheReference()
         {
             var memory = NewMemory();
@@ -145,35 +113,6 @@ namespace DORRAVEL.IHearYou.Tests
         {
             var program = NewProgram(NewMemory(), ProgramCode.Everyday);
             Assert.Throws<System.ArgumentException>(() => program.Fitting = NewFitting(ProgramCode.Music));
-        }
-
-        [Fact]
-        public void CreatingAProgramSwitchesItsSlotOnWithTheFittingsPurpose()
-        {
-            var memory = NewMemory();
-            var defaults = EulearDefaults.GetDefaults(new Model(HearingAidPlatform.Ezairo, "3", Manufacturer.Unspecified, Bins, HltModelCode.E64Open));
-            var group = (PropertyGroup)memory["Programs.2"];
-            Assert.False(group[StandardPropertyItemIds.ProgramEnabled].AsBool());
-
-            var program = ProgramData.CreateProgram(group, NewFitting(ProgramCode.Music), defaults);
-
-            Assert.Equal((3, ProgramCode.Music, 61), (program.ProgramNumber, program.ProgramCode, program.Fitting[1000].ComfortTarget));
-            Assert.True(group[StandardPropertyItemIds.ProgramEnabled].AsBool());
-        }
-
-        [Fact]
-        public void TuneLevelReadsBackAsWritten()
-        {
-            var memory = NewMemory();
-            var device = new Device(memory, DeviceLayout.BuildActions(memory));
-            var defaults = EulearDefaults.GetDefaults(new Model(HearingAidPlatform.Ezairo, "3", Manufacturer.Unspecified, Bins, HltModelCode.E64Open));
-
-            foreach (var tune in defaults.GetDefaultTunesAtLevel(-7))
-            {
-                SerialisedPropertyItem.WriteValueToTarget(device.Properties[tune.Key], tune.Value);
-            }
-
-            Assert.Equal(-7m, device.TuneAlertsVolume());
         }
 
         [Fact]

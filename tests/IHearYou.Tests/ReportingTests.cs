@@ -38,10 +38,12 @@ namespace DORRAVEL.IHearYou.Tests
         [Fact]
         public void ConnectStartsASessionTaggedWithTheModelsAndDisconnectEndsItAndDropsTheTag()
         {
-            using var session = new HostSession().Connected();
+            using var session = new HostSession();
+            var before = Hits.Count;
+            session.Connected();
             var models = string.Join("_", session.Setup.HearingAids.ConnectedHearingAids.Select(ha => ha.PlatformModel.DebugName));
-            Assert.Contains("session start True", Hits);
-            Assert.Contains($"dimension 1 {models}", Hits);
+            Assert.Contains("session start True", Hits.Skip(before));
+            Assert.Contains($"dimension 1 {models}", Hits.Skip(before));
 
             session.Run("run ToggleConnection");
             GoogleAnalytics.Current.Tracker.ClearHits();

@@ -62,8 +62,12 @@ namespace DORRAVEL.IHearYou.Tests
             using var session = new HostSession().Connected();
             var left = session.Setup.HearingAids[audEar.Left].EulearDevice.Properties;
 
-            session.Run("go ProgramSettings", "set Iss.Selected Strong", "set Input.SelectedInputMode Directional",
-                "go GlobalSettings", "set Global.VolumeMaximum 2", "set Global.StartupDelay 7", "go Home");
+            session.Run("go ProgramSettings", "set Iss.Selected Strong", "set Input.SelectedInputMode Directional");
+            Assert.NotEqual("4", left["Programs.0.IssModule.Strength_dB"].ValueAsString());
+            Assert.NotEqual("OmniModule", left["Programs.0.InputModule"].ValueAsString());
+            session.Run("go GlobalSettings", "set Global.VolumeMaximum 2", "set Global.StartupDelay 7");
+            Assert.Equal(("2", "7"), (left["Programs.0.ProgramConfigModule.VolumeMax_dB"].ValueAsString(), left["Programs.StartupDelay_s"].ValueAsString()));
+            session.Run("go Home");
 
             Assert.Equal("4", left["Programs.0.IssModule.Strength_dB"].ValueAsString());
             Assert.Equal("OmniModule", left["Programs.0.InputModule"].ValueAsString());
@@ -132,11 +136,14 @@ namespace DORRAVEL.IHearYou.Tests
         public void TurningWindNoiseReductionOffTurnsDualMicWnrOff()
         {
             using var session = new HostSession().Connected();
+            var dualMic = session.Setup.HearingAids[audEar.Left].EulearDevice.Properties["Programs.0.WnrModule.DualMicModeEnabled"];
 
             session.Run("go ProgramSettings", "set PropertyList.SearchTerm DualMic",
-                "set PropertyList.SearchResults[0].LeftData.InputValue True", "set Wnr.Selected Off");
+                "set PropertyList.SearchResults[0].LeftData.InputValue True");
+            Assert.Equal("True", dualMic.ValueAsString());
+            session.Run("set Wnr.Selected Off");
 
-            Assert.Equal("False", session.Setup.HearingAids[audEar.Left].EulearDevice.Properties["Programs.0.WnrModule.DualMicModeEnabled"].ValueAsString());
+            Assert.Equal("False", dualMic.ValueAsString());
         }
 
         [Fact]

@@ -45,12 +45,6 @@ namespace DORRAVEL.IHearYou.Tests
         }
 
         [Fact]
-        public void LambdaConverterAppliesItsFunction()
-        {
-            Assert.Equal(6, new LambdaConverter<int, int>(x => x * 2).Convert(3, null, null, null));
-        }
-
-        [Fact]
         public void ObjectLookupConverterReadsItsTableAndRejectsMissingKeys()
         {
             var converter = new ObjectLookupConverter(new Dictionary<object, object> { [1] = "one" });

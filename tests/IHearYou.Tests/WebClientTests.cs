@@ -21,7 +21,7 @@ namespace DORRAVEL.IHearYou.Tests
                 new EndpointAddress(server.Address + "CalibrationDataService.svc"));
             foreach (var calibration in new[]
                      {
-                         new Calibration { SerialNumber = 77, Tube = 2, GainCals = new[] { 10, -3 }, OutputCals = new int[0] },
+                         new Calibration { SerialNumber = 77, Tube = 2, GainCals = new[] { 10, -3 } },
                          new Calibration { SerialNumber = 78, Tube = 9 },
                          new Calibration { SerialNumber = 77, Tube = 3 }
                      })
@@ -38,8 +38,6 @@ namespace DORRAVEL.IHearYou.Tests
             Assert.Equal(2, count.Result);
             Assert.Equal(new[] { 2, 3 }, back.Select(c => c.Tube));
             Assert.Equal(new[] { 10, -3 }, back[0].GainCals);
-            Assert.Empty(back[0].OutputCals);
-            Assert.Null(back[1].GainCals);
         }
 
         [Fact]

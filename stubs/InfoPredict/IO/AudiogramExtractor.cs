@@ -37,10 +37,6 @@ namespace DORRAVEL.InfoPredict.IO
     /// </summary>
     public interface IAudiogramDatasetProvider
     {
-        Task<IReadOnlyCollection<ABTestRecord>> GetABTestRecordsNormalized(IEnumerable<ABTestRecord> abTestRecords);
-
-        Task<AudiogramMetadata> GetAudiogramMetadata(AudiogramFileMetadata metaData);
-
         Task<IReadOnlyCollection<Audiogram>> GetAudiogramsNormalized(IEnumerable<Audiogram> audiograms);
     }
 

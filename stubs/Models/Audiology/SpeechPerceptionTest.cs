@@ -138,6 +138,22 @@ namespace DORRAVEL.Models.Audiology
         }
 
         /// <summary>
+        /// The control server's root named by <see cref="ControlServerVariable"/>, else at 127.0.0.1 on the port in
+        /// <see cref="ControlServerPortVariable"/>; null when neither is set.
+        /// </summary>
+        public static Uri ConfiguredControlServer()
+        {
+            var address = Environment.GetEnvironmentVariable(ControlServerVariable);
+            var port = Environment.GetEnvironmentVariable(ControlServerPortVariable);
+            if (string.IsNullOrWhiteSpace(address) && !string.IsNullOrWhiteSpace(port))
+            {
+                address = "http://127.0.0.1:" + port.Trim() + "/";
+            }
+
+            return string.IsNullOrWhiteSpace(address) ? null : new Uri(address.Trim().TrimEnd('/') + "/");
+        }
+
+        /// <summary>
         /// Gets the result key for <paramref name="urlOrResultKey"/> from the control server
         /// (<c>GET api/speechtest/&lt;key&gt;</c> under <paramref name="baseAddress"/>, or under the
         /// address in <see cref="ControlServerVariable"/>, or at 127.0.0.1 on the port in
@@ -154,17 +170,7 @@ namespace DORRAVEL.Models.Audiology
                 key = url.Segments.Last().Trim('/');
             }
 
-            var overrideAddress = Environment.GetEnvironmentVariable(ControlServerVariable);
-            var port = Environment.GetEnvironmentVariable(ControlServerPortVariable);
-            if (string.IsNullOrWhiteSpace(overrideAddress) && !string.IsNullOrWhiteSpace(port))
-            {
-                overrideAddress = "http://127.0.0.1:" + port.Trim() + "/";
-            }
-
-            if (!string.IsNullOrWhiteSpace(overrideAddress))
-            {
-                baseAddress = new Uri(overrideAddress.EndsWith("/") ? overrideAddress : overrideAddress + "/");
-            }
+            baseAddress = ConfiguredControlServer() ?? baseAddress;
 
             using (var client = new HttpClient(new HttpClientHandler { UseProxy = false }) { BaseAddress = baseAddress })
             {

@@ -413,7 +413,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 },
                 d =>
                 {
-                    // Adjustment is blocked while any side is dispatching or beyond, when no curve
+                    // Adjustment is blocked while any side is BusyRAM or beyond, when no curve
                     // is selected, during compare, or with no aid connected.
                     if (Busy.Any(kv => kv.Value >= BusyState.BusyRAM)) return false;
                     if (!(SpeechSwitch || ComfortSwitch) || CompareSwitch) return false;

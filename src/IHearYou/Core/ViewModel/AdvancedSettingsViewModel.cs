@@ -145,7 +145,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         }
 
         /// <summary>
-        /// Busy if any side is in a state above Not.
+        /// Busy if any side is in a state above NotBusy.
         /// </summary>
         public bool IsBusy => _hearingAidSet.Busy.Values.Any(s => s > BusyState.NotBusy);
 
@@ -230,7 +230,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             var actionsToWrite = new Dictionary<audEar, IEnumerable<SerialisedAction>>();
             foreach (audEar side in AudEarEnumerables.BothEars)
             {
-                // Sides below Connecting get an empty action list, so the lookup of actionsToWrite
+                // Sides below Connected get an empty action list, so the lookup of actionsToWrite
                 // in the write loop always finds an entry for every ear.
                 if (_hearingAidSet[side].ConnectionStatus < HAConnection.Connected)
                 {

@@ -220,7 +220,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
         public static IEnumerable<Tube> GetAvailableTubes(HearingAid aid)
         {
-            // Returns nothing for a missing aid or for a connection below write level, which also
+            // Returns nothing for a missing aid or for a connection below Connected, which also
             // makes CanChangeTube false.
             if ((aid == null) || (aid.ConnectionStatus < HAConnection.Connected))
             {

@@ -114,7 +114,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
             var eulearActions = new Dictionary<audEar, IEnumerable<SerialisedAction>>();
             foreach (audEar side in AudEarEnumerables.BothEars)
             {
-                // Sides below approved status get an empty action list, so the write loop below
+                // Sides below Connected get an empty action list, so the write loop below
                 // finds a key for every side and writes nothing to them.
                 if (_hearingAidSet[side].ConnectionStatus < HAConnection.Connected)
                     eulearActions[side] = Enumerable.Empty<SerialisedAction>();
