@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using DORRAVEL.Comms.Simulation;
 using DORRAVEL.IHearYou.Core.DataModel;
@@ -34,12 +35,22 @@ namespace DORRAVEL.IHearYou.Tests
         }
 
         [Fact]
-        public void AnIncusUsageRecordReadsBackWithModelNamesHoldingUnderscores()
+        public void AnIncusUsageRecordReadsBackWithModelNamesHoldingUnderscoresInACultureWithOtherDesignators()
         {
-            var record = new IncusUsageRecord("00:1A:7D:DA:71:99", new DateTime(2026, 1, 2, 15, 4, 5), new[] { MarketingModel.X6A_Retail, MarketingModel.Harmony });
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
+            try
+            {
+                var record = new IncusUsageRecord("00:1A:7D:DA:71:99", new DateTime(2026, 1, 2, 15, 4, 5), new[] { MarketingModel.X6A_Retail, MarketingModel.Harmony });
 
-            Assert.True(IncusUsageRecord.TryParse(record.ToString(), out var read));
-            Assert.Equal(record.ModelsConnected, read.ModelsConnected);
+                Assert.True(IncusUsageRecord.TryParse(record.ToString(), out var read));
+                Assert.Equal(record.LastUse, read.LastUse);
+                Assert.Equal(record.ModelsConnected, read.ModelsConnected);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -160,6 +160,10 @@ namespace DORRAVEL.IHearYou.Tests
         {
             var calculator = BinCompensationCalculator.FromCasModule(CasModule(11, 0, 1, 2, 3, 4, 5, 7, 9, 13, 17, 25), 32);
             Assert.Equal(new[] { 0, 5, 10, 15 }, new[] { 1000, 1500, 3000, 6000 }.Select(f => 60 - calculator.ToReferenceBinWidth(f, 60)));
+
+            // One 4000 Hz wide channel spanning 4000 and 6000 Hz gives both its width.
+            var wide = BinCompensationCalculator.FromCasModule(CasModule(9, 0, 1, 2, 3, 4, 5, 7, 9, 16), 32);
+            Assert.Equal(new[] { 20, 20 }, new[] { 4000, 6000 }.Select(f => 60 - wide.ToReferenceBinWidth(f, 60)));
         }
 
         [Fact]

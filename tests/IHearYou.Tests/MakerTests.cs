@@ -109,10 +109,29 @@ namespace DORRAVEL.IHearYou.Tests
         }
 
         [Fact]
-        public void ProgramRejectsAFittingForAnotherPurpose()
+        public void ProgramRejectsAFittingForAnotherPurposeOrAnAidOfAnotherBinCount()
         {
             var program = NewProgram(NewMemory(), ProgramCode.Everyday);
             Assert.Throws<System.ArgumentException>(() => program.Fitting = NewFitting(ProgramCode.Music));
+
+            var program32 = new ProgramData(NewMemory()[StandardPropertyItemIds.Programs + ".0"], 1, 32);
+            Assert.Throws<System.InvalidOperationException>(() => program32.Parent = ConnectLeftAid());
+        }
+
+        [Fact]
+        public void CreatingAProgramNeedsADefaultForEachPropertyButIgnoredOnesAndAPropertyForEachDefault()
+        {
+            var aid = ConnectLeftAid();
+            var items = (PropertyGroup)aid.EulearDevice.Properties[StandardPropertyItemIds.Programs + ".0"];
+            ProgramData Create(IEnumerable<PropertyItem> children) =>
+                ProgramData.CreateProgram(new PropertyGroup("0", children.Select(c => c.Clone())), NewFitting(ProgramCode.Everyday), aid.DefaultProperties);
+
+            Create(items.Append(new PropertyGroup(StandardPropertyItemIds.CalibrationModule, new[] { new NumericPropertyItem("5", 0) })));
+
+            var extra = Assert.Throws<System.InvalidOperationException>(() => Create(items.Append(new NumericPropertyItem("Extra_dB", 0))));
+            Assert.Equal("No default was specified for the property Extra_dB", extra.Message);
+            var missing = Assert.Throws<System.InvalidOperationException>(() => Create(items.Where(i => i.Identifier != StandardPropertyItemIds.ProgramEnabled)));
+            Assert.Equal($"The expected property {StandardPropertyItemIds.ProgramEnabled} was not found in the property group", missing.Message);
         }
 
         [Fact]

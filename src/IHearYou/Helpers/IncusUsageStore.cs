@@ -2,6 +2,7 @@ using DORRAVEL.Models.Device;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -40,7 +41,7 @@ namespace DORRAVEL.IHearYou.Helpers
         public IEnumerable<MarketingModel> ModelsConnected { get; }
 
         public override string ToString()
-            => $"{Address} -- {LastUse:yyyy-MM-dd hh:mm:ss tt} -- {String.Join(",", ModelsConnected.Distinct())}";
+            => FormattableString.Invariant($"{Address} -- {LastUse:yyyy-MM-dd hh:mm:ss tt} -- {String.Join(",", ModelsConnected.Distinct())}");
 
         public static bool TryParse(string serialisedRecord, out IncusUsageRecord record)
         {
@@ -50,7 +51,7 @@ namespace DORRAVEL.IHearYou.Helpers
             var address = matches.Groups[1].Value;
             var date = matches.Groups[2].Value;
             var models = matches.Groups[3].Value.Split(',');
-            if (!DateTime.TryParse(date, out var dateTime)) return false;
+            if (!DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dateTime)) return false;
             // Unknown model names map to -1, so one bad name rejects the whole record below.
             var modelList = models.Select(s => Enum.TryParse<MarketingModel>(s, out var m) ? m : (MarketingModel)(-1)).Distinct().ToList();
             if (modelList.Contains((MarketingModel)(-1))) return false;

@@ -84,11 +84,10 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                 double frequencyWidth = currentBinWidth * frequencyBinWidth;
                 freq += frequencyWidth;
 
-                // At most one audiology frequency is assigned per channel; if the sum passes
-                // several frequencies in one channel, the later ones go to later channels. Peek
-                // throws once the queue is empty, so fftBinWidths must not run past the last
-                // audiology frequency.
-                if (freq >= frequencies.Peek())
+                // Every audiology frequency the channel's upper edge passes takes this channel's
+                // width, so one wide channel may serve several frequencies. Peek throws once the
+                // queue is empty, so fftBinWidths must not run past the last audiology frequency.
+                while (freq >= frequencies.Peek())
                 {
                     // Level change per doubling of width, e.g. a 500 Hz channel gives 5 *
                     // log2(500/250) = 5.0, and 125 Hz gives -5.0.

@@ -292,9 +292,13 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             {
                 try
                 {
-                    // Rollback reuses this method. A failure during rollback is swallowed so that
+                    // Rollback sets the snapshot directly, taking no new snapshot, so a value that
+                    // fails again ends the rollback. A failure during rollback is swallowed so that
                     // the original exception, not the rollback one, is the one rethrown.
-                    SetProperties(restore);
+                    foreach (var item in restore)
+                    {
+                        EulearDevice.Properties[item.Key].SetValue(item.Value);
+                    }
                 }
                 catch
                 {

@@ -74,14 +74,14 @@ public class ProgramData
         ISet<string> unmatchedDefaults, unmatchedProperties;
         EulearExtensions.ApplyAllValuesIntoGroup(defaultProperties.ProgramDefaults[program.ProgramCode], programPropertyItem, out unmatchedProperties, out unmatchedDefaults);
 
-        // Ignored identifiers that still lack a default are reported first, with their own
-        // message. Any other unmatched default is then treated as a property missing from the
-        // group.
-        string ignoredIdentifier = unmatchedDefaults.FirstOrDefault(defaultProperties.IsQualifiedIdentifierIgnored);
-        if (!string.IsNullOrEmpty(ignoredIdentifier))
-            throw new InvalidOperationException("No default was specified for the property " + ignoredIdentifier);
+        // unmatchedDefaults holds the group's properties that got no default, unmatchedProperties
+        // the defaults whose property the group lacks. A property without a default is reported
+        // first, unless its identifier is ignored; then a default whose property is missing.
+        string propertyWithoutDefault = unmatchedDefaults.FirstOrDefault(i => !defaultProperties.IsQualifiedIdentifierIgnored(i));
+        if (!string.IsNullOrEmpty(propertyWithoutDefault))
+            throw new InvalidOperationException("No default was specified for the property " + propertyWithoutDefault);
 
-        string missingIdentifier = unmatchedDefaults.FirstOrDefault();
+        string missingIdentifier = unmatchedProperties.FirstOrDefault();
         if (!string.IsNullOrEmpty(missingIdentifier))
             throw new InvalidOperationException("The expected property " + missingIdentifier + " was not found in the property group");
 
@@ -138,9 +138,9 @@ public class ProgramData
         get { return parent; }
         set
         {
-            // The bin count is compared against the parent held before the assignment.
-            if(parent != null && parent.PlatformModel.FftBinCount != ExplicitFftBinCount)
-                throw new InvalidOperationException(string.Format("The parent's FFT bin count {0} does not match the expected value of {1}", parent.PlatformModel.FftBinCount, ExplicitFftBinCount));
+            // The bin count is compared against the parent being assigned.
+            if(value != null && value.PlatformModel.FftBinCount != ExplicitFftBinCount)
+                throw new InvalidOperationException(string.Format("The parent's FFT bin count {0} does not match the expected value of {1}", value.PlatformModel.FftBinCount, ExplicitFftBinCount));
             parent = value; 
             var platformModel = Parent.PlatformModel;
 

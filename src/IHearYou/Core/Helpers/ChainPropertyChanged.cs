@@ -72,8 +72,9 @@ namespace DORRAVEL.IHearYou.Core.Helpers
         static IEnumerable<string> GetChainedProperties(IChainPropertyChanged self, string propertyName, object subscriber)
         {
             // The attribute map is rebuilt and inverted by reflection on every notice for every
-            // subscriber, so the cost grows with subscriber count.
-            return Invert(ChainPropertyNames(subscriber))
+            // subscriber, so the cost grows with subscriber count. A notice without a name (all
+            // properties changed) chains nothing.
+            return propertyName != null && Invert(ChainPropertyNames(subscriber))
                 .TryGetValue(propertyName, out List<string> result)
                     ? result
                     : new List<string>();

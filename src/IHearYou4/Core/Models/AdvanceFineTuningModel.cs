@@ -190,7 +190,10 @@ namespace DORRAVEL.IHearYou4.Core.Models
 
             private async Task StartBackgroundSync()
             {
-                if (CurrentHearingAid == null)
+                // Held for the whole sync, so a sync running when the view hides still reactivates
+                // the aid it muted.
+                var hearingAid = CurrentHearingAid;
+                if (hearingAid == null)
                 {
                     throw new NullReferenceException("ConcurrentSaveManager attempted to save with null CurrentHearingAid");
                 }
@@ -198,7 +201,7 @@ namespace DORRAVEL.IHearYou4.Core.Models
                 BusyLevel = BusyState.BusyRAM;
                 // Muted before the fitting points are copied and written, and reactivated only
                 // after the write.
-                await Task.Run(CurrentHearingAid.Mute);
+                await Task.Run(hearingAid.Mute);
 
                 // Captured once so the later checks can compare by reference; assigning any new
                 // sequence, even one with equal contents, counts as a change.
@@ -206,12 +209,12 @@ namespace DORRAVEL.IHearYou4.Core.Models
 
                 foreach (IFittingPoint fittingPoint in fittingToWrite)
                 {
-                    (CurrentHearingAid.LiveProfile.Fitting as IDictionary<int, IFittingPoint>)[fittingPoint.Frequency] = fittingPoint;
+                    (hearingAid.LiveProfile.Fitting as IDictionary<int, IFittingPoint>)[fittingPoint.Frequency] = fittingPoint;
                 }
 
                 await Task.Run(() =>
                 {
-                    CurrentHearingAid.WriteProgramToRAM(CurrentHearingAid.LiveProfile);
+                    hearingAid.WriteProgramToRAM(hearingAid.LiveProfile);
                 });
                 ++updateCount;
 
@@ -223,7 +226,7 @@ namespace DORRAVEL.IHearYou4.Core.Models
                     return;
                 }
 
-                await Task.Run(CurrentHearingAid.Activate);
+                await Task.Run(hearingAid.Activate);
 
                 if (LockCheckAndRestart(fittingToWrite))
                 {
@@ -241,8 +244,9 @@ namespace DORRAVEL.IHearYou4.Core.Models
             {
                 lock (FittingWriteLock)
                 {
-                    // Reference comparison, matching the capture in StartBackgroundSync.
-                    if (FittingToWrite != fittingToCheck)
+                    // Reference comparison, matching the capture in StartBackgroundSync. Once
+                    // disposed, no sync is restarted, so the running one reactivates the aid.
+                    if (!IsDisposed && FittingToWrite != fittingToCheck)
                     {
                         ++recurseCount;
                         CurrentSyncTask = StartBackgroundSync();
@@ -261,8 +265,9 @@ namespace DORRAVEL.IHearYou4.Core.Models
             }
 
             /// <summary>
-            /// Clearing CurrentHearingAid makes any restart throw in StartBackgroundSync rather
-            /// than write to the aid after the view has gone.
+            /// Clearing CurrentHearingAid makes any later sync throw in StartBackgroundSync rather
+            /// than write to the aid after the view has gone; a sync already running finishes with
+            /// the aid it started with.
             /// </summary>
             internal void Dispose()
             {
