@@ -55,11 +55,14 @@ namespace DORRAVEL.IHearYou.Tests
             session.Run("run ShowBalanceLoudnessTutorialScreen");
             var tutorial = Assert.IsType<StimulateViewModel>(session.Screen).TutorialViewModel;
             Assert.Equal(BalanceLoudnessTutorialState.WelcomeSkipStage, tutorial.CurrentTutorialState);
+            var nextRequeried = 0;
+            tutorial.MoveNextTutorialState.CanExecuteChanged += (sender, e) => nextRequeried++;
 
             for (int i = 0; i < 6; i++)
                 session.Run("run TutorialViewModel.MoveNextTutorialState");
             Assert.Equal(BalanceLoudnessTutorialState.FinishTutorial, tutorial.CurrentTutorialState);
             Assert.False(tutorial.MoveNextTutorialState.CanExecute(null));
+            Assert.Equal(6, nextRequeried);
 
             session.Run("run TutorialViewModel.MovePreviousTutorialState");
             Assert.Equal(BalanceLoudnessTutorialState.ExplainSave, tutorial.CurrentTutorialState);

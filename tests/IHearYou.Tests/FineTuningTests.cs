@@ -62,6 +62,10 @@ namespace DORRAVEL.IHearYou.Tests
             var ram = ComfortCurve(aid.LiveProgram);
             var stored = ComfortCurve((PropertyGroup)aid.Memory["Programs." + aid.LiveProgramIndex]);
             Assert.All(ram, kv => Assert.Equal(stored[kv.Key] + (selected.Contains((int)kv.Key) ? 1 : 0), kv.Value));
+
+            // With no ear chosen there is nothing to drag.
+            session.Run("set Ear null");
+            Assert.Contains("cannot execute now", session.Run("run ManipulateGraph 1"));
         }
 
         [Fact]

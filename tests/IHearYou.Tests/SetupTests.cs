@@ -65,6 +65,21 @@ namespace DORRAVEL.IHearYou.Tests
         }
 
         [Fact]
+        public void AnUnaidedSpeechTestGoesToBothEarsAndAnAidedOneIsRefused()
+        {
+            using var session = new HostSession(dialogAnswers: "SPT1:Both:unaided:1:500=30,1000=35\nSPT1:Left:aided:1:500=30,1000=35\n").Connected();
+
+            session.Run("go SetUp", "run ImportSPT");
+            var setup = Assert.IsType<SetupViewModel>(session.Screen);
+            Assert.False(setup.InitLeft.SPT.IsAided);
+            Assert.Same(setup.InitLeft.SPT, setup.InitRight.SPT);
+
+            var unaided = setup.InitLeft.SPT;
+            session.Run("run ImportSPT");
+            Assert.Same(unaided, setup.InitLeft.SPT);
+        }
+
+        [Fact]
         public void MalformedAudiogramFileIsRefused()
         {
             // The same frequency twice.

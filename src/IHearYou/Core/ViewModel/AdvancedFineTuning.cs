@@ -414,10 +414,10 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 d =>
                 {
                     // Adjustment is blocked while any side is BusyRAM or beyond, when no curve
-                    // is selected, during compare, or with no aid connected.
+                    // is selected, during compare, with no aid connected or with no ear chosen.
                     if (Busy.Any(kv => kv.Value >= BusyState.BusyRAM)) return false;
                     if (!(SpeechSwitch || ComfortSwitch) || CompareSwitch) return false;
-                    if (!_hearingAidSet.ConnectedHearingAids.Any()) return false;
+                    if (!_hearingAidSet.ConnectedHearingAids.Any() || !Ear.HasValue) return false;
                     return true;
                 },
                 () => FineTuningAnalyticActions.GraphUpdated.ToString(), () => Ear)

@@ -473,9 +473,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
         private void WriteHearingAid()
         {
-            var success = false;
+            var success = true;
             foreach (var v in _hearingAidSet.ConnectedHearingAids)
-                success |= v.IsDirty ? v.Write() : true;
+                success &= v.IsDirty ? v.Write() : true;
             SavedSuccessfully = success;
         }
 

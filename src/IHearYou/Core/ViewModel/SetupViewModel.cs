@@ -330,6 +330,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             {
                 AnalyticTracker.SendEvent(AnalyticEventCategory.UserInterface, SetupAnalyticActions.SPTAided.ToString());
                 _dialogPresenter.ShowDialog(StringResources.SPTUnusableAided);
+                return;
             }
             else
             {

@@ -37,6 +37,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 // changed together with CurrentTutorialState.
                 RaisePropertyChanged(() => IsTutorialRunning);
                 RaisePropertyChanged(() => CurrentTutorialState);
+                // Next is disabled at the last step, so it is re-queried on every change.
+                _moveNextTutorialState?.RaiseCanExecuteChanged();
             }
         }
 

@@ -541,11 +541,17 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
             internal void SetAndRewriteVoicePrompt(string currentSelectedPromptIdentifier)
             {
                 // The aid is muted while prompt audio is rewritten and turned on again after the
-                // write; a failure here skips reactivation.
+                // write, even when the write fails.
                 Aid.ExecuteEulearAction(MuteActionIds.Action);
-                var voicePrompt = new VoicePrompt(Aid.EulearDevice.Properties[PropertyItemIds.VoicePrompts.VoicePromptsPropertyItemIds.VoicePromptsModule][currentSelectedPromptIdentifier], CultureIdentifier);
-                Aid.ExecuteEulearAction(voicePrompt.GetWriteAudioDataAction(Aid.EulearDevice).Identifier);
-                Aid.ExecuteEulearAction(ActivateActionIds.Action);
+                try
+                {
+                    var voicePrompt = new VoicePrompt(Aid.EulearDevice.Properties[PropertyItemIds.VoicePrompts.VoicePromptsPropertyItemIds.VoicePromptsModule][currentSelectedPromptIdentifier], CultureIdentifier);
+                    Aid.ExecuteEulearAction(voicePrompt.GetWriteAudioDataAction(Aid.EulearDevice).Identifier);
+                }
+                finally
+                {
+                    Aid.ExecuteEulearAction(ActivateActionIds.Action);
+                }
             }
 
             public void SetAndPlayTune()
