@@ -24,7 +24,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
         /// <summary>
         /// This is static, so failures are shared by every instance for the life of the process.
-        /// HasPreviouslyFailed reads it, and the shown code only ever adds to it.
+        /// HasPreviouslyFailed reads it; TryConnect adds an address that fails and removes one that
+        /// connects.
         /// </summary>
         private static HashSet<string> DeviceAddressesWhichFailedToConnect = new HashSet<string>();
 
@@ -74,17 +75,23 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     // Disables the Scan command while a scan is running.
                     Scan.RaiseCanExecuteChanged();
 
-                    // We do not ConfigureAwait(false) here because we want MvxCommands to handle thrown exceptions.
-                    IList<string> visibleDevices = await ((IDiscoveringCommsAdapter) BluetoothAdapter).GetAvailableDevicesAsync();
+                    try
+                    {
+                        // We do not ConfigureAwait(false) here because we want MvxCommands to handle thrown exceptions.
+                        IList<string> visibleDevices = await ((IDiscoveringCommsAdapter) BluetoothAdapter).GetAvailableDevicesAsync();
 
-                    // Re-create the available devices list using discovered data.
-                    AvailableDevices = BluetoothAddressViewModel.GetAvailableDevices(UsedIncusRecords, PairedIncusMacAddresses, visibleDevices)
-                        .OrderBy(model => model.Address.Substring(model.Address.Length - 4))
-                        .GroupBy(model => !(model.IsVisible ?? false) ? IncusDisplayGrouping.Other : IncusDisplayGrouping.IsVisible)
-                        .OrderByDescending(g => g.Key);
-
-                    IsScanning = false;
-                    Scan.RaiseCanExecuteChanged();
+                        // Re-create the available devices list using discovered data.
+                        AvailableDevices = BluetoothAddressViewModel.GetAvailableDevices(UsedIncusRecords, PairedIncusMacAddresses, visibleDevices)
+                            .OrderBy(model => model.Address.Substring(model.Address.Length - 4))
+                            .GroupBy(model => !(model.IsVisible ?? false) ? IncusDisplayGrouping.Other : IncusDisplayGrouping.IsVisible)
+                            .OrderByDescending(g => g.Key);
+                    }
+                    finally
+                    {
+                        // Scan is enabled again whether the discovery succeeded or threw.
+                        IsScanning = false;
+                        Scan.RaiseCanExecuteChanged();
+                    }
 
                     // Since we replaced the old property object, we need to fire changed event.
                     // In the future, if we expose properties like "AvaialbleDeviceCount" this is no
@@ -110,21 +117,28 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     Connect.RaiseCanExecuteChanged();
 
                     ICommsDevice connectionResult = null;
-                    // We use a task here to ensure that the UI elements update properly without being blocked.
-                    if (await Task.Run(() => TryConnect(BluetoothAdapter, deviceToConnect.Address, out connectionResult)))
+                    try
                     {
-                        // Set before ResolveDialog so that the return bundle carries this device's
-                        // address.
-                        ConnectedBluetoothDevice = connectionResult;
-                        ResolveDialog();
+                        // We use a task here to ensure that the UI elements update properly without being blocked.
+                        if (await Task.Run(() => TryConnect(BluetoothAdapter, deviceToConnect.Address, out connectionResult)))
+                        {
+                            // Set before ResolveDialog so that the return bundle carries this device's
+                            // address.
+                            ConnectedBluetoothDevice = connectionResult;
+                            ResolveDialog();
+                        }
+                        else
+                        {
+                            RecentFailedConnection = deviceToConnect;
+                        }
                     }
-                    else
+                    finally
                     {
-                        RecentFailedConnection = deviceToConnect;
+                        // Connect is enabled again whether the attempt succeeded, failed or threw;
+                        // a thrown exception goes on to the command's handler.
+                        IsConnecting = false;
+                        Connect.RaiseCanExecuteChanged();
                     }
-
-                    IsConnecting = false;
-                    Connect.RaiseCanExecuteChanged();
                 },
                 canExecute: () => !IsConnecting && SelectedBluetoothDevice != null,
                 analyticAction: BluetoothAnalyticEvents.ConnectClicked.ToString());
@@ -296,9 +310,11 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             device = adapter.AcquireDevice(address);
 
             // A null device is the only failure signal here. The address is remembered so
-            // HasPreviouslyFailed reports it.
+            // HasPreviouslyFailed reports it, until a later connection to it succeeds.
             if (device == null)
                 DeviceAddressesWhichFailedToConnect.Add(address);
+            else
+                DeviceAddressesWhichFailedToConnect.Remove(address);
 
             return device != null;
         }

@@ -116,6 +116,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         {
             base.UnBindEvents();
             _hearingAidSet.BusyChanged -= HearingAidSetBusyChanged;
+            _hearingAidSet.StatusChanged -= HearingAidSetStatusChanged;
             PropertyChanged -= PropertyUpdated;
             // Events are unbound here rather than in the constructor because the adapter instance
             // can be replaced.
@@ -439,11 +440,16 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                             AnalyticTracker.EndAnalyticSession();
                             _dialogPresenter.ShowDialog(StringResources.ErrorNoHearingAidsPresent);
                             BluetoothState = Models.DeviceState.Disconnected;
+                            // The connection is dropped, which clears the busy flags, and goes no
+                            // further.
+                            connectTimer.EndTrack();
+                            Disconnect();
+                            return;
                         }
 
                         // A failed calibration check in tech mode only shows the failure text and
-                        // the connection carries on. In the normal mode the connection is dropped.
-                        // Both paths send a crash report.
+                        // the connection carries on. In the normal mode the connection is dropped
+                        // and goes no further. Both paths send a crash report.
                         if (_hearingAidSet.ConnectedHearingAids.Any((ha) => !ha.CalibrationValidation.IsCalibrationValid))
                         {
                             var leftSerial = _hearingAidSet.ConnectedHearingAids.FirstOrDefault((ha) => !ha.CalibrationValidation.IsCalibrationValid);
@@ -462,11 +468,13 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                             {
                                 crashReporter.ReportException(new DataMisalignedException("Serial-" + leftSerial.Serial + ": " + leftSerial.CalibrationValidation.CalibrationValidationFailureMessage));
                             }
+
+                            if (!IsTechMode)
+                            {
+                                return;
+                            }
                         }
 
-                        // This state is set even after a no-aids or bad-calibration disconnect
-                        // earlier in this block. Disconnect runs through the task doer, so it may
-                        // reset the state again afterwards.
                         BluetoothState = Models.DeviceState.Connected;
 
                         if (_hearingAidSet.ConnectedHearingAids.Any())

@@ -64,8 +64,10 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             {
                 Serial = ha.Serial;
                 SelectedPlatformModel = ha.PlatformModel;
-                SelectedMarketingModel = ha.PlatformModel.MarketingModel;
+                // The tube goes first: the marketing model's suggestion reads its family, and a
+                // tube set later would suggest the model again.
                 SelectedTube = ha.Tube;
+                SelectedMarketingModel = ha.PlatformModel.MarketingModel;
                 // An unknown telecoil capability (null) leaves the telecoil program switched on by
                 // default.
                 CreateTelecoilProgram = IsTelecoilSupported ?? true;
