@@ -57,7 +57,7 @@ namespace DORRAVEL.IHearYou.Core.Models
         private static OxyImage EarLeftChart, EarRightChart;
         private static OxyImage CompareBanner;
 
-        private const double FontWeightBold = 400.0;
+        private const double FontWeightBold = 700.0;
 
         public ChartController()
         {
@@ -425,19 +425,19 @@ namespace DORRAVEL.IHearYou.Core.Models
                 .Select(o => s.Mapping(o))
                 .Where(p => p.X >= (xMin - 1) && p.X <= (xMax + 1));
 
-            // When xMin is at or past the first real index, a midpoint between the first two
-            // points is put before the range, so the thick line starts halfway between categories.
+            // When xMin is past the first real index, a midpoint between the first two points is
+            // put before the range, so the thick line starts halfway between categories.
             // Example: xMin 3 with points at 2 and 3 adds x 2.5.
-            var before = (xMin < GetPlotIndexFromFrequency(Fitting.FittingFrequencies.First()))
+            var before = (xMin <= GetPlotIndexFromFrequency(Fitting.FittingFrequencies.First()))
                 ? Enumerable.Empty<DataPoint>() : (new[] { InterpolateFirstTwo(source) });
 
             var limited = source
                 .SkipWhile(p => p.X < xMin)
                 .TakeWhile(p => p.X <= xMax);
 
-            // The same is done at the right end using the last two points, unless xMax runs past
+            // The same is done at the right end using the last two points, unless xMax reaches
             // the last real index.
-            var after = (xMax > GetPlotIndexFromFrequency(Fitting.FittingFrequencies.Last()))
+            var after = (xMax >= GetPlotIndexFromFrequency(Fitting.FittingFrequencies.Last()))
                 ? Enumerable.Empty<DataPoint>() : (new[] { InterpolateFirstTwo(source.Reverse()) });
 
             return before.Concat(limited).Concat(after);

@@ -397,6 +397,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             // with only SpeechSwitch on a step of 1 becomes speech +1 and comfort 0.
             int a = SpeechSwitch ? step : 0, c = ComfortSwitch ? step : 0;
             DisplayedModel.FinishInteraction(new FineTuningInteraction(SelectedFrequencyRange, a, c));
+            previousAdjustmentAmount = 0;
             RefreshModel();
             Model.InvalidatePlot(true);
         }
@@ -443,6 +444,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
         public void CancelPreview()
         {
+            previousAdjustmentAmount = 0;
             chart.ShowPreview(new IFittingPoint[0], SpeechSwitch, ComfortSwitch);
         }
 

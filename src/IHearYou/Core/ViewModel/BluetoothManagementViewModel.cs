@@ -381,7 +381,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     if (macLookup.TryGetValue(address, out IncusUsageRecord record))
                         return new BluetoothAddressViewModel(record, visibleSet?.Contains(address));
 
-                    return new BluetoothAddressViewModel(address, true, visibleSet?.Contains(address));
+                    return new BluetoothAddressViewModel(address, allPairedDevices.Contains(address), visibleSet?.Contains(address));
                 }
 
                 var audibleCore = allPairedDevices.Select(CreateModel);

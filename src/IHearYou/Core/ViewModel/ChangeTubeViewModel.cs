@@ -98,8 +98,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             {
                 // Null falls back to the fitted tube on each read, so the pending choice tracks
                 // the device until the user picks one.
-                this._nextTube = this._nextTube ?? this.SelectedTube;
-                return this._nextTube;
+                return this._nextTube ?? this.SelectedTube;
             }
 
             set

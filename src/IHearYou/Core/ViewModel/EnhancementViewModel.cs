@@ -208,7 +208,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     RaisePropertyChanged(nameof(EarsToApply));
                 }
             }, 
-            () => Busy.Any(b => b.Value <= BusyState.NotBusy), 
+            () => !Busy.Any(b => b.Value > BusyState.NotBusy), 
             () => EnhancementsScreen.ToggleEar.ToString(), 
             () => EarsToApply);
         

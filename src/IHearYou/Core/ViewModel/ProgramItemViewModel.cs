@@ -134,8 +134,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             // different order also rebuild every model.
             if (!this.HASet.ConnectedSides.SequenceEqual(this.Models.Select(kvp => kvp.Key)))
             {
-                // The old models are replaced without unsubscribing their events or calling
-                // ViewIsHiding on them, so they can still raise ModelUpdated on this row.
+                // The old models are unhooked and hidden first, so they no longer raise
+                // ModelUpdated on this row.
+                this.ViewIsHiding();
                 Models = HASet.ConnectedSides.ToDictionary(
                     ear => ear,
                     ear => this.CreateModel(ear));

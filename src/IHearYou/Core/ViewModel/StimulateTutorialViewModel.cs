@@ -37,8 +37,10 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 // changed together with CurrentTutorialState.
                 RaisePropertyChanged(() => IsTutorialRunning);
                 RaisePropertyChanged(() => CurrentTutorialState);
-                // Next is disabled at the last step, so it is re-queried on every change.
+                // Next is disabled at the last step and Previous at the first, so both are
+                // re-queried on every change.
                 _moveNextTutorialState?.RaiseCanExecuteChanged();
+                _movePreviousTutorialState?.RaiseCanExecuteChanged();
             }
         }
 
@@ -134,13 +136,11 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 _movePreviousTutorialState = _movePreviousTutorialState ?? new MvxCommand(
                     () =>
                     {
-                        // CanExecute is always true, so going back from the first step gives an
-                        // enum value below the declared steps.
                         CurrentTutorialState--;
                     },
                     () =>
                     {
-                        return true;
+                        return CurrentTutorialState > BalanceLoudnessTutorialState.WelcomeSkipStage;
                     });
                 return _movePreviousTutorialState;
             }

@@ -186,7 +186,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     {
                         return false;
                     }
-                    return !volumeModel.HearingAidIsMute;
+                    return volumeModel != null && !volumeModel.HearingAidIsMute;
                 }
             }
 
@@ -294,12 +294,13 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             private void DisposeModel()
             {
                 // When the aid was never connected there is no model and nothing to release. The
-                // volumeModel field is left set after disposal.
+                // field is cleared, so no command reaches a released model.
                 if (volumeModel != null)
                 {
                     volumeModel.ViewIsHiding();
                     volumeModel.ConnectionStatusChanged -= RefreshState;
                     volumeModel.PreviewedStateChanged -= PreviewStateChanged;
+                    volumeModel = null;
                 }
             }
         }

@@ -60,11 +60,11 @@ namespace DORRAVEL.IHearYou4.Core.Analytics
               [CallerMemberName]string member = "",
               [CallerLineNumber]int line = 0)
         {
-            // The repeat check only applies when a CoreCrashReporter resolves; without one, a
-            // second EndTrack sends another timing hit.
-            if (isComplete && Mvx.TryResolve<CoreCrashReporter>(out var crashReporter))
+            // A repeat is reported when a CoreCrashReporter resolves, and never sent.
+            if (isComplete)
             {
-                crashReporter.ReportException(new InvalidOperationException($"Caller tried to send Timing Event for {cat.ToString()} with Variable {variable}, but Timer has already got expired."));
+                if (Mvx.TryResolve<CoreCrashReporter>(out var crashReporter))
+                    crashReporter.ReportException(new InvalidOperationException($"Caller tried to send Timing Event for {cat.ToString()} with Variable {variable}, but Timer has already got expired."));
                 return;
             }
 
