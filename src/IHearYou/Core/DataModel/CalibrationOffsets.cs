@@ -271,14 +271,14 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             // Both lookups run before Zip, and CalData is an ordinary method rather than an
             // iterator, so an unsupported tube or bin count throws here, at call time, not later
             // when the result is enumerated.
-            IEnumerable<CalOffset> f = CalData(fftBinCount, from);
-            IEnumerable<CalOffset> t = CalData(fftBinCount, to);
+            IEnumerable<CalOffset> fromOffsets = CalData(fftBinCount, from);
+            IEnumerable<CalOffset> toOffsets = CalData(fftBinCount, to);
             // The result is the "to" table minus the "from" table, bin by bin. Zip stops at the
             // shorter sequence, so both tables must have the same length or high bins are silently
             // dropped. When "from" and "to" are the same tube, every bin is the difference of a
             // value with itself. For example, going from EarHook to a BiggsBored size L tube at 64
             // bins pairs EarHook's (12, 12) with L's (00, 01) in bin 0.
-            return f.Zip(t, (calOffset, calOffset1) => calOffset1 - calOffset);
+            return fromOffsets.Zip(toOffsets, (fromOffset, toOffset) => toOffset - fromOffset);
         }
 
 
