@@ -446,10 +446,9 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             // unboxing cast below.
             if (obj == null) return false;
             if (!(obj is CalOffset)) return false;
-            var cast = (CalOffset)obj;
             // Equality compares Output and Gain only. Input is derived from them, so it needs no
             // separate comparison.
-            return this == cast;
+            return this == (CalOffset)obj;
         }
 
         /// <summary>
