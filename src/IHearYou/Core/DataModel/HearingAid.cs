@@ -80,7 +80,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             HearingAid ha = r.UnfinishedHearingAid;
             Device d = ha.EulearDevice;
             var execLambda = new Func<string, Device, IEnumerable<PropertyItem>>(ha.Parent.SafeExecuteEulearAction);
-            var programsPropertyItems = ((PropertyItem)d.Properties)[StandardPropertyItemIds.Programs] as IEnumerable<PropertyItem>;
+            var programsPropertyItems = d.Properties[StandardPropertyItemIds.Programs] as IEnumerable<PropertyItem>;
 
             execLambda(ReadGlobalProgramDataActionIds.Action, d);
             //Reads IR Scan
@@ -165,7 +165,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                 item[StandardPropertyItemIds.ProgramEnabled].SetBool(false);
             }
 
-            var readProgramAction = ((PropertyItem)d.Actions)[ReadProgramActionIds.Action];
+            var readProgramAction = d.Actions[ReadProgramActionIds.Action];
             foreach (var idx in programIndiciesToRead)
             {
                 if (ha.IndicesSupportedByModel().Contains(idx))
@@ -175,7 +175,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                     // A program's number is its slot index plus one. Index 0 becomes program 1,
                     // and the rest of this class relies on that offset, for example in Write and
                     // RemoveProgramFromHearingAid.
-                    var prog = new ProgramData((PropertyItem)d.Properties[StandardPropertyItemIds.Programs][idx.ToString()], idx +1, ha.PlatformModel.FftBinCount);
+                    var prog = new ProgramData(d.Properties[StandardPropertyItemIds.Programs][idx.ToString()], idx +1, ha.PlatformModel.FftBinCount);
                     //we've just read the program, so set ProgramCode correctly without overwriting
                     prog.ProgramCode = ha.ProgramCodesKeyValue[ProgramSlotKey.FromIndex(idx)];
                     ha.SetProgram(prog);
@@ -210,7 +210,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                 GlobalProgramItems = null;
                 return;
             }
-            var programsPropertyGroup = ((PropertyItem)d.Properties)[StandardPropertyItemIds.Programs] as PropertyGroup;
+            var programsPropertyGroup = d.Properties[StandardPropertyItemIds.Programs] as PropertyGroup;
             // Only the non-group children of the Programs group are kept here, meaning the
             // program-wide settings. Per-program subgroups are reached through ProgramData.
             GlobalProgramItems = new PropertyGroup(programsPropertyGroup.Identifier, 
@@ -409,8 +409,8 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             // shifted.
             foreach (var offset in calibrationOffsets)
             {
-                outputPoints[i].Y = outputPoints[i].Y + (decimal)offset.Output;
-                inputPoints[i].Y = inputPoints[i].Y + (decimal)offset.Input;
+                outputPoints[i].Y = outputPoints[i].Y + offset.Output;
+                inputPoints[i].Y = inputPoints[i].Y + offset.Input;
                 ++i;
             }
         }
@@ -426,8 +426,8 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             while (offsetsEnum.MoveNext())
             {
                 var offset = offsetsEnum.Current;
-                outputs[count] += (decimal)offset.Output;
-                gains[count] += (decimal)offset.Gain;
+                outputs[count] += offset.Output;
+                gains[count] += offset.Gain;
                 count++;
             }
         }
