@@ -143,7 +143,6 @@ namespace DORRAVEL.IHearYou.Core.DataModel
 
                 foreach (var voicePromptsItem in voicePromptItemsWritten)
                 {
-                    var enabledGroup = voicePromptsModule[voicePromptsItem.Identifier];
                     readHeaderAct[PropertyItemIds.VoicePrompts.VoicePromptsReadHeaderActionIds.EventNameToRead].SetById(voicePromptsItem.Identifier);
                     execLambda(readHeaderAct.Identifier, d);
                 }
@@ -558,8 +557,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             // Removing the live program switches to the lowest remaining number. If no programs
             // are left, First throws.
             _allProgramsMutable.Remove(programNumber);
-            var liveProgramNumber = LiveProgramNumber;
-            if (programNumber == liveProgramNumber)
+            if (programNumber == LiveProgramNumber)
             {
                 ActivateProgram(AllPrograms.Keys.OrderBy(k => k).First());
             }
@@ -589,8 +587,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             a[MtsStimulateActionIds.ReferenceTone_Hz].SetDecimal(centreFreq);
             a[MtsStimulateActionIds.SecondTone_Hz].SetDecimal(SideFreqs[0]);
             a[MtsStimulateActionIds.ThirdTone_Hz].SetDecimal(SideFreqs[1]);
-            const int durationMs = DefaultStimulusDuration_ms;
-            a[MtsStimulateActionIds.Duration_ms].SetDecimal(durationMs);
+            a[MtsStimulateActionIds.Duration_ms].SetDecimal(DefaultStimulusDuration_ms);
             a[MtsStimulateActionIds.Level_dB].SetDecimal(level);
             Parent.SafeExecuteEulearAction(MtsStimulateActionIds.Action, EulearDevice);
         }
@@ -631,8 +628,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                 // Each program gets its own variant of the fitting according to its program code,
                 // with telecoil sensitivity passed in, so programs differ even though they come
                 // from one fitting.
-                var programFitting = newFitting.AsDifferentPurpose(prog.ProgramCode, TelecoilSensitiviy);
-                prog.Fitting = programFitting;
+                prog.Fitting = newFitting.AsDifferentPurpose(prog.ProgramCode, TelecoilSensitiviy);
             }
         }
 
