@@ -583,12 +583,12 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             // The aid is muted before the stimulus and stays muted afterwards. The tone is
             // produced by the stimulate action.
             Mute();
-            var a = EulearDevice.Actions[MtsStimulateActionIds.Action];
-            a[MtsStimulateActionIds.ReferenceTone_Hz].SetDecimal(centreFreq);
-            a[MtsStimulateActionIds.SecondTone_Hz].SetDecimal(SideFreqs[0]);
-            a[MtsStimulateActionIds.ThirdTone_Hz].SetDecimal(SideFreqs[1]);
-            a[MtsStimulateActionIds.Duration_ms].SetDecimal(DefaultStimulusDuration_ms);
-            a[MtsStimulateActionIds.Level_dB].SetDecimal(level);
+            var stimulateAction = EulearDevice.Actions[MtsStimulateActionIds.Action];
+            stimulateAction[MtsStimulateActionIds.ReferenceTone_Hz].SetDecimal(centreFreq);
+            stimulateAction[MtsStimulateActionIds.SecondTone_Hz].SetDecimal(SideFreqs[0]);
+            stimulateAction[MtsStimulateActionIds.ThirdTone_Hz].SetDecimal(SideFreqs[1]);
+            stimulateAction[MtsStimulateActionIds.Duration_ms].SetDecimal(DefaultStimulusDuration_ms);
+            stimulateAction[MtsStimulateActionIds.Level_dB].SetDecimal(level);
             Parent.SafeExecuteEulearAction(MtsStimulateActionIds.Action, EulearDevice);
         }
         const int DefaultStimulusDuration_ms = 500;
