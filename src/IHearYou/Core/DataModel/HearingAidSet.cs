@@ -72,19 +72,19 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                 var platformAndProtocol = HearingAidDetector.GetPlatformAndProtocol(earPlatform.Item2, requiresSda);
                 if (platformAndProtocol != null)
                 {
-                    var device2 = GetDevice(earPlatform.Item3, earPlatform.Item2, requiresSda);
+                    var eulearDevice = GetDevice(earPlatform.Item3, earPlatform.Item2, requiresSda);
                     // Sides for which no platform and protocol is found get no dictionary entry,
                     // and the indexer then returns the shared disconnected aid for them.
-                    var unfinishedReadResult = HearingAid.PerformInitialConnection(this, device2, platformAndProtocol.Item1);
+                    var unfinishedReadResult = HearingAid.PerformInitialConnection(this, eulearDevice, platformAndProtocol.Item1);
                     var hearingAid = HearingAid.CompleteInitialRead(unfinishedReadResult);
                     _hearingAids[(audEar)earPlatform.Item1] = hearingAid;
                 }
             }
             // Only aids that reached Connected or beyond are subscribed to, so a failed side never
             // raises StatusChanged.
-            foreach (var hearingAid2 in ConnectedHearingAids)
+            foreach (var connectedAid in ConnectedHearingAids)
             {
-                hearingAid2.StatusChanged += HearingAid_StatusChanged;
+                connectedAid.StatusChanged += HearingAid_StatusChanged;
             }
             StatusChanged?.Invoke(this, EventArgs.Empty);
         }
