@@ -41,7 +41,7 @@ public class ProgramData
 
     public void Disable()
     {
-        ((PropertyItem)ProgramPropertyItem)[StandardPropertyItemIds.ProgramEnabled].SetBool(false);
+        ProgramPropertyItem[StandardPropertyItemIds.ProgramEnabled].SetBool(false);
     }
 
     public static ProgramData CreateProgram(HearingAid host, int programNumber, IFitting fitting)
@@ -53,7 +53,7 @@ public class ProgramData
     {
         // Program numbers are 1-based, while the child identifiers under Programs are 0-based. For
         // example, program 3 reads child "2".
-        return CreateProgram(((PropertyItem)device.Properties)[StandardPropertyItemIds.Programs][(programNumber - 1).ToString()] as PropertyGroup, fitting, defaultProperties);
+        return CreateProgram(device.Properties[StandardPropertyItemIds.Programs][(programNumber - 1).ToString()] as PropertyGroup, fitting, defaultProperties);
     }
 
     public static ProgramData CreateProgram(PropertyGroup programPropertyItem, IFitting fitting, EulearDefaults defaultProperties)
@@ -214,7 +214,7 @@ public class ProgramData
         // ProgramCode is set first so that the fitting's purpose accessor and any
         // ProgramCodeChanged handlers see the profile's code before any values are written.
         ProgramCode = data.ProgramCode;
-        ((PropertyItem)ProgramPropertyItem)[StandardPropertyItemIds.ProgramEnabled].SetBool(true);
+        ProgramPropertyItem[StandardPropertyItemIds.ProgramEnabled].SetBool(true);
         
         // CAS points are copied in before the generic property loop. Touching fitting.Value here
         // also forces the lazy EulearFitting to be created against the amplifier module.
@@ -229,7 +229,7 @@ public class ProgramData
             {
                 //DORRAVEL versions prior to 5.2 would serialise "foo.bar.SNR" as just "SNR". Test for this scenario and reset identifier to qualified
                 var pp = ds as DatabaseSerialisedPropertyItem;
-                targetItem = ((PropertyItem)ProgramPropertyItem)[pp.QualifiedIdentifier];
+                targetItem = ProgramPropertyItem[pp.QualifiedIdentifier];
                 // Only an exact decimal zero marks the item for the legal-zero check. A null
                 // identifier means the value is written as supplied.
                 identifierToCheckAgainstLegalZeros = pp.SerialisedValue==0.0M ? pp.QualifiedIdentifier : null;
@@ -238,7 +238,7 @@ public class ProgramData
             {
                 //DORRAVEL versions prior to 5.2 would serialise "foo.bar.SNR" as just "SNR". Test for this scenario and reset identifier to qualified
                 var pp = ds as SerialisedPropertyItem;
-                targetItem = ((PropertyItem)ProgramPropertyItem)[pp.QualifiedIdentifier];
+                targetItem = ProgramPropertyItem[pp.QualifiedIdentifier];
                 // The serialised form is compared as the literal text "0", so spellings such as
                 // "0.0" or "-0" are not caught and are written as they are.
                 identifierToCheckAgainstLegalZeros = pp.SerialisedValue=="0" ? pp.QualifiedIdentifier : null;
@@ -248,7 +248,7 @@ public class ProgramData
             {
                 // Items that are not serialised are looked up by their plain Identifier. The
                 // serialised branches use QualifiedIdentifier instead.
-                targetItem = ((PropertyItem)ProgramPropertyItem)[ds.Identifier];
+                targetItem = ProgramPropertyItem[ds.Identifier];
             }
 
             // Items whose identifier has no matching property in this program are skipped without
@@ -275,12 +275,12 @@ public class ProgramData
 
         //0.0.0.35: If you turn on DualMicMode, then put your HA in das mode, you then cannot go back to hom mode because you get a validation error.
         //0.0.0.35: This piece of code ensures that DualMicsMode can only be true when in homMode
-        var dualMicMode = ((PropertyItem)ProgramPropertyItem)[WnrPropertyItemIds.WnrModule][WnrPropertyItemIds.DualMicModeEnabled];
+        var dualMicMode = ProgramPropertyItem[WnrPropertyItemIds.WnrModule][WnrPropertyItemIds.DualMicModeEnabled];
         if(dualMicMode.IsNotNull())
         {
             // The input module counts as hom mode only when the chosen module is DDM or MCADM. For
             // any other module, dual mic mode is forced off.
-            var inputModuleId = ((PropertyItem)ProgramPropertyItem)[StandardPropertyItemIds.InputModule].AsChoice().Value.ChoiceIdentifier;
+            var inputModuleId = ProgramPropertyItem[StandardPropertyItemIds.InputModule].AsChoice().Value.ChoiceIdentifier;
             var inputModuleIsInHomMode = inputModuleId == DdmPropertyItemIds.DdmModule || inputModuleId == McadmPropertyItemIds.McadmModule;
             // This runs after every profile value is written, so a profile that enables dual mic
             // mode under another input module still ends with it false.
@@ -447,7 +447,7 @@ public class ProgramData
             ProfileNumber = ProgramNumber-1, 
             TubeCode = Parent.Tube.TubeId, 
             
-            Items = ((IEnumerable<ProfileDataPoint>)fitting.Value.GetSerialisableCasProperties().Select(SessionXML.SerialiseCasPropertyAsProfileDataPoint).Aggregate((prev,cur)=> prev.Concat(cur))).Concat(GetModuleParams(serialiser)).ToArray()
+            Items = fitting.Value.GetSerialisableCasProperties().Select(SessionXML.SerialiseCasPropertyAsProfileDataPoint).Aggregate((prev,cur)=> prev.Concat(cur)).Concat(GetModuleParams(serialiser)).ToArray()
         };
     }
     
