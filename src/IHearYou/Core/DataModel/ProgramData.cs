@@ -71,17 +71,18 @@ public class ProgramData
         var program = new ProgramData(programPropertyItem, programIndex + 1, defaultProperties.Model.FftBinCount);
         program.ProgramCode = fitting.FittingPurpose;
 
-        ISet<string> unmatchedDefaults, unmatchedProperties;
-        EulearExtensions.ApplyAllValuesIntoGroup(defaultProperties.ProgramDefaults[program.ProgramCode], programPropertyItem, out unmatchedProperties, out unmatchedDefaults);
+        ISet<string> propertiesWithoutDefault, defaultsWithoutProperty;
+        EulearExtensions.ApplyAllValuesIntoGroup(defaultProperties.ProgramDefaults[program.ProgramCode], programPropertyItem, out defaultsWithoutProperty, out propertiesWithoutDefault);
 
-        // unmatchedDefaults holds the group's properties that got no default, unmatchedProperties
-        // the defaults whose property the group lacks. A property without a default is reported
-        // first, unless its identifier is ignored; then a default whose property is missing.
-        string propertyWithoutDefault = unmatchedDefaults.FirstOrDefault(i => !defaultProperties.IsQualifiedIdentifierIgnored(i));
+        // propertiesWithoutDefault holds the group's properties that got no default,
+        // defaultsWithoutProperty the defaults whose property the group lacks. A property without
+        // a default is reported first, unless its identifier is ignored; then a default whose
+        // property is missing.
+        string propertyWithoutDefault = propertiesWithoutDefault.FirstOrDefault(i => !defaultProperties.IsQualifiedIdentifierIgnored(i));
         if (!string.IsNullOrEmpty(propertyWithoutDefault))
             throw new InvalidOperationException("No default was specified for the property " + propertyWithoutDefault);
 
-        string missingIdentifier = unmatchedProperties.FirstOrDefault();
+        string missingIdentifier = defaultsWithoutProperty.FirstOrDefault();
         if (!string.IsNullOrEmpty(missingIdentifier))
             throw new InvalidOperationException("The expected property " + missingIdentifier + " was not found in the property group");
 
