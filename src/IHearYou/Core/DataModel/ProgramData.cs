@@ -229,20 +229,20 @@ public class ProgramData
             if(ds is DatabaseSerialisedPropertyItem)
             {
                 //DORRAVEL versions prior to 5.2 would serialise "foo.bar.SNR" as just "SNR". Test for this scenario and reset identifier to qualified
-                var pp = ds as DatabaseSerialisedPropertyItem;
-                targetItem = ProgramPropertyItem[pp.QualifiedIdentifier];
+                var serialisedItem = ds as DatabaseSerialisedPropertyItem;
+                targetItem = ProgramPropertyItem[serialisedItem.QualifiedIdentifier];
                 // Only an exact decimal zero marks the item for the legal-zero check. A null
                 // identifier means the value is written as supplied.
-                identifierToCheckAgainstLegalZeros = pp.SerialisedValue==0.0M ? pp.QualifiedIdentifier : null;
+                identifierToCheckAgainstLegalZeros = serialisedItem.SerialisedValue==0.0M ? serialisedItem.QualifiedIdentifier : null;
             } 
             else if(ds is SerialisedPropertyItem)
             {
                 //DORRAVEL versions prior to 5.2 would serialise "foo.bar.SNR" as just "SNR". Test for this scenario and reset identifier to qualified
-                var pp = ds as SerialisedPropertyItem;
-                targetItem = ProgramPropertyItem[pp.QualifiedIdentifier];
+                var serialisedItem = ds as SerialisedPropertyItem;
+                targetItem = ProgramPropertyItem[serialisedItem.QualifiedIdentifier];
                 // The serialised form is compared as the literal text "0", so spellings such as
                 // "0.0" or "-0" are not caught and are written as they are.
-                identifierToCheckAgainstLegalZeros = pp.SerialisedValue=="0" ? pp.QualifiedIdentifier : null;
+                identifierToCheckAgainstLegalZeros = serialisedItem.SerialisedValue=="0" ? serialisedItem.QualifiedIdentifier : null;
 
             }
             else //none serialised property item.
