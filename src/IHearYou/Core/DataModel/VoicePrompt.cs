@@ -293,16 +293,16 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             action[PIIVoicePrompts.VoicePromptsWriteActionIds.EventNameToWrite].SetById(this.VoicePromptItem.Identifier);
 
             // The action's sample bytes are replaced in place, not appended to.
-            var volumeOfAudioSample = action[PIIVoicePrompts.VoicePromptsWriteActionIds.VoicePromptSamples].AsBytes().Values;
+            var audioSamples = action[PIIVoicePrompts.VoicePromptsWriteActionIds.VoicePromptSamples].AsBytes().Values;
 
             // The resource is chosen from the current event, language and set, so set those before
             // building this action.
             var voiceSampleData = GetEmbeddedVoicePromptResources(VoicePromptResourceName);
 
-            volumeOfAudioSample.Clear();
+            audioSamples.Clear();
             foreach (var itemByte in voiceSampleData)
             {
-                volumeOfAudioSample.Add(itemByte);
+                audioSamples.Add(itemByte);
             }
 
             return action;
