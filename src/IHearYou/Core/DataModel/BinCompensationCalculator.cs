@@ -35,8 +35,8 @@ namespace DORRAVEL.IHearYou.Core.DataModel
         internal static IEnumerable<int> GetBinWidths(PropertyItem casModule, int numberOfFftBins)
         {
             // Channel values are start bin indices; widths are the differences between successive
-            // starts, and the last active channel runs to totalCases.
-            IEnumerable<int> GetBinWidthsFromChannels(List<KeyValuePair<string, PropertyItem>> fftBinChannels, decimal numberOfActiveChannels, int totalCases)
+            // starts, and the last active channel runs to totalBins.
+            IEnumerable<int> GetBinWidthsFromChannels(List<KeyValuePair<string, PropertyItem>> fftBinChannels, decimal numberOfActiveChannels, int totalBins)
             {
                 if (numberOfActiveChannels > fftBinChannels.Count())
                 {
@@ -53,7 +53,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                     lastOneChannel = (int)fftBinChannels[i + 1].Value.AsNumeric().Value;
                 }
 
-                list.Add(totalCases - lastOneChannel);
+                list.Add(totalBins - lastOneChannel);
                 return list;
             }
 
