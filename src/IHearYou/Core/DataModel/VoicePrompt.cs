@@ -242,7 +242,7 @@ namespace DORRAVEL.IHearYou.Core.DataModel
                 {
                     // For en-US with set 0, the id is the bare event number. GetCulture reads that
                     // form back as en-US.
-                    return (int)voiceEvent;
+                    return voiceEventId;
                 }
                 else
                 {
