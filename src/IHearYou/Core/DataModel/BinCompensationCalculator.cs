@@ -74,9 +74,8 @@ namespace DORRAVEL.IHearYou.Core.DataModel
             var frequencyBinWidth = HalfSamplingFrequency / numberOfFFTBins;
             // Starts half a bin below zero so the running sum marks channel upper edges at bin
             // centres.
-            var currentFrequency = 0 - frequencyBinWidth / 2;
+            var freq = 0 - frequencyBinWidth / 2;
             var frequencies = new Queue<int>(InfoPredict.Fitting.AudiologyFrequencies);
-            var freq = currentFrequency;
             var normalisationFactor = new Dictionary<int, double>();
 
             foreach (var currentBinWidth in fftBinWidths)
