@@ -147,11 +147,11 @@ public class ProgramData
 
             // Real ear programs get an empty HTL lookup. All other codes validate against the
             // parent's HtlDictionary.
-            var hLookup = (ProgramCode != ProgramCode.RealEar) ? Parent.HtlDictionary : new Dictionary<int, int>();
+            var htlLookup = (ProgramCode != ProgramCode.RealEar) ? Parent.HtlDictionary : new Dictionary<int, int>();
 
             // The validation context is rebuilt only when Parent is assigned, so a later change to
             // ProgramCode does not refresh it.
-            FittingValidationContext = platformModel.GetValidationContext(hLookup, ProgramCode, Parent.Tube.Family);
+            FittingValidationContext = platformModel.GetValidationContext(htlLookup, ProgramCode, Parent.Tube.Family);
         }
     }
     
