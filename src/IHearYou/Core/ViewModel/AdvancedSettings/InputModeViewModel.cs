@@ -212,7 +212,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
 				: base(aid, programRoot, rootIdentifier, undoStack)
 			{
 				bool IsOmniThresholdSupported(OmniThreshold omniThreshold) => Defaults.InputModule.IsPresetSupported(
-					new InputModuleData(true, AllModelSupportedInputMode, AllModelSupportedPattern, omniThreshold));
+					new InputModuleData(AllModelSupportedAdaptive, AllModelSupportedInputMode, AllModelSupportedPattern, omniThreshold));
 
 				// The probe has to run in the constructor because IsInputModeSupported reads this
 				// field.
@@ -293,7 +293,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
 
 			public bool IsMixedModeAvailable => IsInputModeSupported(InputModePresets.MixedMode);
 			private bool IsInputModeSupported(InputModePresets mode) => Defaults.InputModule.IsPresetSupported(new InputModuleData(
-				true,
+				AllModelSupportedAdaptive,
 				mode,
 				AllModelSupportedPattern,
 				SupportedOmniThreshold));
