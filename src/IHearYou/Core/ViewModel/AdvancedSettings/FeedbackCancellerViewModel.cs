@@ -115,8 +115,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
                 {
                     // The whole default set for this program and preset is written, so every
                     // property in it is reset to its default, not only the flag that changed.
-                    var toSet = Defaults.FeedbackReductionModule.GetDefaults(Aid.LiveProfile.ProgramCode, value);
-                    foreach (var kvp in toSet)
+                    foreach (var kvp in Defaults.FeedbackReductionModule.GetDefaults(Aid.LiveProfile.ProgramCode, value))
                     {
                         SetProperty(kvp);
                     }

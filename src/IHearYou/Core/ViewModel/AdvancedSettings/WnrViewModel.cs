@@ -32,8 +32,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
                 if (!this.ArbitrateGet(vm => vm.IsAvailable))
                     return Enumerable.Empty<WnrPresets>();
 
-                var values = (WnrPresets[])Enum.GetValues(typeof(WnrPresets));
-                return values;
+                return (WnrPresets[])Enum.GetValues(typeof(WnrPresets));
             }
         }
 
@@ -105,8 +104,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
                         // at which point it must be pushed because the device's value is not allowed to be the implicit default.
                         // Therefore we cannot rely on the presence of this value as an indicator of whether WNR has been enabled,
                         // so we must explicitly prevent any modification of this property if it is not present.
-                        var dualMicProperty = GetPropertyValue(WnrDualMicModeId, item => item.IsNotNull());
-                        return dualMicProperty;
+                        return GetPropertyValue(WnrDualMicModeId, item => item.IsNotNull());
                     }
                 }
             }
