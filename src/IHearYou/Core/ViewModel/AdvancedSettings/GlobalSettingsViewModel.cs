@@ -502,10 +502,10 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
                     Aid.EulearDevice.Properties[PropertyItemIds.VoicePrompts.VoicePromptsPropertyItemIds.VoicePromptsModule][currentSelectedPromptIdentifier][PropertyItemIds.VoicePrompts.VoicePromptsPropertyItemIds.Volume_dB].SetDecimal(volume);
                 }
 
-                var includedVoicePromptLevel = VoicePromptLevel;
+                var editedVoicePromptLevel = VoicePromptLevel;
                 // Holds the level from the last save, so the device can be put back to its stored
                 // volume after the preview plays; this throws if no save level was ever read.
-                var excludedVoicePromptLevel = LastSavedVoicePromptLevel.Value;
+                var savedVoicePromptLevel = LastSavedVoicePromptLevel.Value;
                 try
                 {
                     // The device is muted while the prompt volume is changed and the prompt is
@@ -513,7 +513,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
                     Aid.ExecuteEulearAction(MuteActionIds.Action);
                     // The unsaved level is written to the property only for the length of the
                     // preview.
-                    SetVolumeVoicePromptPropertyItem(includedVoicePromptLevel);
+                    SetVolumeVoicePromptPropertyItem(editedVoicePromptLevel);
                     PerformVolumeWriteAction(currentSelectedPromptIdentifier);
 
                     var playVoicePromptAction = Aid.EulearDevice.Actions[PropertyItemIds.VoicePrompts.VoicePromptsPlayActionIds.Action];
@@ -526,11 +526,11 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
                     Aid.ExecuteEulearAction(MuteActionIds.Action);
                     // Writes the saved level back to the device so that the preview leaves no
                     // unsaved volume on it.
-                    SetVolumeVoicePromptPropertyItem(excludedVoicePromptLevel);
+                    SetVolumeVoicePromptPropertyItem(savedVoicePromptLevel);
                     PerformVolumeWriteAction(currentSelectedPromptIdentifier);
                     // The property then goes back to the edited level, so the pending save still
                     // carries the user's choice.
-                    SetVolumeVoicePromptPropertyItem(includedVoicePromptLevel);
+                    SetVolumeVoicePromptPropertyItem(editedVoicePromptLevel);
                 }
                 finally
                 {
