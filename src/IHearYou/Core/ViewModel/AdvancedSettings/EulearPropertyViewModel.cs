@@ -23,19 +23,19 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
             this.ChainPropertyChanged(this.RightData, nameof(RightData), audEar.Right);
         }
 
-        private void ChainPropertyChanged(SideViewModel property, string name, audEar side)
+        private void ChainPropertyChanged(SideViewModel sideViewModel, string name, audEar side)
         {
-            if (property != null)
+            if (sideViewModel != null)
             {
-                property.PropertyChanged += (s, e) =>
+                sideViewModel.PropertyChanged += (s, e) =>
                 {
                     if (e.PropertyName == nameof(SideViewModel.SerialisedValue))
                     {
-                        var e2 = e as SidePropertyChangedEventArgs;
+                        var sideArgs = e as SidePropertyChangedEventArgs;
                         // The old value and the side are passed on only for edits made through
                         // InputValue. Changes picked up by an outside refresh forward a plain
                         // event.
-                        PropertyChanged?.Invoke(this, e2 != null ? new EulearPropertyChangedEventArgs(name, e2.OldValue, QualifiedIdentifier, side) : new PropertyChangedEventArgs(name));
+                        PropertyChanged?.Invoke(this, sideArgs != null ? new EulearPropertyChangedEventArgs(name, sideArgs.OldValue, QualifiedIdentifier, side) : new PropertyChangedEventArgs(name));
                     }
                 };
             }
