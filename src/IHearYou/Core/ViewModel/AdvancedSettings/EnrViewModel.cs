@@ -14,7 +14,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
 {
     public class EnrViewModel : AdvancedModuleSettingsViewModel<EnrViewModel.SideViewModel>, IEnrViewModel
     {
-        public static EnrViewModel.SideViewModel Create(HearingAid aid, PropertyGroup programRoot, string rootIdentifier, SettingsViewModel.UndoStacks.UndoStack undoStack)
+        public static SideViewModel Create(HearingAid aid, PropertyGroup programRoot, string rootIdentifier, SettingsViewModel.UndoStacks.UndoStack undoStack)
         {
             return new SideViewModel(aid, programRoot, rootIdentifier, undoStack);
         }
@@ -24,7 +24,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings
         {
         }
 
-        public class SideViewModel : global::DORRAVEL.IHearYou.Core.ViewModel.AdvancedSettings.SettingsViewModel.SideViewModel, IEnrViewModel
+        public class SideViewModel : SettingsViewModel.SideViewModel, IEnrViewModel
         {
             public SideViewModel(HearingAid aid, PropertyGroup programRoot, string rootIdentifier, SettingsViewModel.UndoStacks.UndoStack undoStack)
                 : base(aid, programRoot, rootIdentifier, undoStack)
