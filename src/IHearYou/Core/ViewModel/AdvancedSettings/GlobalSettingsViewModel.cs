@@ -10,7 +10,6 @@ using DORRAVEL.IHearYou4.Core.Helpers;
 using DORRAVEL.IHearYou4.Core.Pairing;
 using DORRAVEL.IHearYou4.Core.Settings.WDRC;
 using MvvmCross.Core.ViewModels;
-using DORRAVEL.IHearYou.Core.Helpers;
 using DORRAVEL.IHearYou.Core.DataModel.Converter;
 using DORRAVEL.InfoPredict.IO;
 using DORRAVEL.Eulear.PropertyItems;
