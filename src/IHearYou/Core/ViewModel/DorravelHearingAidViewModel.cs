@@ -101,14 +101,14 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 if (string.IsNullOrEmpty(e.PropertyName) ||
                     e.PropertyName == "Busy")
                 {
-                    ((IMvxCommand)_saveCommand).RaiseCanExecuteChanged();
+                    _saveCommand.RaiseCanExecuteChanged();
                 }
             }
 
             if (string.IsNullOrEmpty(e.PropertyName) ||
                 e.PropertyName == "Busy")
             {
-                ((IMvxCommand)_toggleEar)?.RaiseCanExecuteChanged();
+                _toggleEar?.RaiseCanExecuteChanged();
             }
         }
 
@@ -118,7 +118,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             // to the UI thread.
             InvokeOnMainThread(() =>
             {
-                ((IMvxCommand)_toggleEar)?.RaiseCanExecuteChanged();
+                _toggleEar?.RaiseCanExecuteChanged();
             });
         }
 

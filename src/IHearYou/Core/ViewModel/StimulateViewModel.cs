@@ -186,7 +186,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             // muting is allowed.
             if (String.IsNullOrEmpty(e.PropertyName) || e.PropertyName == "Busy")
             {
-                ((MvxCommand)this.PlayChimesCommand).RaiseCanExecuteChanged();
+                this.PlayChimesCommand.RaiseCanExecuteChanged();
                 RaisePropertyChanged("ToggleActivateHA");
                 RaisePropertyChanged("HASetCanChime");
             }
