@@ -244,7 +244,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             () => FineTuningAnalyticActions.CompareButtonClicked.ToString(), 
             () => Ear));
 
-        public ICommand UploadAll => new MvxCommand(Save, () => !Busy.Any(b => b.Value > 0));
+        public ICommand UploadAll => new MvxCommand(Save, () => !Busy.Any(b => b.Value > BusyState.NotBusy));
 
         protected override void WillWriteHearingAid()
         {

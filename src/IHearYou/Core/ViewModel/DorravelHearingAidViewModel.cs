@@ -356,9 +356,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     },
                     () =>
                     {
-                        // Any busy state above zero blocks toggling; Skip(1).Any() means at least
+                        // Any busy state above NotBusy blocks toggling; Skip(1).Any() means at least
                         // two aids must be connected.
-                        var busy = Busy.Any(v => (int) v.Value > 0);
+                        var busy = Busy.Any(v => v.Value > BusyState.NotBusy);
                         return !busy && _hearingAidSet.ConnectedHearingAids.Skip(1).Any();
                     },
                     () => BaseModelAnalyticActions.ToggleEar.ToString(),
@@ -489,9 +489,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         /// </returns>
         protected virtual bool CanSave()
         {
-            // Busy state values above zero mean an aid is busy; saving also needs at least one
+            // Busy state values above NotBusy mean an aid is busy; saving also needs at least one
             // connected ear.
-            return !Busy.Any(v => v.Value > 0) && _hearingAidSet.ConnectedEars.Any();
+            return !Busy.Any(v => v.Value > BusyState.NotBusy) && _hearingAidSet.ConnectedEars.Any();
         }
         #endregion
 

@@ -267,9 +267,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     },
                     delegate
                     {
-                        // Busy values are cast to int, so any positive value means some operation
-                        // is in progress and blocks playback.
-                        return (this.HASetCanChime && !this.Busy.Any(b => (int)b.Value > 0));
+                        // Any busy value above NotBusy means some operation is in progress and
+                        // blocks playback.
+                        return (this.HASetCanChime && !this.Busy.Any(b => b.Value > BusyState.NotBusy));
                     },
                     () =>
                     {
@@ -293,7 +293,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 this._toggleActivateHAs = this._toggleActivateHAs ?? new AnalyticMvxCommand(
 
                     () => { ToggleActivate(); },
-                    () => { return (this.Ear != null && !this.Busy.Any(b => (int)b.Value > 0)); },
+                    () => { return (this.Ear != null && !this.Busy.Any(b => b.Value > BusyState.NotBusy)); },
                     () => { return BalanceLoudnessScreenAction.ToggleEarMute.ToString(); },
                     () => { return Ear; });
 
