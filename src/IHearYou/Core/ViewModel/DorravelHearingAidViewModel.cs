@@ -289,8 +289,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             {
                 if (Ear != null)
                 {
-                    var side = Ear;
-                    var ha = _hearingAidSet[side];
+                    var ha = _hearingAidSet[Ear];
                     if (ha.ConnectionStatus == HAConnection.Connected)
                     {
                         // Return live zero-based profile number
@@ -358,8 +357,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     {
                         // Any busy state above NotBusy blocks toggling; Skip(1).Any() means at least
                         // two aids must be connected.
-                        var busy = Busy.Any(v => v.Value > BusyState.NotBusy);
-                        return !busy && _hearingAidSet.ConnectedHearingAids.Skip(1).Any();
+                        return !Busy.Any(v => v.Value > BusyState.NotBusy) && _hearingAidSet.ConnectedHearingAids.Skip(1).Any();
                     },
                     () => BaseModelAnalyticActions.ToggleEar.ToString(),
                     () => Ear));

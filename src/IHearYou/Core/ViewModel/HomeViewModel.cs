@@ -365,8 +365,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
                         if (ex is AhpException ahpEx)
                         {
-                            var comms = ahpEx.ErrorCode;
-                            switch (comms)
+                            switch (ahpEx.ErrorCode)
                             {
                                 case AhpReturnCode.Unexpected:
                                 case AhpReturnCode.UnknownError:
@@ -615,8 +614,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 BlockingBusyReason = BlockingReason.IncusRebooting;
                 try
                 {
-                    var rebootConnectedDevice = await Connectionmodel.ReconnectAfterDisconnection(connectedDevice);
-                    return rebootConnectedDevice;
+                    return await Connectionmodel.ReconnectAfterDisconnection(connectedDevice);
                 }
                 finally
                 {
