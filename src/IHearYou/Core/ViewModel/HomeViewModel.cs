@@ -451,10 +451,10 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                         // and goes no further. Both paths send a crash report.
                         if (_hearingAidSet.ConnectedHearingAids.Any((ha) => !ha.CalibrationValidation.IsCalibrationValid))
                         {
-                            var leftSerial = _hearingAidSet.ConnectedHearingAids.FirstOrDefault((ha) => !ha.CalibrationValidation.IsCalibrationValid);
+                            var badCalibrationAid = _hearingAidSet.ConnectedHearingAids.FirstOrDefault((ha) => !ha.CalibrationValidation.IsCalibrationValid);
                             if (IsTechMode)
                             {
-                                _dialogPresenter.ShowDialog(string.Format(StringResources.ErrorBadHearingAidSettingTechMode, leftSerial.CalibrationValidation.CalibrationValidationFailureMessage));
+                                _dialogPresenter.ShowDialog(string.Format(StringResources.ErrorBadHearingAidSettingTechMode, badCalibrationAid.CalibrationValidation.CalibrationValidationFailureMessage));
                             }
                             else
                             {
@@ -465,7 +465,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
                             if (Mvx.TryResolve<CoreCrashReporter>(out var crashReporter))
                             {
-                                crashReporter.ReportException(new DataMisalignedException("Serial-" + leftSerial.Serial + ": " + leftSerial.CalibrationValidation.CalibrationValidationFailureMessage));
+                                crashReporter.ReportException(new DataMisalignedException("Serial-" + badCalibrationAid.Serial + ": " + badCalibrationAid.CalibrationValidation.CalibrationValidationFailureMessage));
                             }
 
                             if (!IsTechMode)
