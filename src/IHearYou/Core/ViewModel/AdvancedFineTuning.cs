@@ -69,9 +69,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             base.UnBindEvents();
             PropertyChanged -= PropertyUpdated;
             _hearingAidSet.BusyChanged -= HearingAidSetBusyChanged;
-            foreach (var http in _hearingAidSet.ConnectedHearingAids)
+            foreach (var hearingAid in _hearingAidSet.ConnectedHearingAids)
             {
-                http.LiveProgramChanged -= LiveProgramUpdated;
+                hearingAid.LiveProgramChanged -= LiveProgramUpdated;
             }
         }
 
@@ -80,9 +80,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             base.BindEvents();
             PropertyChanged += PropertyUpdated;
             _hearingAidSet.BusyChanged += HearingAidSetBusyChanged;
-            foreach (var http in _hearingAidSet.ConnectedHearingAids)
+            foreach (var hearingAid in _hearingAidSet.ConnectedHearingAids)
             {
-                http.LiveProgramChanged += LiveProgramUpdated;
+                hearingAid.LiveProgramChanged += LiveProgramUpdated;
             }
         }
 
@@ -395,8 +395,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         {
             // Only the curves whose switch is on receive the step; the other delta stays zero, so
             // with only SpeechSwitch on a step of 1 becomes speech +1 and comfort 0.
-            int a = SpeechSwitch ? step : 0, c = ComfortSwitch ? step : 0;
-            DisplayedModel.FinishInteraction(new FineTuningInteraction(SelectedFrequencyRange, a, c));
+            int speechDelta = SpeechSwitch ? step : 0, comfortDelta = ComfortSwitch ? step : 0;
+            DisplayedModel.FinishInteraction(new FineTuningInteraction(SelectedFrequencyRange, speechDelta, comfortDelta));
             previousAdjustmentAmount = 0;
             RefreshModel();
             Model.InvalidatePlot(true);
