@@ -108,16 +108,16 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             // for starting the tutorial. A name that does not parse is ignored.
             if (_hearingAidSet.ConnectedSides.Any() && parameters != null && parameters.Data.TryGetValue(nameof(BalanceLoudnessTutorialState), out state))
             {
-                if (Enum.TryParse(state, out BalanceLoudnessTutorialState indx))
+                if (Enum.TryParse(state, out BalanceLoudnessTutorialState tutorialState))
                 {
-                    this.TutorialViewModel.CurrentTutorialState = indx;
+                    this.TutorialViewModel.CurrentTutorialState = tutorialState;
                 }
             }
         }
 
         public override HAStatus? PreferredStatus => HAStatus.Mute;
 
-        private void PreviewCompeted(object sender, EventArgs e)
+        private void PreviewCompleted(object sender, EventArgs e)
         {
             this.OnActionPerformed?.Invoke(this, ActionPerformedEventArgs.ForAction(BalanceLoudnessScreenAction.SlidersDoneListening));
         }
@@ -154,11 +154,11 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             base.UnBindEvents();
             this._hearingAidSet.BusyChanged -= HearingAidSetBusyChanged;
             this.PropertyChanged -= PropertyUpdated;
-            foreach (BalanceLoudnessModel ear in BalanceLoudnessModels.Values)
+            foreach (BalanceLoudnessModel model in BalanceLoudnessModels.Values)
             {
-                ear.StimulatingFrequencyUpdated -= StimulatedFreqUpdated;
-                ear.ConnectionStatusChanged -= HAStatusChanged;
-                ear.PreviewCompleted -= PreviewCompeted;
+                model.StimulatingFrequencyUpdated -= StimulatedFreqUpdated;
+                model.ConnectionStatusChanged -= HAStatusChanged;
+                model.PreviewCompleted -= PreviewCompleted;
             }
         }
 
@@ -167,11 +167,11 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             base.BindEvents();
             this._hearingAidSet.BusyChanged += HearingAidSetBusyChanged;
             this.PropertyChanged += PropertyUpdated;
-            foreach (BalanceLoudnessModel ear in this.BalanceLoudnessModels.Values)
+            foreach (BalanceLoudnessModel model in this.BalanceLoudnessModels.Values)
             {
-                ear.StimulatingFrequencyUpdated += StimulatedFreqUpdated;
-                ear.ConnectionStatusChanged += HAStatusChanged;
-                ear.PreviewCompleted += PreviewCompeted;
+                model.StimulatingFrequencyUpdated += StimulatedFreqUpdated;
+                model.ConnectionStatusChanged += HAStatusChanged;
+                model.PreviewCompleted += PreviewCompleted;
             }
         }
 
@@ -484,18 +484,18 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         override protected void WillWriteHearingAid()
         {
             OnActionPerformed?.Invoke(this, ActionPerformedEventArgs.ForAction(BalanceLoudnessScreenAction.SaveSliders));
-            var pair = this._hearingAidSet.SelectedHearingAidIfConnected;
-            if (pair != null)
+            var aid = this._hearingAidSet.SelectedHearingAidIfConnected;
+            if (aid != null)
             {
                 // The working ICL dictionary itself is handed to the aid, not a copy. A fitting is
                 // then predicted from it and the balancing counter increases, which affects the
                 // next automatic ear choice.
-                pair.IclDictionary = this.ICLs;
-                var fitting = DORRAVEL.InfoPredict.Fitting.PredictNewFitting(pair.LiveProfile.FittingValidationContext, pair.SPT, pair.IclDictionary);
+                aid.IclDictionary = this.ICLs;
+                var fitting = DORRAVEL.InfoPredict.Fitting.PredictNewFitting(aid.LiveProfile.FittingValidationContext, aid.SPT, aid.IclDictionary);
 
-                pair.ApplyFitting(fitting);
-                pair.LoudnessBalancingCounter++;
-                pair.MakeDirty();
+                aid.ApplyFitting(fitting);
+                aid.LoudnessBalancingCounter++;
+                aid.MakeDirty();
             }
         }
 
