@@ -521,7 +521,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             return Task.FromResult(settings.IsOnlineBackupEnabled.Value);
         }
 
-        protected void SaveOnlineBackupIfAllowed(SessionTypeID _sessionType, ApplicationMetadata metadata)
+        protected void SaveOnlineBackupIfAllowed(SessionTypeID sessionType, ApplicationMetadata metadata)
         {
             // The backup runs as a continuation, so the save chain does not wait for the prompt or
             // the upload.
@@ -531,7 +531,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 {
                     // can proceed with backups - OK chosen
                     foreach (var v in _hearingAidSet.ConnectedHearingAids)
-                        await ServerInteraction.PerformBackUp(_sessionType, v, IsTechMode, metadata);
+                        await ServerInteraction.PerformBackUp(sessionType, v, IsTechMode, metadata);
                 }
             });
         }
