@@ -409,8 +409,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 {
                     // The drag amount is rounded the same way as in SetPreviewAdjustmentAmount, so
                     // the committed step matches the last preview shown.
-                    var step = (int) Math.Round(d, MidpointRounding.AwayFromZero);
-                    AdjustSelectedParameters(step);
+                    AdjustSelectedParameters((int) Math.Round(d, MidpointRounding.AwayFromZero));
                 },
                 d =>
                 {

@@ -296,8 +296,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             {
                 try
                 {
-                    var sptFromWeb = await SpeechPerceptionTest.FetchAsync(urlKeyString, new Uri("https://control.example/"));
-                    UseSpt(sptFromWeb);
+                    UseSpt(await SpeechPerceptionTest.FetchAsync(urlKeyString, new Uri("https://control.example/")));
                 }
                 catch (DORRAVELHttpRequestException httpResponse)
                 {
@@ -746,8 +745,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             foreach (var program in programsToAdd)
             {
                 var programFitting = fitting.AsDifferentPurpose(program.ProgramCode, h.TelecoilSensitiviy);
-                var data = ProgramData.CreateProgram(h, program.ProgramNumber, programFitting);
-                h.SetProgram(data);
+                h.SetProgram(ProgramData.CreateProgram(h, program.ProgramNumber, programFitting));
             }
             foreach (var programNumber in programsToRemove)
             {
