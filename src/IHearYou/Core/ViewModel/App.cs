@@ -58,9 +58,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 		/// <summary>
 		/// Hands platform image streams, keyed by name, to the chart controller.
 		/// </summary>
-		public void RegisterPlatformHandles(IDictionary<string, Func<Stream>> resoucecollection)
+		public void RegisterPlatformHandles(IDictionary<string, Func<Stream>> resourceCollection)
 		{
-			ChartController.SetImageResources(resoucecollection);
+			ChartController.SetImageResources(resourceCollection);
 		}
     }
 }
