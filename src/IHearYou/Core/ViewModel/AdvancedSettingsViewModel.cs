@@ -94,7 +94,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                 {
                     // While a global command runs, every connected side is marked busy. Busy is
                     // then raised so bindings pick up the change.
-                    var state = (BusyState)(Global.CommandExecuting ? 1 : 0);
+                    var state = Global.CommandExecuting ? BusyState.BusyRAM : BusyState.NotBusy;
                     foreach (var side in _hearingAidSet.ConnectedSides)
                     {
                         Busy[side] = state;
