@@ -166,10 +166,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
             // Picks the first device, in display order, whose address failed before, so the
             // failure is shown again when the screen reopens.
-            var mostRecentFailedConnection = this
+            this.RecentFailedConnection = this
                 .AvailableDevices.SelectMany(g => g).FirstOrDefault(model => model.HasPreviouslyFailed);
-
-            this.RecentFailedConnection = mostRecentFailedConnection;
 
         }
 
@@ -384,16 +382,16 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     return new BluetoothAddressViewModel(address, allPairedDevices.Contains(address), visibleSet?.Contains(address));
                 }
 
-                var audibleCore = allPairedDevices.Select(CreateModel);
+                var pairedModels = allPairedDevices.Select(CreateModel);
 
                 // With no scan data, every model gets a null IsVisible.
-                if (visibleSet == null) return audibleCore;
+                if (visibleSet == null) return pairedModels;
 
                 // Except drops addresses that are already paired, so each visible device appears
                 // once, after the paired ones.
-                var visibleCore = visibleSet.Except(allPairedDevices).Select(CreateModel);
+                var visibleModels = visibleSet.Except(allPairedDevices).Select(CreateModel);
 
-                return audibleCore.Concat(visibleCore);
+                return pairedModels.Concat(visibleModels);
             }
 
             public BluetoothAddressViewModel(string address, bool isPaired, bool? isVisible)
