@@ -206,15 +206,15 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             }
             public MvxCommand SelectBackupCommand { get; private set; }
             public IEnumerable<BackupSummary> AvailableBackups { get; private set; } = Enumerable.Empty<BackupSummary>();
-            public SideBackupRestoreViewModel(BackupRestoreViewModel parentVM, HearingAidSet hearingAidset, audEar side, FileLocalBackupManager backupModel, IBackupSelector backupSelector, IStringResources stringResources, IDialogPresenter dialogPresenter)
+            public SideBackupRestoreViewModel(BackupRestoreViewModel parentVM, HearingAidSet hearingAidSet, audEar side, FileLocalBackupManager backupManager, IBackupSelector backupSelector, IStringResources stringResources, IDialogPresenter dialogPresenter)
             {
                 ParentVM = parentVM;
                 VMSide = side;
                 DialogPresenter = dialogPresenter;
                 StringResources = stringResources ?? throw new ArgumentNullException(nameof(stringResources));
-                BackupManager = backupModel ?? throw new ArgumentNullException(nameof(backupModel));
+                BackupManager = backupManager ?? throw new ArgumentNullException(nameof(backupManager));
                 BackupSelector = backupSelector ?? throw new ArgumentNullException(nameof(backupSelector));
-                HearingAidSet = hearingAidset ?? throw new ArgumentNullException(nameof(hearingAidset));
+                HearingAidSet = hearingAidSet ?? throw new ArgumentNullException(nameof(hearingAidSet));
                 SelectBackupCommand = new AnalyticMvxCommand(async () => await SelectBackup(),
                     () => AvailableBackups.Any() && !IsBusy && IsConnected,
                     () => BackupRestoreScreenAnalyticActions.BackupSelected.ToString(), () => Ear);
