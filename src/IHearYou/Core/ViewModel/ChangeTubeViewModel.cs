@@ -114,8 +114,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         {
             get
             {
-                var selectedEar = this._hearingAidSet.SelectedHearingAid;
-                return GetAvailableTubes(selectedEar);
+                return GetAvailableTubes(this._hearingAidSet.SelectedHearingAid);
             }
         }
 
