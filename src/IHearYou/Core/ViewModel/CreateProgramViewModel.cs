@@ -136,7 +136,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         /// <summary>
         /// The mute program and empty slots are never a target for next or previous.
         /// </summary>
-        private IEnumerable<ProgramItemViewModel> ValidPrograms => this.AllPrograms.Where(obj => obj.ProgramCode != ProgramCode.MuteProgram && obj.ProgramCode != ProgramCode.OFF);
+        private IEnumerable<ProgramItemViewModel> ValidPrograms => this.AllPrograms.Where(program => program.ProgramCode != ProgramCode.MuteProgram && program.ProgramCode != ProgramCode.OFF);
 
         private void updateLiveProgram(ProgramItemViewModel vm)
         {
