@@ -81,7 +81,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
             // Preselects ears that already hold a preview, so returning to the screen keeps undo
             // targeting them.
-            foreach (var side in EnhancementModel.Where(side => side.Value.PreviewedState != null).Select(obj => obj.Key))
+            foreach (var side in EnhancementModel.Where(side => side.Value.PreviewedState != null).Select(side => side.Key))
             {
                 _earsToApply.Add(side);
             }
@@ -217,7 +217,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         /// </summary>
         private bool setEarSelected(audEar ear, bool isSelected)
         {
-            var value = isSelected ? _earsToApply.Add(ear) : _earsToApply.Remove(ear);
+            var changed = isSelected ? _earsToApply.Add(ear) : _earsToApply.Remove(ear);
 
             // Ear follows the newly selected side. On deselection it moves to the one ear left,
             // and stays unchanged when none remain.
@@ -235,7 +235,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
             
             CallAllPropertiesChanged();
 
-            return value;
+            return changed;
         }
         
         // Don't allow public get access to hashset.
@@ -259,9 +259,8 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         {
             get
             {
-                var enhancement = EarsToApply.Select(e => EnhancementModel[e].PreviewedState)
+                return EarsToApply.Select(e => EnhancementModel[e].PreviewedState)
                     .DefaultIfEmpty().FirstOrDefault();
-                return enhancement != null ? enhancement.Value : new ProgramEnhancementMethod?();
             }
         }
         
