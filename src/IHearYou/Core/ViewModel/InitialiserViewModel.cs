@@ -141,12 +141,12 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
 
             // The CP100 family is offered only while it is already the selected family, so it can
             // be kept but not newly chosen.
-            var doubleModelTubes = SelectedPlatformModel.SupportedTubeFamilies;
+            var families = SelectedPlatformModel.SupportedTubeFamilies;
             if (SelectedTube.Family != TubeFamily.CP100)
-                doubleModelTubes = doubleModelTubes.Except(new List<TubeFamily> {TubeFamily.CP100});
+                families = families.Except(new List<TubeFamily> {TubeFamily.CP100});
             // Every size of every allowed family becomes its own entry; for example two families
             // with three sizes each give six tubes.
-            return doubleModelTubes.SelectMany(fam => fam.AvailableSizes().Select(size => new Tube(fam, size)));
+            return families.SelectMany(fam => fam.AvailableSizes().Select(size => new Tube(fam, size)));
         }
 
         public Tube SelectedTube
@@ -324,8 +324,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         {
             get
             {
-                HearingAid h = _hearingAidSet[InitialiserEar];
-                if (h.ConnectionStatus != HAConnection.Connected) return null;
+                if (_hearingAidSet[InitialiserEar].ConnectionStatus != HAConnection.Connected) return null;
 
                 return IsSerialNumberValid
                        && IsSPTValid;
