@@ -112,9 +112,9 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
         }
         #endregion
 
-        private ProgramItemModel CreateModel(audEar Ear)
+        private ProgramItemModel CreateModel(audEar ear)
         {
-            ProgramItemModel model = new ProgramItemModel(this.ProgramNumber, HASet[Ear], this.TaskDoer);
+            ProgramItemModel model = new ProgramItemModel(this.ProgramNumber, HASet[ear], this.TaskDoer);
             // Both events go to the same handler, so any change in preview state refreshes every
             // dependent property. ViewIsHiding removes these handlers.
             model.PreviewCompleted += this.ModelUpdated;
@@ -177,7 +177,7 @@ namespace DORRAVEL.IHearYou.Core.ViewModel
                     // When the ears preview different states, the row falls back to the default
                     // OFF state, so ProgramCode reads OFF and the row shows as Unavailable rather
                     // than picking one ear's code.
-                    if (this.Models.Values.All(state => state.PreviewedState.Equals(rowState)))
+                    if (this.Models.Values.All(model => model.PreviewedState.Equals(rowState)))
                     {
                         return rowState;
                     }
