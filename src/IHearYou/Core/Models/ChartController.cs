@@ -163,13 +163,13 @@ namespace DORRAVEL.IHearYou.Core.Models
             // Indexes below 1 map to 0 Hz and indexes past the last frequency map to
             // Int32.MaxValue, so a range filter built from them stays open on that side instead of
             // throwing.
-            var sub1 = index - 1;
+            var position = index - 1;
 
-            if (sub1 >= Fitting.FittingFrequencies.Count)
+            if (position >= Fitting.FittingFrequencies.Count)
             {
                 return Int32.MaxValue;
             }
-            else if (sub1 < 0)
+            else if (position < 0)
             {
                 return 0;
             }
@@ -495,22 +495,21 @@ namespace DORRAVEL.IHearYou.Core.Models
 
         public IEnumerable<Annotation> SetAnnotations(IFitting fitting, bool highlightSpeech, bool highlightComfort, bool displayNumbers, bool displayComparison, bool isAspectPortrait, int highlightCentre, int highlightHalfWidth)
         {
-            // These are plot indexes, not hertz, despite the names; LimitFittingSeries turns them
-            // into frequencies.
-            var minimumFrequency = highlightCentre - highlightHalfWidth;
-            var maximumFrequency = highlightCentre + highlightHalfWidth;
+            // These are plot indexes, not hertz; LimitFittingSeries turns them into frequencies.
+            var minimumIndex = highlightCentre - highlightHalfWidth;
+            var maximumIndex = highlightCentre + highlightHalfWidth;
 
             /* Clamps speech peak and comfort values to the selected range */
-            var speechHighlightData = LimitOuterSeries(SpeechSeries, minimumFrequency, maximumFrequency);
-            var comfortHighlightData = LimitOuterSeries(ComfortSeries, minimumFrequency, maximumFrequency);
+            var speechHighlightData = LimitOuterSeries(SpeechSeries, minimumIndex, maximumIndex);
+            var comfortHighlightData = LimitOuterSeries(ComfortSeries, minimumIndex, maximumIndex);
 
-            var speechFittingData = highlightSpeech ? LimitFittingSeries(fitting.Values, minimumFrequency, maximumFrequency) : Enumerable.Empty<IFittingPoint>();
-            var comfortFittingData = highlightComfort ? LimitFittingSeries(fitting.Values, minimumFrequency, maximumFrequency) : Enumerable.Empty<IFittingPoint>();
+            var speechFittingData = highlightSpeech ? LimitFittingSeries(fitting.Values, minimumIndex, maximumIndex) : Enumerable.Empty<IFittingPoint>();
+            var comfortFittingData = highlightComfort ? LimitFittingSeries(fitting.Values, minimumIndex, maximumIndex) : Enumerable.Empty<IFittingPoint>();
 
             // Callouts always get the full limited range; highlightSpeech and highlightComfort
             // only choose which of the two values get one.
             var pointCalloutAnnotations = displayNumbers ? GeneratePointCallouts(
-                LimitFittingSeries(fitting.Values, minimumFrequency, maximumFrequency), highlightSpeech, highlightComfort, isAspectPortrait) : Enumerable.Empty<Annotation>();
+                LimitFittingSeries(fitting.Values, minimumIndex, maximumIndex), highlightSpeech, highlightComfort, isAspectPortrait) : Enumerable.Empty<Annotation>();
 
             HighlightedComfortSeries.ItemsSource = comfortHighlightData;
             HighlightedSpeechSeries.ItemsSource = speechHighlightData;
