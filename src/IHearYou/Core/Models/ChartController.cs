@@ -57,8 +57,6 @@ namespace DORRAVEL.IHearYou.Core.Models
         private static OxyImage EarLeftChart, EarRightChart;
         private static OxyImage CompareBanner;
 
-        private const double FontWeightBold = 700.0;
-
         public ChartController()
         {
             this.Model = Initial();
@@ -485,7 +483,7 @@ namespace DORRAVEL.IHearYou.Core.Models
                 Background = OxyColors.White,
                 TextColor = OxyColors.Gray,
                 FontSize = Model.DefaultFontSize * 1.75,
-                FontWeight = ChartController.FontWeightBold,
+                FontWeight = FontWeights.Bold,
                 Padding = new OxyThickness(Model.DefaultFontSize)
             };
 
