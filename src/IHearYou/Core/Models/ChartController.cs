@@ -251,7 +251,7 @@ namespace DORRAVEL.IHearYou.Core.Models
             yield return MarkerComfortSeries = MarkerComfortSeries ?? new LineSeries()
             {
                 MarkerType = MarkerType.Circle,
-                MarkerSize = 6.0,
+                MarkerSize = MARKERRADIUS,
                 Color = ComfortSeries.Color,
                 MarkerStroke = ComfortSeries.Color,
                 MarkerFill = OxyColors.White,
@@ -261,7 +261,7 @@ namespace DORRAVEL.IHearYou.Core.Models
             yield return MarkerSpeechSeries = MarkerSpeechSeries ?? new LineSeries()
             {
                 MarkerType = MarkerType.Circle,
-                MarkerSize = 6.0,
+                MarkerSize = MARKERRADIUS,
                 Color = SpeechSeries.Color,
                 MarkerStroke = SpeechSeries.Color,
                 MarkerFill = OxyColors.White,
@@ -277,7 +277,7 @@ namespace DORRAVEL.IHearYou.Core.Models
                 yield return PreviewComfortSeries = PreviewComfortSeries ?? new LineSeries()
                 {
                     MarkerType = MarkerType.Circle,
-                    MarkerSize = 6.0,
+                    MarkerSize = MARKERRADIUS,
                     Color = DARKGREY,
                     MarkerStroke = DARKGREY,
                     MarkerFill = ChartController.ComfortColour,
@@ -290,7 +290,7 @@ namespace DORRAVEL.IHearYou.Core.Models
                 yield return PreviewSpeechSeries = PreviewSpeechSeries ?? new LineSeries()
                 {
                     MarkerType = MarkerType.Circle,
-                    MarkerSize = 6.0,
+                    MarkerSize = MARKERRADIUS,
                     Color = DARKGREY,
                     MarkerStroke = DARKGREY,
                     MarkerFill = ChartController.SpeechPeakColour,
