@@ -126,7 +126,7 @@ namespace DORRAVEL.IHearYou.Helpers
                 }
                 catch (Exception ex)
                 {
-                    var isHandled = default(bool);
+                    var isHandled = false;
                     try
                     {
                         isHandled = exceptionHandler(ex);
