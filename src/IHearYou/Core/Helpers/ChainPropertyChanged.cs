@@ -30,7 +30,7 @@ namespace DORRAVEL.IHearYou.Core.Helpers
         /// Signature matches PropertyChangedEventHandler so this can be subscribed directly to
         /// another object's PropertyChanged and forward its notices.
         /// </summary>
-        public static void OnPropertyChanged(this IChainPropertyChanged self, object o, PropertyChangedEventArgs e)
+        public static void OnPropertyChanged(this IChainPropertyChanged self, object sender, PropertyChangedEventArgs e)
         {
             OnPropertyChanged(self, e.PropertyName);
         }
@@ -39,13 +39,13 @@ namespace DORRAVEL.IHearYou.Core.Helpers
         {
             var selfType = self.GetType();
 
-            var @eventInfo = selfType.GetRuntimeEvent("PropertyChanged");
+            var eventInfo = selfType.GetRuntimeEvent("PropertyChanged");
 
             // Finds the compiler-generated backing field of the PropertyChanged event by name; if
             // none is found, nothing is raised.
             var field = selfType.GetRuntimeFields()
                             .ToList()
-                            .Where(f => f.Name.Contains(@eventInfo.Name))
+                            .Where(f => f.Name.Contains(eventInfo.Name))
                             .FirstOrDefault();
 
             if (field != null)
