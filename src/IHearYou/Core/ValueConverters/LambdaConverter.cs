@@ -9,16 +9,16 @@ namespace DORRAVEL.IHearYou.Core.ValueConverters
     /// </summary>
     public sealed class LambdaConverter<T1, T2> : MvxValueConverter<T1>
     {
-        private Func<T1, T2> f;
+        private Func<T1, T2> function;
 
         public LambdaConverter(Func<T1, T2> function)
         {
-            this.f = function;
+            this.function = function;
         }
 
         protected override object Convert(T1 value, Type targetType, object parameter, CultureInfo culture)
         {
-            return this.f(value);
+            return this.function(value);
         }
     }
 }
