@@ -58,8 +58,8 @@ namespace DORRAVEL.IHearYou4.Core.ViewModels
         }
 
         internal BaseConnectionHelpViewModel(
-            IStringResources stringResrouces,
-            int? progressPercentage) : base(stringResrouces)
+            IStringResources stringResources,
+            int? progressPercentage) : base(stringResources)
         {
             // Progress is not always available so two wayes are suiting to expose this
             // If it has a value => progress bar is visible
@@ -70,7 +70,7 @@ namespace DORRAVEL.IHearYou4.Core.ViewModels
             this.ProgressBarVisible = progressPercentage.HasValue;
         }
 
-        protected IncusConnectionChecker CreateAndBindConnectionchekcer(
+        protected IncusConnectionChecker CreateAndBindConnectionChecker(
             ConnectionModel connectionModel,
             IDialogPresenter dialogPresenter,
             IStringResources stringResources)
@@ -81,12 +81,12 @@ namespace DORRAVEL.IHearYou4.Core.ViewModels
                 stringResources);
 
             // The handler is never unsubscribed here; calling Dispose on the checker clears it.
-            checker.StateChanged += this.ConnectionChecker_OnStateChanegd;
+            checker.StateChanged += this.ConnectionChecker_OnStateChanged;
 
             return checker;
         }
 
-        private void ConnectionChecker_OnStateChanegd(
+        private void ConnectionChecker_OnStateChanged(
             object sender,
             ConnectionStateChangedEventArgs e)
         {

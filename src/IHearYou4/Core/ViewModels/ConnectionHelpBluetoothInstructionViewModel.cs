@@ -32,7 +32,7 @@ namespace DORRAVEL.IHearYou4.Core.ViewModels
             IStringResources stringResources)
             : base(stringResources, 30)
         {
-            this.connectionChecker = this.CreateAndBindConnectionchekcer(
+            this.connectionChecker = this.CreateAndBindConnectionChecker(
                 connectionModel,
                 dialogPresenter,
                 stringResources);

@@ -24,13 +24,13 @@ namespace DORRAVEL.IHearYou4.Core.ViewModels
 		internal HearingAidStateValidationConnectionHelpViewModel(
 			ConnectionModel connectionModel,
 			IDialogPresenter dialogPresenter,
-			IStringResources stringResrouces,
-			int? progressPercentage) : base(stringResrouces, progressPercentage)
+			IStringResources stringResources,
+			int? progressPercentage) : base(stringResources, progressPercentage)
 		{
-			this.ConnectionChecker = this.CreateAndBindConnectionchekcer(
+			this.ConnectionChecker = this.CreateAndBindConnectionChecker(
 				connectionModel,
 				dialogPresenter,
-				stringResrouces);
+				stringResources);
 		}
 
 		protected abstract Type ViewModelForNoCommand { get; }

@@ -179,7 +179,7 @@ namespace DORRAVEL.IHearYou4.Core.ViewModels
 
         public void Dispose()
         {
-            // Drops all subscribers, so a view model bound through CreateAndBindConnectionchekcer
+            // Drops all subscribers, so a view model bound through CreateAndBindConnectionChecker
             // no longer receives state updates.
             StateChanged = null;
         }

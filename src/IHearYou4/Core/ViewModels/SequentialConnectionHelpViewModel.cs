@@ -15,8 +15,8 @@ namespace DORRAVEL.IHearYou4.Core.ViewModels
         private ICommand _moveNext;
 
         internal SequentialConnectionHelpViewModel(
-            IStringResources stringResrouces,
-            int? progressPercentage) : base(stringResrouces, progressPercentage)
+            IStringResources stringResources,
+            int? progressPercentage) : base(stringResources, progressPercentage)
         {
         }
 
