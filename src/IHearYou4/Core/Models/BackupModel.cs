@@ -25,22 +25,22 @@ namespace DORRAVEL.IHearYou4.Core.Models
         /// </summary>
         internal static void UpdateCurrentDeviceWithBackedMDA(DORRAVEL.Models.Device.IModel currentModel, Device currentDevice, Mda backedUpMDA)
         {
-            var backedMDA = Mda.FromBytes(currentDevice.Properties[MdaPropertyItemIds.MdaModule][MdaPropertyItemIds.MdaData].AsBytes().Values);
+            var currentMDA = Mda.FromBytes(currentDevice.Properties[MdaPropertyItemIds.MdaModule][MdaPropertyItemIds.MdaData].AsBytes().Values);
 
-            backedUpMDA.ClientName = backedMDA.ClientName;
-            backedUpMDA.Model = backedMDA.Model;
-            backedUpMDA.Serial = backedMDA.Serial;
-            backedUpMDA.Side = backedMDA.Side;
-            backedUpMDA.Tube = backedMDA.Tube;
+            backedUpMDA.ClientName = currentMDA.ClientName;
+            backedUpMDA.Model = currentMDA.Model;
+            backedUpMDA.Serial = currentMDA.Serial;
+            backedUpMDA.Side = currentMDA.Side;
+            backedUpMDA.Tube = currentMDA.Tube;
 
             // For MFi models the names and Bluetooth side also come from the device rather than
             // the backup.
-            if (MFIModel.TryGetMFIModel(currentDevice, out MFIModel model))
+            if (MFIModel.TryGetMFIModel(currentDevice, out MFIModel mfiModel))
             {
-                backedUpMDA.UserGivenName = backedMDA.UserGivenName;
-                backedUpMDA.ManufacturerName = backedMDA.ManufacturerName;
-                backedUpMDA.ModelName = backedMDA.ModelName;
-                model.CurrentBluetoothSide = (audEar)backedMDA.Side;
+                backedUpMDA.UserGivenName = currentMDA.UserGivenName;
+                backedUpMDA.ManufacturerName = currentMDA.ManufacturerName;
+                backedUpMDA.ModelName = currentMDA.ModelName;
+                mfiModel.CurrentBluetoothSide = (audEar)currentMDA.Side;
             }
 
             currentDevice.SetBytesForMDA(backedUpMDA.Data);
