@@ -39,13 +39,12 @@ namespace DORRAVEL.IHearYou4.Core.Helpers
 
                 var lastBackupAndThisBackupHadTheSameSessionType = lastBackupAllowed.SessionType == backup.SessionType;
                 var backupIsSession = backup.SessionType == SessionTypeID.SessionType;
-                // The tolerance is three minutes, not one, so the name understates the window.
-                var backupsWereNotCreatedWithinAMinuteOfEachOther = !TimeEquivalent(TimeSpan.FromMinutes(3), backup.BackupTimeInUTC, lastBackupAllowed.BackupTimeInUTC);
+                var backupsWereNotCreatedWithinThreeMinutesOfEachOther = !TimeEquivalent(TimeSpan.FromMinutes(3), backup.BackupTimeInUTC, lastBackupAllowed.BackupTimeInUTC);
                 // Only session-type backups get this time spacing; other same-type runs keep just
                 // their first, newest entry.
                 if (lastBackupAndThisBackupHadTheSameSessionType && // Backups of the same session type
                     backupIsSession && // are sessions and
-                    backupsWereNotCreatedWithinAMinuteOfEachOther) // they weren't created within three minutes of each other.
+                    backupsWereNotCreatedWithinThreeMinutesOfEachOther) // they weren't created within three minutes of each other.
                 {
                     lastBackupAllowed = backup;
                     yield return backup;
