@@ -13,7 +13,7 @@ namespace DORRAVEL.IHearYou4.Core.Analytics
     public class TimedEvent
     {
         private readonly Stopwatch stopWatch;
-        private readonly AnalyticTimedCategory cat;
+        private readonly AnalyticTimedCategory category;
         private bool isComplete;
 
         public static TimedEvent StartNew(AnalyticTimedCategory category)
@@ -30,10 +30,10 @@ namespace DORRAVEL.IHearYou4.Core.Analytics
             return new TimedEvent(new Stopwatch(), category);
         }
 
-        private TimedEvent(Stopwatch stopWatch, AnalyticTimedCategory cat)
+        private TimedEvent(Stopwatch stopWatch, AnalyticTimedCategory category)
         {
             this.stopWatch = stopWatch;
-            this.cat = cat;
+            this.category = category;
         }
 
         public void StartTracking()
@@ -64,12 +64,12 @@ namespace DORRAVEL.IHearYou4.Core.Analytics
             if (isComplete)
             {
                 if (Mvx.TryResolve<CoreCrashReporter>(out var crashReporter))
-                    crashReporter.ReportException(new InvalidOperationException($"Caller tried to send Timing Event for {cat.ToString()} with Variable {variable}, but Timer has already got expired."));
+                    crashReporter.ReportException(new InvalidOperationException($"Caller tried to send Timing Event for {category.ToString()} with Variable {variable}, but Timer has already got expired."));
                 return;
             }
 
             isComplete = true;
-            AnalyticTracker.SendTiming(stopWatch.Elapsed, cat.ToString(), variable, file, member, line);
+            AnalyticTracker.SendTiming(stopWatch.Elapsed, category.ToString(), variable, file, member, line);
         }
     }
 }
