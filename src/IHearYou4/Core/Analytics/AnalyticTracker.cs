@@ -193,7 +193,7 @@ namespace DORRAVEL.IHearYou4.Core.Analytics
             TrySetCustomDimensions();
             DORRAVELLogger.Log($"Category:{category} Action:{action} label:{label} value:{value}", LogLevel.Debug, file, member, line);
 
-            GoogleAnalytics.Current.Tracker.SendEvent(category.ToString(), action: action, label: label, value: value);
+            GoogleAnalytics.Current.Tracker.SendEvent(category, action: action, label: label, value: value);
         }
 
         private static void SendAnalyticEvent(string category, string action, string label, string file, string member, int line)
@@ -201,7 +201,7 @@ namespace DORRAVEL.IHearYou4.Core.Analytics
             TrySetCustomDimensions();
             DORRAVELLogger.Log($"Category:{category} Action:{action} label:{label}", LogLevel.Debug, file, member, line);
 
-            GoogleAnalytics.Current.Tracker.SendEvent(category.ToString(), action: action, label: label);
+            GoogleAnalytics.Current.Tracker.SendEvent(category, action: action, label: label);
         }
 
         /// <summary>
