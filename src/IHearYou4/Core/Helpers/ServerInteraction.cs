@@ -49,12 +49,12 @@ namespace DORRAVEL.IHearYou4.Core.Helpers
         {
             // First throws if there are no programs, so the empty-sequence branch below is reached
             // only when the first value is null.
-            ProgramData activeProgram = hearingAid.AllPrograms.Values.First();
-            if (activeProgram != null)
+            ProgramData firstProgram = hearingAid.AllPrograms.Values.First();
+            if (firstProgram != null)
             {
                 // The amplifier module name of the first program in dictionary order is applied to
                 // every program, so all programs are assumed to share it.
-                var amplifierModel = new SessionXML(activeProgram.AmplifierModuleName);
+                var amplifierModel = new SessionXML(firstProgram.AmplifierModuleName);
                 return
                     hearingAid.AllPrograms.Values.OrderBy(p => p.ProgramNumber)
                         .Select(p => p.AsProfileDataset(amplifierModel))
