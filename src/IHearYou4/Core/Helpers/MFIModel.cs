@@ -102,8 +102,7 @@ namespace DORRAVEL.IHearYou4.Core.Helpers
         {
             // Rounds to a whole dB with halves going away from zero: 2.5 gives 3 and -2.5 gives
             // -3.
-            var truncatedValue = Math.Round(value, 0, MidpointRounding.AwayFromZero);
-            return new SerialisedPropertyItem(MFIMicLevelProperty, truncatedValue.ToString());   
+            return new SerialisedPropertyItem(MFIMicLevelProperty, Math.Round(value, 0, MidpointRounding.AwayFromZero).ToString());   
         }
     }
 }
