@@ -66,7 +66,7 @@ namespace DORRAVEL.IHearYou4.Core.Helpers
                                               select p[PropertyItemIds.TuneAlerts.TuneAlertsPropertyItemIds.CustomId]
                                               into id where id.IsNotNull() select id).First();
 
-            return (decimal)EulearDefaults.GetTuneLevelFromCustomId(customIdOfEnabledTuneAlert.AsNumeric().Value);
+            return EulearDefaults.GetTuneLevelFromCustomId(customIdOfEnabledTuneAlert.AsNumeric().Value);
         }
 
         /// <summary>
