@@ -98,10 +98,10 @@ namespace DORRAVEL.IHearYou4.Core.Helpers
         {
             // Out-of-range volumes are skipped; with none left, -6 dBFS is returned, which lies
             // between -100 and 18.
-            var enabledVoicePrompts = eulearDevice.EnabledVoicePromptsVolumeEulearProperties().Select(
+            var enabledVoicePromptVolumes = eulearDevice.EnabledVoicePromptsVolumeEulearProperties().Select(
                 arg => eulearDevice.Properties[arg].AsNumeric().Value).Where(n => n <= MaximumVoicePromptVolume_dBFS && n >= MinimumVoicePromptVolume_dBFS).DefaultIfEmpty(-6); // Some arbitrary value that is lower than max and higher than min.
 
-            return enabledVoicePrompts.FirstOrDefault();
+            return enabledVoicePromptVolumes.FirstOrDefault();
         }
 
         public static decimal FirstEnabledVoicePromptVolume(this Device eulearDevice)
