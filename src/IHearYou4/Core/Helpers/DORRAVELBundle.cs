@@ -54,9 +54,9 @@ namespace DORRAVEL.IHearYou4.Core.Helpers
         {
             // Throws KeyNotFoundException for a navigation kind with no host view model in the
             // table below.
-            var viewModeType = NavigationToHostViewModel[navigation];
+            var viewModelType = NavigationToHostViewModel[navigation];
             var bundle = GetBundle(navigation, level2VMParameter);
-            return new MvxViewModelRequest(viewModeType, bundle, null, null);
+            return new MvxViewModelRequest(viewModelType, bundle, null, null);
         }
 
         public static void AssertRequestIsNotForHost(this MvxViewModelRequest modelRequest)
