@@ -56,9 +56,9 @@ namespace DORRAVEL.IHearYou4.Core.Helpers.Extensions
 		static int GreatestPossibleVolume(this ProgramData program, int sign)
 		{
             // Only the sign of the argument counts; 5 and 1 both give +1000.
-            var val = Math.Sign(sign) * 1000;
+            var change = Math.Sign(sign) * 1000;
 
-            return program.Fitting.AdjustedFittingForAdjustment(new FittingAdjustment(val, val), program.FittingValidationContext).Volume();
+            return program.Fitting.AdjustedFittingForAdjustment(new FittingAdjustment(change, change), program.FittingValidationContext).Volume();
 		}
 	}
 }
