@@ -258,10 +258,10 @@ namespace DORRAVEL.IHearYou4.Core.Models
                 return false;
             }
 
-            private void AttachCatch(Task t)
+            private void AttachCatch(Task syncTask)
             {
                 // Reads the exception so a faulted sync does not leave it unobserved.
-                t.ContinueWith(tt => tt.Exception.InnerExceptions[0], TaskContinuationOptions.OnlyOnFaulted);
+                syncTask.ContinueWith(faultedTask => faultedTask.Exception.InnerExceptions[0], TaskContinuationOptions.OnlyOnFaulted);
             }
 
             /// <summary>
