@@ -63,10 +63,10 @@ namespace DORRAVEL.IHearYou4.Core.Crashlytics
         /// </summary>
         protected string GetLoggedData()
         {
-            string startupData = string.Empty;
+            string generalInfo = string.Empty;
             try
             {
-                startupData = GetGeneralInfo();
+                generalInfo = GetGeneralInfo();
             }
             catch (Exception)
             {
@@ -75,7 +75,7 @@ namespace DORRAVEL.IHearYou4.Core.Crashlytics
 
             // The newline separates the general info block from the log lines, and is still
             // emitted when the general info is empty.
-            return $"{startupData}\n{Logger.GetLatestLoggedData(500)}";
+            return $"{generalInfo}\n{Logger.GetLatestLoggedData(500)}";
         }
 
         private string GetGeneralInfo()
